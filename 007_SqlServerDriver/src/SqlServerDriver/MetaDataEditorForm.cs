@@ -1,0 +1,64 @@
+using System;
+using DbViewDriver;
+using SimpleEntry;
+using System.Text;
+
+namespace SqlServerDriver {
+  public partial class MetaDataEditorForm : System.Windows.Forms.Form {
+    string currentConnection;
+    string fieldInfo;
+    string propertyName;
+
+    public MetaDataEditorForm(string connStr, string table_name, string field_name, string propertyNameIn, string field_info_in) {
+      InitializeComponent();
+      currentConnection = connStr;
+      fieldInfo = field_info_in;
+      if(string.IsNullOrEmpty(propertyNameIn)) {
+        propertyName = "MS_Description";
+      } else {
+        propertyName = propertyNameIn;
+      }
+
+      if(table_name.IndexOf(".") == -1) {
+        table_name = "dbo." + table_name;
+      }
+      labelField.Text = string.Format("{0}.{1}", table_name, field_name);
+      textInfo.Text = fieldInfo;
+    }
+
+    public string FieldInfo { get { return fieldInfo; } }
+
+    void UpdateInfo() {
+      try {
+        var right = labelField.Text;
+        var sr = new SimpleRegex(@"^\s*(.*?)\.\s*(.*?)\.(.*?)\s*$");
+        if (sr.MatchText(right)) {
+          var left = sr[1];
+          var middle = sr[2];
+          var lastBit = sr[3];
+          var name = propertyName;
+          var info = fieldInfo;
+          var sb = new StringBuilder();
+          ExtendedPropertyScripting.ScriptAddTableColumnProperty(sb, left, middle, lastBit, name, info);
+          var script = ExtendedPropertyScripting.MakeScript(sb, ExtendedPropertyScripting.ScriptOption.addColumn);
+          var conn = currentConnection;
+          Helper.GenericExecute(conn, script);
+        }
+      } catch (SystemException) {
+      }
+    }
+
+    void BtnClose_Click(object sender, EventArgs e) {
+      var temp = textInfo.Text;
+      if (temp.CompareTo(fieldInfo) != 0) {
+        fieldInfo = temp;
+        UpdateInfo();
+      }
+      DialogResult = System.Windows.Forms.DialogResult.OK;
+    }
+
+    void BtnCancel_Click(object sender, EventArgs e) {
+      DialogResult = System.Windows.Forms.DialogResult.Cancel;
+    }
+  }
+}
