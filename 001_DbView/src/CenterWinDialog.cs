@@ -38,12 +38,17 @@ class CenterWinDialog : IDisposable
         EnumThreadWndProc callback = new EnumThreadWndProc(checkWindow);
         // EnumThreadWindows returns true only when every callback returned true, which means no
         // dialog was found yet.
-        if (EnumThreadWindows(GetCurrentThreadId(), callback, IntPtr.Zero))
+        try
         {
-            // Retries are capped at 10 posts; Dispose sets mTries to -1 so a pending retry stops
-            // at the guard above.
-            if (++mTries < 10) mOwner.BeginInvoke(new MethodInvoker(findDialog));
+            if (EnumThreadWindows(GetCurrentThreadId(), callback, IntPtr.Zero))
+            {
+                // Retries are capped at 10 posts; Dispose sets mTries to -1 so a pending retry stops
+                // at the guard above.
+                if (++mTries < 10) mOwner.BeginInvoke(new MethodInvoker(findDialog));
+            }
         }
+        // Where user32/kernel32 lack these calls (Mono off Windows) the dialog stays where it is.
+        catch (TypeLoadException) { }
     }
     private bool checkWindow(IntPtr hWnd, IntPtr lp)
     {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using Commands = DbViewDriver.DataSource.Commands;
 
 namespace DbView
 {
@@ -372,7 +371,7 @@ to then open another adhoc query window, paste in the SQL and execute it from th
 			{
 				toolStripStatusMessage.Text = "Working...";
 
-                Command cmd = new Command(Commands.Cmnd.ADHOC_QUERY);
+                Command cmd = new Command(Commands.Cmnd.Adhoc);
                 ViewContext vc = new ViewContext(cmd);
                 vc.Command = cmd;
                 vc.FilterString = script;

@@ -1,6 +1,5 @@
 using System;
 
-using DbViewCommon;
 
 namespace DbView
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using DbViewCommon;
 
 namespace DbView
 {
@@ -164,7 +163,7 @@ namespace DbView
                 return false;
             }
 
-            if (command.Cmd == Commands.Cmnd.ExecuteViewDef)
+            if (command.Cmd == Commands.Cmnd.TableData)
             {
                 return (command.Name == currentComand.Name);
             }

@@ -109,6 +109,32 @@ namespace DbView
             return index;
         }
         
+        /// <summary>
+        /// Records a visit. A wanted item goes on top of the stack, replacing any entries above the
+        /// current one, and becomes current. An unwanted item is kept in the history only, and the
+        /// next Back returns the current item.
+        /// </summary>
+        public void UpdateHistory(T item, bool isWanted)
+        {
+            int index = Add(item);
+            this.lastItemWasWanted = isWanted;
+            if (!isWanted)
+            {
+                return;
+            }
+
+            if (theStackPointer > 0)
+            {
+                theStack.RemoveRange(0, theStackPointer);
+            }
+
+            if (theStack.Count == 0 || theStack[0] != index)
+            {
+                theStack.Insert(0, index);
+            }
+            theStackPointer = 0;
+        }
+
         public T Back()
         {
             // After an unwanted item, one Back returns the current item without moving and resets

@@ -252,9 +252,9 @@ namespace DbView
                     return 0;
                 case CsvImportMode.Merge:
                     return 1;
-                case CsvImportMode.Append:
+                case CsvImportMode.AppendOnly:
                     return 2;
-                case CsvImportMode.Update:
+                case CsvImportMode.UpdateOnly:
                     return 3;
             } // switch theIndex
             return -1;
@@ -267,16 +267,16 @@ namespace DbView
             switch (index)
             {
                 case 3:
-                    return CsvImportMode.Update;
+                    return CsvImportMode.UpdateOnly;
                 case 2:
-                    return CsvImportMode.Append;
+                    return CsvImportMode.AppendOnly;
                 case 1:
                     return CsvImportMode.Merge;
                 case 0:
                     return CsvImportMode.Replace;
             } // switch theIndex
 
-            return CsvImportMode.Append;
+            return CsvImportMode.AppendOnly;
         }
         private void DisableSorting(DataGridView dgv)
         {
@@ -838,8 +838,8 @@ namespace DbView
             string confirmMessageText =
                 m_ImportMode == CsvImportMode.Replace ? CONFIRM_REPLACE :
                 m_ImportMode == CsvImportMode.Merge ? CONFIRM_MERGE :
-                m_ImportMode == CsvImportMode.Update ? CONFIRM_UPDATE :
-                m_ImportMode == CsvImportMode.Append ? CONFIRM_APPEND : "";
+                m_ImportMode == CsvImportMode.UpdateOnly ? CONFIRM_UPDATE :
+                m_ImportMode == CsvImportMode.AppendOnly ? CONFIRM_APPEND : "";
 
 
             string message;
@@ -958,7 +958,7 @@ namespace DbView
 
             // Update adds no new rows, so unmapped required fields only block the other modes.
             if (theNonNullOrDefaultFields.Count > 0 // some fields are not mapped, don't allow nulls, so don't let this continue
-                && m_ImportMode != CsvImportMode.Update) // only a concern for insert or replace
+                && m_ImportMode != CsvImportMode.UpdateOnly) // only a concern for insert or replace
             {
                 string template = "You need to map field(s): {0} or the import will fail. A field\n" +
                     "that does not allow nulls and has no default will cause an insert\n" +

@@ -40,12 +40,12 @@ namespace DbView {
 				return;
 			}
 			try {
-				Object optionalLookup = this.dataSource.TryToGetOptionalInterface(OptionalInterface.LOOKUP);
+				Object optionalLookup = this.dataSource.TryToGetOptionalInterface(OptionalInterface.Lookup);
 				// Drivers without the lookup interface show nothing.
 				if (optionalLookup != null) {
 					ILookup lookupDef = optionalLookup as ILookup;
 					String lookupCommandString = lookupDef.BuildLookupCommand(model.LookupTable, model.SelectedFields.ToArray(), model.LookupField, this.searchData);
-					Command filterCommand = new Command(Commands.Cmnd.LOOKUP);
+					Command filterCommand = new Command(Commands.Cmnd.Lookup);
 					ViewContext fetchContext = new ViewContext(filterCommand);
 					fetchContext.Command = filterCommand;
 					fetchContext.FilterString = lookupCommandString;
@@ -72,7 +72,7 @@ namespace DbView {
 		}
 		private void AttachLookupInfo(DataTable dataTable, String tableName, DataTableExtraInfoManager infoManager) {
 			// Attach infomation about lookup keys to dataTable
-			Object optionalLookup = this.dataSource.TryToGetOptionalInterface(OptionalInterface.LOOKUP);
+			Object optionalLookup = this.dataSource.TryToGetOptionalInterface(OptionalInterface.Lookup);
 			if (optionalLookup != null) {
 				String tableLookup = tableName;
 				LookupInfo.Key key = new LookupInfo.Key(dataSource.DriverName, connectionName, tableLookup, "");
@@ -229,7 +229,7 @@ namespace DbView {
 			return newModel;
 		}
 		private void btnModify_Click(object sender, EventArgs e) {
-			Object optionalLookup = this.dataSource.TryToGetOptionalInterface(OptionalInterface.LOOKUP);
+			Object optionalLookup = this.dataSource.TryToGetOptionalInterface(OptionalInterface.Lookup);
 			ILookup lookupDef = optionalLookup as ILookup;
 			// The edit form works on this window's model, so after OK the saved definition and the
 			// rerun query both use the edited values.

@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using DbViewDriver;
 using DbView.Resources;
 
-using DbView.Helpers;
 
 
 namespace DbView
@@ -2055,7 +2054,7 @@ namespace DbView
 			
 			// The filter panel shows text only while a view's data is on screen. OnPanelClick
 			// relies on that text.
-			string filterString = (command == Commands.Cmnd.EXECUTEVIEW)
+			string filterString = (command == Commands.Cmnd.TableData)
 				? string.Format("Filter: [ {0} ]", currentView.FilterClause)
 				: "";
 			this.statusBar1.Panels[3].Text = filterString;
@@ -2115,15 +2114,15 @@ namespace DbView
 			{
 				switch (cmi.Type)
 				{
-					case DbViewDriver.CustomMenuItem.ItemType.SEPARATOR:
+					case DbViewDriver.CustomMenuItem.ItemType.separator:
 						menu.MenuItems.Add(new MenuItem("-"));
 						break;
-					case DbViewDriver.CustomMenuItem.ItemType.COMMANDITEM:
+					case DbViewDriver.CustomMenuItem.ItemType.item:
 						MenuItem m1 = new MenuItem(cmi.Name, CustomMenuItem_Click);
 						m1.Tag = cmi;
 						menu.MenuItems.Add(m1);
 						break;
-					case DbViewDriver.CustomMenuItem.ItemType.POPUP:
+					case DbViewDriver.CustomMenuItem.ItemType.menu:
 						MenuItem m2 = new MenuItem(cmi.Name, CustomMenuItem_Click);
 						m2.Tag = cmi;
 						menu.MenuItems.Add(m2);
@@ -2139,15 +2138,15 @@ namespace DbView
 			{
 				switch (cmi.Type)
 				{
-					case DbViewDriver.CustomMenuItem.ItemType.SEPARATOR:
+					case DbViewDriver.CustomMenuItem.ItemType.separator:
 						menu.MenuItems.Add(new MenuItem("-"));
 						break;
-					case DbViewDriver.CustomMenuItem.ItemType.COMMANDITEM:
+					case DbViewDriver.CustomMenuItem.ItemType.item:
 						MenuItem m1 = new MenuItem(cmi.Name, CustomMenuItem_Click);
 						m1.Tag = cmi;
 						menu.MenuItems.Add(m1);
 						break;
-					case DbViewDriver.CustomMenuItem.ItemType.POPUP:
+					case DbViewDriver.CustomMenuItem.ItemType.menu:
 						MenuItem m2 = new MenuItem(cmi.Name, CustomMenuItem_Click);
 						m2.Tag = cmi;
 						menu.MenuItems.Add(m2);
@@ -2461,17 +2460,17 @@ namespace DbView
 		
 		private void DataAggregate_Click(object sender, System.EventArgs e)
 		{
-			ActionAggregate( Commands.Cmnd.ACTIONAGGREGATE );
+			ActionAggregate( Commands.Cmnd.Aggregate );
 		}
 
 		private void DataSum_Click(object sender, System.EventArgs e)
 		{
-			ActionAggregate( Commands.Cmnd.ACTIONAGGREGATESUM );
+			ActionAggregate( Commands.Cmnd.Average );
 		}
 
 		private void DataMinMax_Click(object sender, System.EventArgs e)
 		{
-			ActionAggregate( Commands.Cmnd.ACTIONAGGREGATEMINMAX );
+			ActionAggregate( Commands.Cmnd.MinMax );
 		}
 		
 		private void DataCreateCustomView_Click(object sender, System.EventArgs e)
@@ -2496,47 +2495,47 @@ namespace DbView
 		
 		private void SchemaTables_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand( Commands.Cmnd.SCHEMATABLE, FilterText );
+			currentPresenter.UserRequestedCommand( Commands.Cmnd.Tables, FilterText );
 		}
 
 		private void SchemaViews_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand( Commands.Cmnd.SCHEMAVIEW, FilterText );
+			currentPresenter.UserRequestedCommand( Commands.Cmnd.Views, FilterText );
 		}
 
 		private void SchemaProcs_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand( Commands.Cmnd.SCHEMAPROCEDURE, FilterText );
+			currentPresenter.UserRequestedCommand( Commands.Cmnd.Procedures, FilterText );
 		}
 		
 		private void SchemaFuncs_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand( Commands.Cmnd.SCHEMAFUNCTION, FilterText );
+			currentPresenter.UserRequestedCommand( Commands.Cmnd.Functions, FilterText );
 		}
 		
 		void MenuObjectsForeignKeys_Click(object sender, EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand(Commands.Cmnd.SCHEMAFOREIGNKEY, this.FilterText);
+			currentPresenter.UserRequestedCommand(Commands.Cmnd.ForeignKeys, this.FilterText);
 		}
 		
 		void MenuObjectsIndexes_Click(object sender, EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand(Commands.Cmnd.SCHEMAINDEX, this.FilterText);
+			currentPresenter.UserRequestedCommand(Commands.Cmnd.Indexes, this.FilterText);
 		}
 		
 		private void SchemaTriggers_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand( Commands.Cmnd.SCHEMATRIGGER, FilterText );
+			currentPresenter.UserRequestedCommand( Commands.Cmnd.Triggers, FilterText );
 		}
 		
 		private void SchemaCalculations_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand( Commands.Cmnd.SCHEMACALCULATION, FilterText );
+			currentPresenter.UserRequestedCommand( Commands.Cmnd.Computed, FilterText );
 		}
 
 		private void SchemaDependencies_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand( Commands.Cmnd.SCHEMADEPENDENCY, FilterText );
+			currentPresenter.UserRequestedCommand( Commands.Cmnd.Dependencies, FilterText );
 		}
 
 		private void SchemaProcesses_Click(object sender, System.EventArgs e)
@@ -2546,7 +2545,7 @@ namespace DbView
 
 		private void ShowPermissions_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand( Commands.Cmnd.ACTIONPERMISSION, FilterText );
+			currentPresenter.UserRequestedCommand( Commands.Cmnd.Permissions, FilterText );
 		}
 				
 		private void CustomMenuItem_Click(object sender, System.EventArgs e)
@@ -2561,12 +2560,12 @@ namespace DbView
 		
 		private void ActionStructure_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand(Commands.Cmnd.ACTIONSTRUCTURE, FilterText);
+			currentPresenter.UserRequestedCommand(Commands.Cmnd.Fields, FilterText);
 		}
 		
 		private void ActionData_Click(object sender, System.EventArgs e)
 		{
-			currentPresenter.UserRequestedCommand(Commands.Cmnd.EXECUTEVIEW, FilterText);
+			currentPresenter.UserRequestedCommand(Commands.Cmnd.TableData, FilterText);
 		}
 		
 		private void ActionClearSearch_Click(object sender, System.EventArgs e)
@@ -2727,10 +2726,10 @@ namespace DbView
 			// queries a view opens its own tab first. In every mode the command is then run on the
 			// current presenter.
 			if (currentTabMode == TabMode.super ||
-			    (currentTabMode == TabMode.tableindex &&  currentPresenter.CurrentCommand.Cmd == Commands.Cmnd.SCHEMATABLE)
+			    (currentTabMode == TabMode.tableindex &&  currentPresenter.CurrentCommand.Cmd == Commands.Cmnd.Tables)
 			   )
 			{
-				if (c.Action == Command.CommandAction.queryView)
+				if (c.Action == Command.CommandAction.poptable)
 				{
 					NewTabEx(c);
 				}
@@ -2783,22 +2782,22 @@ namespace DbView
 		
 		private void MenuAggCount_Click(object sender, System.EventArgs e)
 		{
-			ActionAggregate( Commands.Cmnd.ACTIONAGGREGATECOUNT );
+			ActionAggregate( Commands.Cmnd.RowCount );
 		}
 		
 		private void MenuAggRange_Click(object sender, System.EventArgs e)
 		{
-			ActionAggregate( Commands.Cmnd.ACTIONAGGREGATEMINMAX );
+			ActionAggregate( Commands.Cmnd.MinMax );
 		}
 		
 		private void MenuAggSum_Click(object sender, System.EventArgs e)
 		{
-			ActionAggregate( Commands.Cmnd.ACTIONAGGREGATESUM );
+			ActionAggregate( Commands.Cmnd.Average );
 		}
 		
 		private void MenuAggLongest_Click(object sender, System.EventArgs e)
 		{
-			ActionAggregate( Commands.Cmnd.ACTIONAGGREGATELONGEST );
+			ActionAggregate( Commands.Cmnd.LongShort );
 		}
 		
 		#endregion Aggregates
@@ -2972,13 +2971,13 @@ namespace DbView
 				case 1: currentPresenter.UserRequestedHistory(FilterText);break;
 				case 2: FileConnect(); break;
 				case 3: ClearRestoreSearch(); break;
-				case 4: currentPresenter.UserRequestedCommand(Commands.Cmnd.SCHEMATABLE, FilterText); break;
-				case 5:	currentPresenter.UserRequestedCommand(Commands.Cmnd.SCHEMAVIEW, FilterText);   break;
-				case 6: currentPresenter.UserRequestedCommand(Commands.Cmnd.SCHEMAPROCEDURE, FilterText);break;
+				case 4: currentPresenter.UserRequestedCommand(Commands.Cmnd.Tables, FilterText); break;
+				case 5:	currentPresenter.UserRequestedCommand(Commands.Cmnd.Views, FilterText);   break;
+				case 6: currentPresenter.UserRequestedCommand(Commands.Cmnd.Procedures, FilterText);break;
 				case 7: OnEditViewDefinition();break;
 				case 8: SetFilter();break;			// filter
-				case 9: ActionAggregate(Commands.Cmnd.ACTIONAGGREGATE); break;
-				case 10: ActionAggregate(Commands.Cmnd.ACTIONAGGREGATECOUNT); break;
+				case 9: ActionAggregate(Commands.Cmnd.Aggregate); break;
+				case 10: ActionAggregate(Commands.Cmnd.RowCount); break;
 				case 11: currentPresenter.UserRequestedSearchSource(""); break;
 				case 12: LaunchButtonPressed(); break;
 				case 13: toolsFieldSelector_Toggle(); break;
@@ -2993,7 +2992,7 @@ namespace DbView
 			if (clickedOnPanel == statusBar1.Panels[3] )
 			{
 				// filter
-				if (currentPresenter.CurrentCommand.Cmd == Commands.Cmnd.EXECUTEVIEW )
+				if (currentPresenter.CurrentCommand.Cmd == Commands.Cmnd.TableData )
 				{
 					// "Filter: [   ]" is 13 characters long. An empty filter shows as "Filter: [
 					// ]", which is 12 characters, so a click opens the filter dialog. Any real
@@ -3094,7 +3093,7 @@ namespace DbView
 		private void SetMenuStates(Commands.Cmnd CurrentCommand)
 		{
 			#region data menu
-			bool mi_value = (CurrentCommand == Commands.Cmnd.EXECUTEVIEW) ? true : false;
+			bool mi_value = (CurrentCommand == Commands.Cmnd.TableData) ? true : false;
 			dataFilter.Enabled = mi_value;
 			dataChangeView.Enabled = mi_value;
 			dataAggregate.Enabled = mi_value;
@@ -3104,8 +3103,8 @@ namespace DbView
 			
 			#region tools menu
 			// The field selector only makes sense for a table list, so it is enabled only for
-			// SCHEMATABLE.
-			mi_value = (CurrentCommand == Commands.Cmnd.SCHEMATABLE) ? true : false;
+			// Tables.
+			mi_value = (CurrentCommand == Commands.Cmnd.Tables) ? true : false;
 			toolsFieldSelector.Enabled = mi_value;
 
 			
@@ -3116,19 +3115,19 @@ namespace DbView
 
 		private void SetToolBarStates(Commands.Cmnd CurrentCommand)
 		{
-			bool mi_value = (CurrentCommand == Commands.Cmnd.EXECUTEVIEW) ? true : false;
+			bool mi_value = (CurrentCommand == Commands.Cmnd.TableData) ? true : false;
 			tbAggregate.Enabled = mi_value;
 			tbEditView.Enabled = mi_value;
 			tbFilter.Enabled = mi_value;
 			tbSum.Enabled = mi_value;
 
-			mi_value = (CurrentCommand == Commands.Cmnd.SCHEMATABLE) ? true : false;
+			mi_value = (CurrentCommand == Commands.Cmnd.Tables) ? true : false;
 			tbFieldSelecter.Enabled = mi_value;
 		}
 		
 		void SetFieldSelectorWindowState(Commands.Cmnd CurrentCommand)
 		{
-			bool isExecuteView = (CurrentCommand == Commands.Cmnd.SCHEMATABLE);
+			bool isExecuteView = (CurrentCommand == Commands.Cmnd.Tables);
 			if (isExecuteView && fieldPanelActive)
 			{
 				ShowFieldSelector();
@@ -3169,22 +3168,22 @@ namespace DbView
 			#region HorribleFuffyMenuesStuff
 			
 			// Menu Items
-			SetMenuitemState(Commands.Cmnd.SCHEMAVIEW, 			menuObjectsViews, 		 		myDriver);
-			SetMenuitemState(Commands.Cmnd.SCHEMAPROCEDURE, 	menuObjectsProcedures, 	 		myDriver);
-			SetMenuitemState(Commands.Cmnd.SCHEMATRIGGER, 		menuObjectsTriggers, 	 		myDriver);
-			SetMenuitemState(Commands.Cmnd.SCHEMAFUNCTION,  	menuObjectsFunctions, 	 		myDriver);
+			SetMenuitemState(Commands.Cmnd.Views, 			menuObjectsViews, 		 		myDriver);
+			SetMenuitemState(Commands.Cmnd.Procedures, 	menuObjectsProcedures, 	 		myDriver);
+			SetMenuitemState(Commands.Cmnd.Triggers, 		menuObjectsTriggers, 	 		myDriver);
+			SetMenuitemState(Commands.Cmnd.Functions,  	menuObjectsFunctions, 	 		myDriver);
 		
-			SetMenuitemState(Commands.Cmnd.SCHEMAFOREIGNKEY,  	menuObjectsForeignKeys, 	 	myDriver);
-			SetMenuitemState(Commands.Cmnd.SCHEMAINDEX,  		menuObjectsIndexes, 	 		myDriver);
+			SetMenuitemState(Commands.Cmnd.ForeignKeys,  	menuObjectsForeignKeys, 	 	myDriver);
+			SetMenuitemState(Commands.Cmnd.Indexes,  		menuObjectsIndexes, 	 		myDriver);
 		
-			SetMenuitemState(Commands.Cmnd.SCHEMACALCULATION, menuObjectsComputed, 			 myDriver);
-			SetMenuitemState(Commands.Cmnd.SCHEMADEPENDENCY, 	menuObjectsDependencies, 	 myDriver);
-			SetMenuitemState(Commands.Cmnd.ACTIONPERMISSION,  menuObjectsPermissions, 		 myDriver);
+			SetMenuitemState(Commands.Cmnd.Computed, menuObjectsComputed, 			 myDriver);
+			SetMenuitemState(Commands.Cmnd.Dependencies, 	menuObjectsDependencies, 	 myDriver);
+			SetMenuitemState(Commands.Cmnd.Permissions,  menuObjectsPermissions, 		 myDriver);
 
 
 			// Toolbars
-			SetToolbarState(Commands.Cmnd.SCHEMAVIEW,  tbView, 		   myDriver);
-			SetToolbarState(Commands.Cmnd.SCHEMAPROCEDURE,  tbProc, 	   myDriver);
+			SetToolbarState(Commands.Cmnd.Views,  tbView, 		   myDriver);
+			SetToolbarState(Commands.Cmnd.Procedures,  tbProc, 	   myDriver);
 
 
 			#endregion
@@ -3228,18 +3227,18 @@ namespace DbView
 			{
 				switch(cmi.Type)
 				{
-					case DbViewDriver.CustomMenuItem.ItemType.SEPARATOR:
+					case DbViewDriver.CustomMenuItem.ItemType.separator:
 						menu.MenuItems.Add( new System.Windows.Forms.MenuItem("-"));
 						break;
 					
-					case DbViewDriver.CustomMenuItem.ItemType.COMMANDITEM:
+					case DbViewDriver.CustomMenuItem.ItemType.item:
 						MenuItem m1 = new System.Windows.Forms.MenuItem(cmi.Name,
 						                                                CustomMenuItem_Click);
 						m1.Tag = cmi;
 						menu.MenuItems.Add( m1 );
 						break;
 					
-					case DbViewDriver.CustomMenuItem.ItemType.POPUP:
+					case DbViewDriver.CustomMenuItem.ItemType.menu:
 						break;
 				}
 			}
@@ -3426,9 +3425,9 @@ namespace DbView
 			// legacy hides the tabs, standard shows one, super shows many, and tableindex shows
 			// one per level.
 			TabCollection.Visibility tabVisibility = 
-				(currentTabMode == TabMode.legacy) ? TabCollection.Visibility.none : 
+				(currentTabMode == TabMode.legacy) ? TabCollection.Visibility.never : 
 				(currentTabMode == TabMode.standard) ? TabCollection.Visibility.one :
-				(currentTabMode == TabMode.super) ? TabCollection.Visibility.multi :
+				(currentTabMode == TabMode.super) ? TabCollection.Visibility.many :
 				TabCollection.Visibility.oneAtLevel;
 
 			tabs.SetVisibilityMode(tabVisibility);
@@ -4428,8 +4427,8 @@ namespace DbView
 		{
 			ToolStripItem tb = tabs.FindUserData(currentPresenter);
 			if (tb != null) {
-				// The VIEWCOMMAND prefix is removed from tab captions.
-				string stripVCnumber = caption.Replace(Commands.Cmnd.VIEWCOMMAND.ToString() + ":", "");
+				// The Extension prefix is removed from tab captions.
+				string stripVCnumber = caption.Replace(Commands.Cmnd.Extension.ToString() + ":", "");
 				tb.Text = stripVCnumber;
 			}
 		}
@@ -4798,7 +4797,7 @@ namespace DbView
 				ShowAdHocMessages();
 				this.Refresh();
 				
-				Command command = new Command(Commands.Cmnd.COMMANDADHOC);
+				Command command = new Command(Commands.Cmnd.Adhoc);
 				ViewContext context = new ViewContext(command);
 				context.Command = command;
 				context.FilterString = commandtext;
@@ -4978,7 +4977,7 @@ namespace DbView
 			if (FastFindActivated)
 			{
 				int selector = 0;
-				currentGrid.ApplyRegexFilter( Helpers.Helper.SqlToRegex(cb.Text, true), selector);
+				currentGrid.ApplyRegexFilter( Helper.SqlToRegex(cb.Text, true), selector);
 				UpdateStatusBarFastFindCount();
 			}
 		}

@@ -6,7 +6,6 @@ using System.Data.Odbc;
 using System.Windows.Forms;
 
 using DbView.Resources;
-using DbView.Dialogs;
 
 namespace DbView
 {

@@ -209,8 +209,8 @@ namespace DbView
 
         /// <summary>
         /// Returns a folder, not a file. The program folder is used, and PortableMode set, only
-        /// when it holds the config file. Otherwise the roaming DbView folder is used, which is not
-        /// created here.
+        /// when it holds the config file. Otherwise the roaming DbView folder is used, and created
+        /// when missing.
         /// </summary>
         private static string GetConfigFilePath ()
         {
@@ -241,6 +241,7 @@ namespace DbView
             // otherwise use the DbView folder in the user's roaming application data
             string folderName = DBVIEW_FOLDER_NAME;
             ConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), folderName);
+            Directory.CreateDirectory(ConfigFilePath);
             return ConfigFilePath;
 
         }

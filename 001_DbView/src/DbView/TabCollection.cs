@@ -356,7 +356,7 @@ namespace DbView
          btn.Margin = new Padding(ma[0], ma[1], ma[2], ma[3] + bottomPad);
       }
 
-      public enum Visibility { always, never, one, many };
+      public enum Visibility { always, never, one, many, oneAtLevel };
       private void SetVisible()
       {
          int count = m_Tabs.Count;
@@ -364,6 +364,7 @@ namespace DbView
             (m_Visibility == Visibility.always) ? true :
             (m_Visibility == Visibility.never) ? false :
             (m_Visibility == Visibility.one) ? count > 0 :
+            (m_Visibility == Visibility.oneAtLevel) ? count > 0 :
             (m_Visibility == Visibility.many) ? count > 1 : true;
          m_Parent.Visible = visible;
       }

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.Common;
 using DbView;
-using DbView.OptionClasses;
 using DbView.Resources;
 using DbViewDriver;
 

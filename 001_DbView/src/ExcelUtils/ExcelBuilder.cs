@@ -43,13 +43,13 @@ namespace ExcelUtils
             short colourIndex;
             switch (colour)
             {
-                case FontColour.black: colourIndex = HSSFColor.BLACK.index;
+                case FontColour.black: colourIndex = HSSFColor.Black.Index;
                     break;
-                case FontColour.green: colourIndex = HSSFColor.GREEN.index;
+                case FontColour.green: colourIndex = HSSFColor.Green.Index;
                     break;
-                case FontColour.red: colourIndex = HSSFColor.RED.index;
+                case FontColour.red: colourIndex = HSSFColor.Red.Index;
                     break;
-                case FontColour.blue: colourIndex = HSSFColor.BLUE.index;
+                case FontColour.blue: colourIndex = HSSFColor.Blue.Index;
                     break;
                 default: colourIndex = -1;
                     break;
@@ -191,38 +191,38 @@ namespace ExcelUtils
 
             if (lrc.ToUpper().Contains("R"))
             {
-                style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.RIGHT;
+                style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Right;
             }
             else
             {
                 if (lrc.ToUpper().Contains("C"))
                 {
-                    style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
+                    style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
                 }
                 else
                 {
                     if (lrc.ToUpper().Contains("L"))
                     {
-                        style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.LEFT;
+                        style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Left;
                     }
                 }
             }
 
             if (vlrc.ToUpper().Contains("B"))
             {
-                style.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.BOTTOM;
+                style.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Bottom;
             }
             else
             {
                 if (vlrc.ToUpper().Contains("T"))
                 {
-                    style.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.TOP;
+                    style.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Top;
                 }
                 else
                 {
                     if (vlrc.ToUpper().Contains("C") || vlrc.ToUpper().Contains("M"))
                     {
-                        style.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.CENTER;
+                        style.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
                     }
                 }
             }

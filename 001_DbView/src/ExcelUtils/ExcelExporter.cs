@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using NPOI.HSSF.UserModel;
 using System.Windows.Forms;
 using WinFormThreading;
-using DbViewCommon;
 using NPOI.SS.UserModel;
 
 

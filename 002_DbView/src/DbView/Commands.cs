@@ -50,6 +50,7 @@ namespace DbView {
             ShowCommand,
             // ad hoc
             Adhoc,
+            Lookup,
             // update
             Droptable,
             Cleartable,

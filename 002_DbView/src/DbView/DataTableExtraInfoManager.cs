@@ -66,6 +66,26 @@ namespace DbView
             return (value);
         }
 
+	/// <summary>
+	/// Marks the column as the key of a lookup into field of table; a column with a lookup field is
+	/// a lookup column.
+	/// </summary>
+	public void SetLookupKey(DataColumn dc, string table, string field)
+	{
+            SetColumnProperty(dc,"LKTABLE",table);
+            SetColumnProperty(dc,"LKFIELD",field);
+	}
+
+        public string GetLookupKeyTable(DataColumn dc)
+        {
+            return GetColumnProperty(dc,"LKTABLE","");
+        }
+
+        public string GetLookupKeyField(DataColumn dc)
+        {
+            return GetColumnProperty(dc,"LKFIELD","");
+        }
+
 	public void SetSorted(DataColumn dc, bool descending)
 	{
             string direction = descending ? "D" : "A";
