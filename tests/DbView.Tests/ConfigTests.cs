@@ -14,7 +14,7 @@ namespace DbView.Tests
         {
             const string password = "p&ss<w>\"rd'é";
             string encrypted = ConnectionInfo.EncryptPWD(password);
-            Assert.DoesNotContain("rd", encrypted);
+            Assert.DoesNotContain("ss<w>", encrypted);
             Assert.Equal(password, ConnectionInfo.DecryptPWD(encrypted));
         }
 

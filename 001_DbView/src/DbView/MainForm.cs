@@ -3480,7 +3480,11 @@ namespace DbView
 			if (newConnection)
 			{
 				currentPresenter.Model.SetDriver( tmpPresenter.Model.DataSource );
-				currentPresenter.Model.SetConnection( tmpPresenter.Model.GetCurrentConnection() );
+				// Before the first connection there is none to seed the new tab with.
+				if (tmpPresenter.Model.GetCurrentConnection() != null)
+				{
+					currentPresenter.Model.SetConnection( tmpPresenter.Model.GetCurrentConnection() );
+				}
 				
 				bool gotConnection = currentPresenter.UserRequestedConnect();
 				if (!gotConnection)
@@ -3623,7 +3627,11 @@ namespace DbView
 			currentPresenter = userData as MainPresenter;
 			try
 			{
-				currentPresenter.Model.SetConnection( currentPresenter.Model.GetCurrentConnection() );
+				// A tab opened before any connection was made has none to restore.
+				if (currentPresenter.Model.GetCurrentConnection() != null)
+				{
+					currentPresenter.Model.SetConnection( currentPresenter.Model.GetCurrentConnection() );
+				}
 			}
 			catch (DbViewApplicationException dbAppEx)
 			{

@@ -66,7 +66,7 @@ namespace DbView
             get
             {
                 // Templates are kept in the same directory as the config file.
-                return this.FigureOutConfigPath() + "\\" + TEMPLATE_FILE;
+                return Path.Combine(this.FigureOutConfigPath(), TEMPLATE_FILE);
             }
         }
 
@@ -132,6 +132,9 @@ namespace DbView
 
                 Commands.ResetHelp(CommandHelpRepository.Instance);		// reset, since the command set is probably now different.
             }
+            // GetConnections and Save work on the list's current driver, so it follows the model's.
+            if (driver != null)
+                ConnectionList.CurrentDriverName = driver.DriverName;
         }
 
         // saves the configuration; on close of the application, removes the temporary views first
