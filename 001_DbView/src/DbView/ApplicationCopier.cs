@@ -19,9 +19,9 @@ namespace DbView
         internal static string DocumentFolderName()
         {
             string den = ApplicationEnvironment.DocumentFolder;
-            // Only the part after the last backslash is kept, e.g. "C:\Users\x\Docs" gives "Docs";
-            // a trailing backslash gives an empty string.
-            string[] documentElements = den.Split('\\');
+            // Only the part after the last separator is kept, e.g. "C:\Users\x\Docs" gives "Docs";
+            // a trailing separator gives an empty string.
+            string[] documentElements = den.Split('\\', Path.DirectorySeparatorChar);
             int oix = documentElements.GetLength(0) - 1;
             return documentElements[oix];
         }
@@ -29,7 +29,7 @@ namespace DbView
         internal static string DataFolderName()
         {
             string dfn = ApplicationEnvironment.DataFolder;
-            string[] pathLevels = dfn.Split('\\');
+            string[] pathLevels = dfn.Split('\\', Path.DirectorySeparatorChar);
             int oix = pathLevels.GetLength(0) - 1;
             return pathLevels[oix];
         }
