@@ -474,6 +474,11 @@ namespace DbView
                 // DataGridView cannot hide the row holding the current cell, so the current cell
                 // is cleared first.
                 dgvInput.CurrentCell = null;
+                // Mono also refuses while the binding's position is on the row, so it moves on.
+                if (dgvInput.Rows.Count > 1)
+                {
+                    BindingContext[dgvInput.DataSource].Position = 1;
+                }
                 dgvInput.Rows[0].Visible = false;
             }
             DisableSorting(dgvInput);
