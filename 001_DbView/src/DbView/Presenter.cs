@@ -1039,9 +1039,23 @@ namespace DbView
             RunCommand(new Command(Commands.Cmnd.Templates), filterText, null, false, 0);
         }
 
+        /// <summary>
+        /// The lookups of this connection; a changed set is marked on the grid by running it again.
+        /// </summary>
         public void UserRequestManageLookups()
         {
-            throw new NotImplementedException();
+            if (model.GetCurrentConnection() == null)
+            {
+                return;
+            }
+            using (ManageLookupsForm form = new ManageLookupsForm(model.DataSource, model.CurrentConnection, LookupInfo.Instance))
+            {
+                form.ShowDialog((Form)view.WindowFrame);
+            }
+            if (currentCommand.Cmd == Commands.Cmnd.TableData)
+            {
+                RunCommand(currentCommand, currentFilter, currentView, false, SelectedRowIndex());
+            }
         }
 
         public void UserRequestedAdhocQueryWindow()
