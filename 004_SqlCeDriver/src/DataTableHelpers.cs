@@ -1,4 +1,3 @@
-using DbViewCommon;
 using DbViewDriver;
 using System;
 using System.Data;

@@ -69,6 +69,37 @@ namespace SqlCe35Driver
 			return tbl;
 		}
 
+		/// <summary>
+		/// Runs one query with its values bound to @p0, @p1 ... in order; the error names the
+		/// statement but not the connection, which may hold the password.
+		/// </summary>
+		public override DataTable Query(string strConnectionString, string sql, string tableName, object[] values)
+		{
+			DataSet rsd = new DataSet();
+			using (SqlCeConnection cn = new SqlCeConnection(strConnectionString))
+			{
+				try
+				{
+					SqlCeCommand cmd = new SqlCeCommand(sql, cn);
+					for (int i = 0; i < values.GetLength(0); i++)
+						cmd.Parameters.AddWithValue("@p" + i, values[i]);
+					SqlCeDataAdapter da = new SqlCeDataAdapter();
+					da.SelectCommand = cmd;
+					cn.Open();
+					da.Fill(rsd, tableName);
+				}
+				catch (SqlCeException ex)
+				{
+					throw new Exception(string.Format("Sql Error: {0}\nSql: {1}\n", ex.Message, sql));
+				}
+				finally
+				{
+					cn.Close();
+				}
+			}
+			return rsd.Tables[0];
+		}
+
 		private bool IsQuery(string sql)
 		{
 			// A statement counts as a query only when "SELECT " with a trailing space appears

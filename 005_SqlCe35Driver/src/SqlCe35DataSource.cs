@@ -70,15 +70,15 @@ namespace SqlCe35Driver
 		#region OPTIONAL INTERFACES
 
 		/// <summary>
-		/// Table designer and logical view analyzer share one implementation object; any other
+		/// Schema and lookup share one implementation object; any other
 		/// interface request returns null, which callers must treat as unsupported.
 		/// </summary>
 		public object TryToGetOptionalInterface(OptionalInterface requestedInterface)
 		{
-			if (requestedInterface == OptionalInterface.DatabaseExportSource)
+			if (requestedInterface == OptionalInterface.Export)
 				return this.DatabaseExportSource;
-			else if (requestedInterface == OptionalInterface.TableDesigner
-				  || requestedInterface == OptionalInterface.LogicalViewAnalyzer)
+			else if (requestedInterface == OptionalInterface.Schema
+				  || requestedInterface == OptionalInterface.Lookup)
 				return new SqlCEOptionInterfaceImplementations(this.GetAccessor(), this);
 			else
 				return null;
