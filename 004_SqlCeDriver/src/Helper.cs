@@ -159,8 +159,6 @@ select c.CONSTRAINT_TYPE, k.COLUMN_NAME
       catch (Exception e)
       {
         message = e.Message;
-        if (connStr.ToUpper().Contains("PASSWORD"))
-          message += "\n\n..or the password is wrong";
         return false;
       }
     }

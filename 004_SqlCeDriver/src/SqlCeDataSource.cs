@@ -144,11 +144,18 @@ namespace SqlCeDriver
           return helper.Query(ConnectionString, aggregate, table, values.ToArray());
 
         case Commands.Cmnd.Lookup:
-          return Run(accessor, new string[] { context.FilterString }, "Lookup");
+          return Run(accessor, context.FilterString, "Lookup");
 
         case Commands.Cmnd.Adhoc:
+          // each statement on its own, so the last result set is not merged with earlier ones
           string[] statements = SplitBatch(context.FilterString);
-          dt = Run(accessor, statements, "Adhoc");
+          dt = new DataTable("Adhoc");
+          foreach (string statement in statements)
+          {
+            DataTable result = Run(accessor, statement, "Adhoc");
+            if (result.Columns.Count > 0)
+              dt = result;
+          }
           new DataTableExtraInfoManager(dt).SetExtraInfo("MESSAGE", string.Format("{0} statement(s) run", statements.Length));
           return dt;
       }
@@ -157,9 +164,10 @@ namespace SqlCeDriver
 
     protected string GetSourceCode_Impl(Command command)
     {
-      if (command.Cmd != Commands.Cmnd.TableSource)
+      string table = TableParameter(command);
+      if (command.Cmd != Commands.Cmnd.TableSource || table.Length == 0)
         return "";
-      return GetSourceCode_Impl(new ViewContext(command), TableParameter(command));
+      return GetSourceCode_Impl(new ViewContext(command), table);
     }
 
     protected string GetSourceCode_Impl(ViewContext context, string objectName)
@@ -238,10 +246,10 @@ namespace SqlCeDriver
       return (table.Length > 0) ? table : command[Command.TableParameterName(0)];
     }
 
-    DataTable Run(SqlCEDataAccessor accessor, string[] statements, string tableName)
+    DataTable Run(SqlCEDataAccessor accessor, string sql, string tableName)
     {
-      DataTable dt = accessor.Query(ConnectionString, statements, tableName);
-      new DataTableExtraInfoManager(dt).Command = string.Join("GO\n", statements);
+      DataTable dt = accessor.Query(ConnectionString, new string[] { sql }, tableName);
+      new DataTableExtraInfoManager(dt).Command = sql;
       return dt;
     }
 
