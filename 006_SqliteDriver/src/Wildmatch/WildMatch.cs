@@ -33,6 +33,10 @@ namespace Wildmatch
             {
                 return true;
             }
+            if (state.Words.Count == 0)
+            {
+                return false;
+            }
             char ch=seek[fromPos];
             // i == -1 first retries the current word so a run of letters can continue inside one
             // word before jumping to other words.
