@@ -254,6 +254,42 @@ namespace SqliteDriver
             return true;
         }
 
+        /// <summary>
+        /// Runs a query whose values are passed as the parameters @p0, @p1, ...
+        /// </summary>
+        public static DataTable ParamQuery(string strConnectionString, string sql, params object[] values)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection(strConnectionString))
+            {
+                conn.Open();
+                DataTable dt = new DataTable();
+                using (SQLiteDataReader rdr = MakeCommand(conn, sql, values).ExecuteReader())
+                {
+                    dt.Load(rdr);
+                }
+                return dt;
+            }
+        }
+
+        public static int ParamExecute(string strConnectionString, string sql, params object[] values)
+        {
+            using (SQLiteConnection conn = new SQLiteConnection(strConnectionString))
+            {
+                conn.Open();
+                return MakeCommand(conn, sql, values).ExecuteNonQuery();
+            }
+        }
+
+        public static SQLiteCommand MakeCommand(SQLiteConnection conn, string sql, object[] values)
+        {
+            SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+            for (int i = 0; i < values.Length; i++)
+            {
+                cmd.Parameters.AddWithValue("@p" + i, values[i]);
+            }
+            return cmd;
+        }
+
         public static string DocFromDset(string strConnectionString, string sql, int sourceCol, bool addNewLine)
         {
             DataTable dt = GenericQuery(strConnectionString, sql);

@@ -94,7 +94,7 @@ namespace SqliteDriver
         public string[] GetTables()
         {
             string version = "";
-            string fetch = Templates.FetchTemplate(3, DbView.Commands.Cmnd.GetTables);           
+            string fetch = Templates.FetchTemplate(3, DbView.Commands.Cmnd.Tables);           
             string queryCmnd = Templates.ProcessFilterClause(fetch, version);
             DataTable data = Helper.GenericQuery(this.ConnectionString, queryCmnd, "TABLES");
 
@@ -109,7 +109,7 @@ namespace SqliteDriver
         public DataTable GetFkInfo()
         {
             
-            string fmt = Templates.FetchTemplate(this.datasource.SqlVersion, DbView.Commands.Cmnd.FetchFKInfo);
+            string fmt = Templates.FetchTemplate(this.datasource.SqlVersion, DbView.Commands.Cmnd.ForeignKeys);
             string sql = Templates.ProcessFilterClause(fmt, "");
 
             DataTable dt = Helper.GenericQuery(this.ConnectionString, sql, "FK");
