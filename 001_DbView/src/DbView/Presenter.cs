@@ -277,7 +277,8 @@ namespace DbView
         /// <summary>
         /// Runs a driver menu or grid popup command with the selected row as its parameters:
         /// COLUMNn for every column and a named parameter for each column the driver marked. A
-        /// command of another kind than the grid's starts with no search text.
+        /// command of another kind than the grid's starts with no search text; on a view's rows it
+        /// keeps the view.
         /// </summary>
         public void UserRequestedCommand(Command command, string filterText)
         {
@@ -293,7 +294,8 @@ namespace DbView
                 filterText = "";
                 view.ResetSearchFilter("");
             }
-            RunCommand(command, filterText, null, true, 0);
+            ViewDefinition viewDef = (command.Cmd == Commands.Cmnd.TableData) ? null : currentView;
+            RunCommand(command, filterText, viewDef, true, 0);
         }
 
         private void AddRowParameters(Command command)
