@@ -178,8 +178,8 @@ namespace SqlServerDriver
 		}
 
 		/// <summary>
-		/// Joins this row's column with the following rows that share the key name, e.g. "A,B" for
-		/// a two-column key.
+		/// Joins this row's column with the following rows that share the key name, e.g. "A],[B" for
+		/// a two-column key, which SafeSqlField makes "[A],[B]".
 		/// </summary>
 		private string GetFkFields(DataRow dr, string fkeyName, int idx)
 		{
@@ -188,7 +188,7 @@ namespace SqlServerDriver
 			{
 				if (KeyInfoTable.Rows[idx][NameCol].ToString() != fkeyName)
 					break;
-				scr = scr + "," + KeyInfoTable.Rows[idx][FieldCol].ToString();
+				scr = scr + "],[" + KeyInfoTable.Rows[idx][FieldCol].ToString();
 			}
 			return scr;
 		}
@@ -200,7 +200,7 @@ namespace SqlServerDriver
 			{
 				if (KeyInfoTable.Rows[idx][NameCol].ToString() != fkeyName)
 					break;
-				sc = sc + "," + KeyInfoTable.Rows[idx][PkCol].ToString();
+				sc = sc + "],[" + KeyInfoTable.Rows[idx][PkCol].ToString();
 			}
 			return sc;
 		}
