@@ -4,7 +4,6 @@ using System.Data;
 using SimpleEntry;
 using DbView;
 using DbViewDriver;
-using DbViewCommon;
 
 namespace SqlServerDriver {
   public class SqlServerOptionInterfaceImplementations : ISchemaInfo, ILookup {
@@ -127,7 +126,7 @@ where case when sc.name='dbo' then t.name else sc.name+'.'+t.name end in ('{0}')
     }
 
     public DataTable GetFkInfo() {
-      var sql = SqlServerTemplates.Templates.FetchTemplate(datasource.SqlVersion, Commands.Cmnd.getForeignKeys);
+      var sql = SqlServerTemplates.Templates.FetchTemplate(datasource.SqlVersion, Commands.Cmnd.ForeignKeys);
       var command = SqlServerTemplates.Templates.ProcessFilterClause(sql, "", datasource.IsCaseSensitive);
       var dt = Helper.GenericQuery(ConnectionString, command);
       return dt;
