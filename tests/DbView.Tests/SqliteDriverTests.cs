@@ -26,7 +26,7 @@ create trigger trg_orders after insert on Orders begin update Customer set Score
 insert into Customer (Name, City, Score) values ('Alice', 'Leeds', 5), ('Bob', 'York', 2), ('Anna', 'Bath', 9);
 insert into Orders (CustomerId, Amount) values (1, 50), (1, 150), (3, 300);";
 
-        static string NewDatabase()
+        internal static string NewDatabase()
         {
             string file = Path.Combine(TestConfig.NewFolder(), "test.db");
             SqliteHelper.ParamExecute(string.Format("Data Source={0}", file), SCHEMA);
@@ -76,7 +76,7 @@ insert into Orders (CustomerId, Amount) values (1, 50), (1, 150), (3, 300);";
         }
 
         // answers the next dialog of the driver's own (PromptForm) with these texts and OK
-        static void AnswerPrompt(params string[] texts)
+        internal static void AnswerPrompt(params string[] texts)
         {
             EventHandler answer = null;
             answer = (s, e) =>

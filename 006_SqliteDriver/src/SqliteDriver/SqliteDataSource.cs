@@ -292,7 +292,7 @@ namespace SqliteDriver
             }
             if (menu.Items.Count > 0)
                 AddItems(menu, "", "");
-            AddItems(menu, "Show SQL", "ShowCommand");
+            AddItems(menu, "Show SQL", "ShowCommand", "Save grid to Excel", "Excel");
             return menu;
         }
 

@@ -1,0 +1,421 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+
+using DbView.Resources;
+using Xunit;
+using static DbView.Tests.DialogDriver;
+
+namespace DbView.Tests
+{
+    /// <summary>
+    /// The main window's jobs through MainForm and MainPresenter, on a SQLite database.
+    /// </summary>
+    public class MainWindowTests
+    {
+        // answers the next file dialog with this file
+        static void ChooseFile(string folder, string fileName)
+        {
+            WhenShown<Form>(f => f.GetType().Name == "DialogForm", f =>
+            {
+                // the second box is the file name; the first is the file type
+                AllControls(f).OfType<ComboBox>().ElementAt(1).Text = Path.Combine(folder, fileName);
+                ((Button)f.AcceptButton).PerformClick();
+            });
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control child in AllControls(c))
+                {
+                    yield return child;
+                }
+            }
+        }
+
+        [Fact]
+        public void AtStartTheLastConnectionUsedListsItsTables()
+        {
+            using (MainWindow w = new MainWindow(""))
+            {
+                Assert.Equal(Commands.Cmnd.Tables, w.Command);
+                Assert.Equal(new[] { "Customer", "Orders" }, w.Column("Table Name"));
+                Assert.Contains(MainWindow.CONNECTION, w.Form.Text);
+            }
+        }
+
+        [Fact]
+        public void FileConnectOpensTheChosenConnectionInANewTab()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                WhenShown<Form>(f => f.GetType().Name == "SqliteConnectionForm", f => ((Button)f.AcceptButton).PerformClick());
+                w.Menu("menuConnect");
+                Assert.Equal(2, w.Field<ToolStrip>("TabHost").Items.Count);
+                Assert.Equal(new[] { "Customer", "Orders" }, w.Column("Table Name"));
+            }
+        }
+
+        [Fact]
+        public void RecentConnectionsOpenAndTabsCloseButNotTheLast()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                ToolStrip tabs = w.Field<ToolStrip>("TabHost");
+                w.Call("OnMenuFileMru", 0, MainWindow.CONNECTION);
+                MainWindow.Pump();
+                w.WaitForFetch();
+                Assert.Equal(2, tabs.Items.Count);
+                Assert.Equal(Commands.Cmnd.Tables, w.Command);
+
+                TabCollection collection = w.Field<TabCollection>("tabs");
+                collection.RemoveTab(collection.ActiveTab);
+                Assert.Single(tabs.Items);
+                AnswerMessageBoxes(1);
+                collection.RemoveTab(collection.ActiveTab);
+                MainWindow.Pump();
+                Assert.Single(tabs.Items);
+            }
+        }
+
+        [Fact]
+        public void BackingOutOfAnotherDriversConnectionKeepsTheCurrentOne()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                DbViewDriver.IDataSource compact = new SqlCe35Driver.SqlCe35DataSource();
+                PluginManager.Instance.AddPlugin("DbViewDriver.IDataSource", compact);
+                WhenShown<SelectDriverForm>(f => true, f =>
+                {
+                    ListBox drivers = Get<ListBox>(f, "listDrivers");
+                    drivers.SelectedItem = compact.DriverName;
+                    ((Button)f.AcceptButton).PerformClick();
+                });
+                WhenShown<Form>(f => f.GetType().Name == "SqlCeConnectionForm", f => ((Button)f.CancelButton).PerformClick());
+                w.Menu("menuFileSelectDatabaseSystem");
+                Assert.Equal("SQLite", w.Presenter.Model.DataSource.DriverName);
+                Assert.Equal(MainWindow.CONNECTION, w.Presenter.Model.CurrentConnection);
+            }
+        }
+
+        [Fact]
+        public void ExitSavesTheConfiguration()
+        {
+            MainWindow w = new MainWindow();
+            w.Menu("File_Exit");
+            Assert.False(w.Form.Visible);
+            string saved = File.ReadAllText(ConfigDoc.Instance.FileName);
+            Assert.Contains("name=\"shop\"", saved);
+        }
+
+        [Fact]
+        public void TheShowMenuListsWhatTheDriverSupports()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.Menu("menuObjectsViews");
+                Assert.Equal(new[] { "BigOrders" }, w.Column("View Name"));
+                w.Menu("menuObjectsTriggers");
+                Assert.Equal(new[] { "trg_orders" }, w.Column("Trigger Name"));
+                w.Menu("menuObjectsIndexes");
+                Assert.Contains("ix_orders_customer", w.Column("Index Name"));
+                w.Menu("menuObjectsForeignKeys");
+                Assert.Equal(new[] { "Customer" }, w.Column("Target Table"));
+                Assert.False(w.Field<MenuItem>("menuObjectsProcedures").Enabled);
+                Assert.False(w.Field<MenuItem>("menuObjectsPermissions").Enabled);
+            }
+        }
+
+        [Fact]
+        public void ATablesPopupShowsItsFieldsItsDataAndItsSource()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("Fields");
+                Assert.Equal(Commands.Cmnd.Fields, w.Command);
+                Assert.Equal(new[] { "Id", "Name", "City", "Score" }, w.Column("Field Name"));
+
+                w.Menu("menuObjectsTables");
+                w.SelectRow(0);
+                w.Popup("View data");
+                Assert.Equal(Commands.Cmnd.TableData, w.Command);
+                Assert.Equal(new[] { "Alice", "Bob", "Anna" }, w.Column("Name"));
+                Assert.Contains("Customer", ViewDefinitionManager.FindViewListForConnection(MainWindow.CONNECTION));
+
+                w.Menu("menuObjectsTables");
+                w.SelectRow(0);
+                w.Popup("Create script");
+                SourceForm2 source = w.OpenForm<SourceForm2>();
+                Assert.Contains("Customer", source.Controls.OfType<RichTextBox>().First().Text);
+                source.Close();
+            }
+        }
+
+        [Fact]
+        public void ASavedViewShowsItsFieldsFilterAndSort()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("View data");
+                ViewDefinition view = ViewDefinitionManager.FindView("Customer", MainWindow.CONNECTION);
+                view.FilterClause = "[Score] > 3";
+                view.ReplaceSort(view.SchemaFields[1], true);
+                w.Menu("menuObjectsTables");
+                w.Field<ComboBox>("comboView").SelectedItem = "Customer";
+                w.Call("ComboView_SelectionChangeCommitted", null, EventArgs.Empty);
+                w.WaitForFetch();
+                Assert.Equal(new[] { "Anna", "Alice" }, w.Column("Name"));
+            }
+        }
+
+        [Fact]
+        public void SearchBoxFiltersTheListAndClearSearchRestoresIt()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SearchText = "^Ord";
+                w.Field<Button>("btnGo").PerformClick();
+                w.WaitForFetch();
+                Assert.Equal(new[] { "Orders" }, w.Column("Table Name"));
+                w.Toolbar(3);
+                Assert.Equal("", w.SearchText);
+                Assert.Equal(2, w.Data.Rows.Count);
+            }
+        }
+
+        [Fact]
+        public void SortingByAColumnHeaderOrdersTheNextQuery()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("View data");
+                DataGridViewColumn city = w.Grid.Columns["City"];
+                w.Grid.Sort(city, System.ComponentModel.ListSortDirection.Descending);
+                System.Drawing.Rectangle header = w.Grid.GetCellDisplayRectangle(city.Index, -1, false);
+                w.Call("Results_MouseUp", w.Grid, new MouseEventArgs(MouseButtons.Left, 1, header.X + 2, header.Y + 2, 0));
+                w.Toolbar(3);
+                Assert.Equal(new[] { "York", "Leeds", "Bath" }, w.Column("City"));
+            }
+        }
+
+        [Fact]
+        public void AggregatesWorkOnTheSelectedColumn()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("View data");
+                w.SelectCell(0, 2);
+                w.Menu("dataAggregate");
+                Assert.Equal(Commands.Cmnd.Aggregate, w.Command);
+                Assert.Equal(3, w.Data.Rows.Count);
+                w.Toolbar(0);
+                w.SelectCell(0, 3);
+                w.Menu("dataSum");
+                Assert.Equal(Commands.Cmnd.Average, w.Command);
+                // 5 + 2 + 9, and one for each order through the trigger
+                Assert.Equal(19.0, Convert.ToDouble(w.Data.Rows[0][0]));
+            }
+        }
+
+        [Fact]
+        public void RefreshShowsNewRowsAndAutoRefreshRunsTheTimer()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("View data");
+                w.Sql("insert into Customer (Name, City) values ('Cid', 'Ely')");
+                w.Call("timerRefresh_Tick", null, EventArgs.Empty);
+                w.WaitForFetch();
+                Assert.Contains("Cid", w.Column("Name"));
+                w.Menu("actionRefreshGrid5");
+                Assert.True(w.Field<Timer>("timerRefresh").Enabled);
+                Assert.Equal(5000, w.Field<Timer>("timerRefresh").Interval);
+            }
+        }
+
+        [Fact]
+        public void BackTheBackListAndHistoryReturnToEarlierGrids()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("View data");
+                w.Menu("menuObjectsViews");
+                w.Toolbar(0);
+                Assert.Equal(Commands.Cmnd.TableData, w.Command);
+
+                ContextMenu backList = w.Field<ContextMenu>("menuHistory");
+                w.Call("MenuHistory_Popup", null, EventArgs.Empty);
+                Assert.Equal(3, backList.MenuItems.Count);
+                backList.MenuItems[2].PerformClick();
+                w.WaitForFetch();
+                Assert.Equal(Commands.Cmnd.Tables, w.Command);
+
+                w.Toolbar(1);
+                Assert.Equal(Commands.Cmnd.History, w.Command);
+                int views = w.Column("Type").IndexOf("Views");
+                w.SelectRow(views);
+                w.Popup("Go to");
+                Assert.Equal(Commands.Cmnd.Views, w.Command);
+            }
+        }
+
+        [Fact]
+        public void TheAdhocPaneRunsClearsAndExportsQueries()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.Menu("toolsAdhocQueryWindow");
+                RichTextBox query = w.Field<RichTextBox>("textCommands");
+                query.Text = "select Name from Customer where City = 'York'";
+                w.Call("ExecuteCommand");
+                DbViewDataGridView results = w.Field<DbViewDataGridView>("dgResults");
+                for (int i = 0; i < 100 && results.GridDataTable == null; i++)
+                {
+                    MainWindow.Pump();
+                }
+                Assert.Equal("Bob", results.GridDataTable.Rows[0][0]);
+
+                string folder = TestConfig.NewFolder();
+                ChooseFile(folder, "york.csv");
+                w.Call("OnAdHocToolbarButtonPress", 24);
+                Assert.Contains("Bob", File.ReadAllText(Path.Combine(folder, "york.csv")));
+
+                w.Call("OnAdHocToolbarButtonPress", 21);
+                Assert.Equal("", query.Text);
+                Assert.Null(results.GridDataTable);
+            }
+        }
+
+        [Fact]
+        public void EditsAreSavedWhenTheRowChanges()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("View data");
+                w.Menu("menuEditEdit");
+                Assert.True(w.Field<MenuItem>("menuEditEdit").Checked);
+                w.Grid.Rows[1].Cells["City"].Value = "Hull";
+                w.SelectRow(2);
+                Assert.Equal("Hull", w.Sql("select City from Customer where Name = 'Bob'").Rows[0][0]);
+            }
+        }
+
+        [Fact]
+        public void AFailedSaveAsksBeforeTheEditsAreDropped()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(1);
+                w.Popup("View data");
+                w.Menu("menuEditEdit");
+                // there is no customer 99, and the database checks its foreign keys
+                w.Data.Rows[0]["CustomerId"] = 99;
+                int asked = 0;
+                WhenShown<Form>(f => f.GetType().Name == "MessageBoxForm", f => { asked++; f.DialogResult = DialogResult.No; });
+                w.Menu("menuEditEdit");
+                Assert.Equal(1, asked);
+                Assert.True(w.Field<MenuItem>("menuEditEdit").Checked);
+
+                WhenShown<Form>(f => f.GetType().Name == "MessageBoxForm", f => { asked++; f.DialogResult = DialogResult.Yes; });
+                w.Menu("menuEditEdit");
+                Assert.Equal(2, asked);
+                Assert.False(w.Field<MenuItem>("menuEditEdit").Checked);
+                Assert.Equal(1L, Convert.ToInt64(w.Data.Rows[0]["CustomerId"]));
+            }
+        }
+
+        [Fact]
+        public void EachActionGoesWhereItBelongs()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                // sysaction: the program shows the grid's SQL
+                w.Popup("Show SQL");
+                SourceForm2 source = w.OpenForm<SourceForm2>();
+                Assert.Contains("sqlite_master", source.Controls.OfType<RichTextBox>().First().Text);
+                source.Close();
+                Assert.Equal(Commands.Cmnd.Tables, w.Command);
+
+                // driveraction: the driver drops the table, then the list is run again
+                w.SelectRow(1);
+                SqliteDriverTests.AnswerPrompt();
+                w.Popup("Drop table");
+                w.WaitForFetch();
+                Assert.Equal(new[] { "Customer" }, w.Column("Table Name"));
+            }
+        }
+
+        [Fact]
+        public void CancelStopsAFetchAndKeepsTheGrid()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.Sql("create view Slow as with recursive n(i) as (select 1 union all select i + 1 from n where i < 30000000) select count(*) as c from n");
+                w.Menu("menuObjectsViews");
+                DataTable views = w.Data;
+                w.SelectRow(w.Column("View Name").IndexOf("Slow"));
+                w.Grid.ContextMenu.MenuItems[0].PerformClick();
+                MainWindow.Pump();
+                Assert.True(w.Field<Timer>("timerConnecting").Enabled);
+                w.Field<Button>("btnGo").PerformClick();
+                w.WaitForFetch();
+                Assert.Equal("&Go", w.Field<Button>("btnGo").Text);
+                Assert.Same(views, w.Data);
+                Assert.Equal(Commands.Cmnd.Views, w.Command);
+            }
+        }
+
+        [Fact]
+        public void TheFieldSelectorNarrowsAsYouTypeAndCopiesWithThePrefix()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Menu("toolsFieldSelector");
+                ListBox fields = w.Field<ListBox>("listFields");
+                Assert.Equal(4, fields.Items.Count);
+                w.Field<TextBox>("textPrefix").Text = "c";
+                w.Field<CheckBox>("checkprefix").Checked = true;
+                w.Call("listFields_KeyPress", null, new KeyPressEventArgs('n'));
+                w.Call("listFields_KeyPress", null, new KeyPressEventArgs('a'));
+                Assert.Equal(new object[] { "c.Name" }, fields.Items.Cast<object>().ToArray());
+                w.Field<Button>("btnCopyAllList").PerformClick();
+                Assert.Equal("c.Name", Clipboard.GetText());
+            }
+        }
+
+        [Fact]
+        public void TheGridGoesToExcelAndAPortableCopyIsMade()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                string folder = TestConfig.NewFolder();
+                ChooseFile(folder, "tables.xls");
+                w.Popup("Save grid to Excel");
+                Assert.True(new FileInfo(Path.Combine(folder, "tables.xls")).Length > 0);
+
+                WhenShown<MakePortableAppForm>(f => true, f =>
+                {
+                    AllControls(f).OfType<TextBox>().First().Text = folder;
+                    AnswerMessageBoxes(1);
+                    AllControls(f).OfType<Button>().First(b => b.Text == "&Generate").PerformClick();
+                    f.Close();
+                });
+                w.Menu("toolsCreatePortableDbViewSharp");
+                Assert.True(File.Exists(Path.Combine(folder, "DbView", "DbView.exe")));
+            }
+        }
+    }
+}
