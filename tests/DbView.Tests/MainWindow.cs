@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -142,6 +143,29 @@ namespace DbView.Tests
                 Application.DoEvents();
             }
             Pump();
+        }
+
+        // answers the next file dialog with this file
+        public static void ChooseFile(string folder, string fileName)
+        {
+            DialogDriver.WhenShown<Form>(f => f.GetType().Name == "DialogForm", f =>
+            {
+                // the second box is the file name; the first is the file type
+                AllControls(f).OfType<ComboBox>().ElementAt(1).Text = Path.Combine(folder, fileName);
+                ((Button)f.AcceptButton).PerformClick();
+            });
+        }
+
+        public static IEnumerable<Control> AllControls(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                yield return c;
+                foreach (Control child in AllControls(c))
+                {
+                    yield return child;
+                }
+            }
         }
 
         public static void Pump()

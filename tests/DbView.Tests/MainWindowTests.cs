@@ -15,29 +15,6 @@ namespace DbView.Tests
     /// </summary>
     public class MainWindowTests
     {
-        // answers the next file dialog with this file
-        static void ChooseFile(string folder, string fileName)
-        {
-            WhenShown<Form>(f => f.GetType().Name == "DialogForm", f =>
-            {
-                // the second box is the file name; the first is the file type
-                AllControls(f).OfType<ComboBox>().ElementAt(1).Text = Path.Combine(folder, fileName);
-                ((Button)f.AcceptButton).PerformClick();
-            });
-        }
-
-        static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                yield return c;
-                foreach (Control child in AllControls(c))
-                {
-                    yield return child;
-                }
-            }
-        }
-
         [Fact]
         public void AtStartTheLastConnectionUsedListsItsTables()
         {
@@ -287,7 +264,7 @@ namespace DbView.Tests
                 Assert.Equal("Bob", results.GridDataTable.Rows[0][0]);
 
                 string folder = TestConfig.NewFolder();
-                ChooseFile(folder, "york.csv");
+                MainWindow.ChooseFile(folder, "york.csv");
                 w.Call("OnAdHocToolbarButtonPress", 24);
                 Assert.Contains("Bob", File.ReadAllText(Path.Combine(folder, "york.csv")));
 
@@ -402,15 +379,15 @@ namespace DbView.Tests
             using (MainWindow w = new MainWindow())
             {
                 string folder = TestConfig.NewFolder();
-                ChooseFile(folder, "tables.xls");
+                MainWindow.ChooseFile(folder, "tables.xls");
                 w.Popup("Save grid to Excel");
                 Assert.True(new FileInfo(Path.Combine(folder, "tables.xls")).Length > 0);
 
                 WhenShown<MakePortableAppForm>(f => true, f =>
                 {
-                    AllControls(f).OfType<TextBox>().First().Text = folder;
+                    MainWindow.AllControls(f).OfType<TextBox>().First().Text = folder;
                     AnswerMessageBoxes(1);
-                    AllControls(f).OfType<Button>().First(b => b.Text == "&Generate").PerformClick();
+                    MainWindow.AllControls(f).OfType<Button>().First(b => b.Text == "&Generate").PerformClick();
                     f.Close();
                 });
                 w.Menu("toolsCreatePortableDbViewSharp");

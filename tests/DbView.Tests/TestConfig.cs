@@ -19,7 +19,7 @@ namespace DbView.Tests
         }
 
         /// <summary>
-        /// Loads an empty config document from a new folder and returns the folder.
+        /// Loads an empty config document and lookup file from a new folder and returns the folder.
         /// </summary>
         public static string LoadEmpty()
         {
@@ -27,6 +27,9 @@ namespace DbView.Tests
             string file = Path.Combine(folder, "DbViewData4.xml");
             File.WriteAllText(file, "<DBVIEW_CONFIG/>");
             Reload(file);
+            string lookups = Path.Combine(folder, "DbViewLookups.xml");
+            File.WriteAllText(lookups, "<Lookups/>");
+            LookupInfo.Instance.LoadConfig(lookups);
             return folder;
         }
 
