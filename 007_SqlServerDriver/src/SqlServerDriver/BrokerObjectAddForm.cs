@@ -336,6 +336,7 @@ check-box items and Max readers option.
             try
             {
                 // This overrides the Cancel result set on the button in the designer.
+                script = MakeScript();
                 DialogResult = DialogResult.OK;
                 Close();
             }
