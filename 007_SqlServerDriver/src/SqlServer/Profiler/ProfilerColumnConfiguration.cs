@@ -96,8 +96,9 @@ namespace SqlServer.Profiler
 
         public string ToXml()
         {
-            // Only Filter is escaped, and only for '&'. Title and DataType are written raw, so a
-            // quote or '<' in them produces XML that LoadXml cannot read back.
+            // Only Filter is escaped ('&', '<' and '"', which its operators and values hold).
+            // Title and DataType are written raw, so a quote or '<' in them produces XML that
+            // LoadXml cannot read back.
             string template = @"<column Id=""{0}"" Title=""{1}"" DataType=""{2}"" Filter=""{3}""/>";
 
             // A null or empty filter is written as Filter="", which reloads as an empty string
@@ -107,7 +108,7 @@ namespace SqlServer.Profiler
 
         private string EncodeXml(string text)
         {
-            return text.Replace("&", "&amp;");
+            return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace("\"", "&quot;");
         }
 
         public static string GetEventData(ExpressProfiler.ProfilerEvent evt, ProfilerColumnConfiguration column)
