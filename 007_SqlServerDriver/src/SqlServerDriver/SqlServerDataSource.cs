@@ -169,19 +169,14 @@ namespace SqlServerDriver
 		}
 
 		/// <summary>
-		/// The table actions, on a development database only. The table is the command's TABLE
-		/// or first column, the column (ChangeColumn, RemoveColumn) its first column.
+		/// The table actions. The table is the command's TABLE or first column, the column
+		/// (ChangeColumn, RemoveColumn) its first column.
 		/// </summary>
 		public Command ExecuteDriverAction(Command command, object window, IConnectionConfig connections, string searchText, out bool refreshGrid)
 		{
 			refreshGrid = false;
 			Form owner = window as Form;
 			Command done = new Command(Commands.Cmnd.Nothing);
-			if (!IsDevelopmentDatabase)
-			{
-				MessageBox.Show(owner, "Tables can be changed only through a connection marked as a development database.", DriverName);
-				return done;
-			}
 			string table = new ViewContext(command).ObjectName;
 			string safeTable = Helper.SafeTableName(table);
 			string column = command[Command.TableParameterName(0)];
