@@ -131,6 +131,9 @@ namespace SqlServerDriver
 					break;
 				case Commands.Cmnd.Profile:
 					return BuildProfile(command, context);
+				case Commands.Cmnd.Extension:
+					dt = SqlServerTools.BuildTable(command, context, ConnectionString, IsCaseSensitive, out sql);
+					break;
 				case Commands.Cmnd.Adhoc:
 				case Commands.Cmnd.Lookup:
 					string message;
@@ -148,6 +151,8 @@ namespace SqlServerDriver
 
 		public string GetSourceCode(Command command)
 		{
+			if (command.IsCustomCommand)
+				return SqlServerTools.GetSourceCode(command, ConnectionString);
 			ViewContext context = new ViewContext(command);
 			return GetSourceCode(context, context.ObjectName);
 		}
@@ -169,14 +174,19 @@ namespace SqlServerDriver
 		}
 
 		/// <summary>
-		/// The table actions. The table is the command's TABLE or first column, the column
-		/// (ChangeColumn, RemoveColumn) its first column.
+		/// The table actions and the tools' dialogs. The table is the command's TABLE or first
+		/// column, the column (ChangeColumn, RemoveColumn) its first column.
 		/// </summary>
 		public Command ExecuteDriverAction(Command command, object window, IConnectionConfig connections, string searchText, out bool refreshGrid)
 		{
 			refreshGrid = false;
 			Form owner = window as Form;
 			Command done = new Command(Commands.Cmnd.Nothing);
+			if (command.IsCustomCommand)
+			{
+				SqlServerTools.ExecuteAction(command, owner, connections, ConnectionString, DriverName, out refreshGrid);
+				return done;
+			}
 			string table = new ViewContext(command).ObjectName;
 			string safeTable = Helper.SafeTableName(table);
 			string column = command[Command.TableParameterName(0)];
@@ -262,12 +272,23 @@ namespace SqlServerDriver
 		}
 
 		/// <summary>
-		/// None yet: the Sql Server tools add their items here.
+		/// The Sql Server tools that start from no grid row. The program shows only a flat menu.
 		/// </summary>
 		public CustomMenuItem BuildCustomMenu()
 		{
 			CustomMenuItem menu = new CustomMenuItem(CustomMenuItem.ItemType.menu, "Sql Server");
-			return (menu.Items.Count > 0) ? menu : null;
+			AddItems(menu,
+				"Service Broker message types", Tool(SqlServerTools.BROKER_MESSAGES, Command.CommandAction.poptable),
+				"Service Broker contracts", Tool(SqlServerTools.BROKER_CONTRACTS, Command.CommandAction.poptable),
+				"Service Broker services", Tool(SqlServerTools.BROKER_SERVICES, Command.CommandAction.poptable),
+				"Service Broker queues", Tool(SqlServerTools.BROKER_QUEUES, Command.CommandAction.poptable),
+				"Service Broker conversations", Tool(SqlServerTools.BROKER_CONVERSATIONS, Command.CommandAction.poptable),
+				"Add Service Broker objects", Tool(SqlServerTools.BROKER_ADD, Command.CommandAction.driveraction),
+				"-", "",
+				"Extended properties", Tool(SqlServerTools.EXTENDED_PROPERTIES, Command.CommandAction.poptable),
+				"-", "",
+				"Profiler configuration", Tool(SqlServerTools.PROFILER_CONFIGURATION, Command.CommandAction.driveraction));
+			return menu;
 		}
 
 		/// <summary>
@@ -279,10 +300,12 @@ namespace SqlServerDriver
 			switch (command.Cmd)
 			{
 				case Commands.Cmnd.Tables:
-					AddItems(menu, "Show data", "TableData", "Fields", "Fields", "Script table", "TableSource",
-						"Indexes", "Indexes", "Foreign keys", "ForeignKeys", "Triggers", "Triggers",
+					AddItems(menu, "Show data", "TableData", "Fields", "Fields", "Script table", "TableSource");
+					menu.AddItem(ClassGeneratorMenu());
+					AddItems(menu, "Indexes", "Indexes", "Foreign keys", "ForeignKeys", "Triggers", "Triggers",
 						"Computed columns", "Computed", "Dependencies", "Dependencies", "Permissions", "Permissions",
 						"-", "", "Export", "Export", "Import", "Import",
+						"Copy to another connection", Tool(SqlServerTools.COPY_TABLE, Command.CommandAction.driveraction),
 						"-", "", "Add column", "AddColumn", "Delete all rows", "Cleartable", "Drop table", "Droptable");
 					break;
 				case Commands.Cmnd.Views:
@@ -299,7 +322,8 @@ namespace SqlServerDriver
 					AddItems(menu, "Source", "TriggerSource");
 					break;
 				case Commands.Cmnd.Fields:
-					AddItems(menu, "Show data", "TableData", "-", "", "Change column", "ChangeColumn", "Remove column", "RemoveColumn");
+					AddItems(menu, "Show data", "TableData", "Edit description", Tool(SqlServerTools.EDIT_FIELD_INFO, Command.CommandAction.driveraction),
+						"-", "", "Change column", "ChangeColumn", "Remove column", "RemoveColumn");
 					break;
 				case Commands.Cmnd.TableFieldSearch:
 				case Commands.Cmnd.Indexes:
@@ -319,6 +343,9 @@ namespace SqlServerDriver
 					break;
 				case Commands.Cmnd.TableData:
 					AddItems(menu, "Profile", "Profile");
+					break;
+				case Commands.Cmnd.Extension:
+					AddToolItems(menu, command);
 					break;
 			}
 			return (menu.Items.Count > 0) ? menu : null;
@@ -360,7 +387,11 @@ namespace SqlServerDriver
 						dt.Rows.RemoveAt(i);
 			}
 			if (command.Cmd == Commands.Cmnd.Fields)
-				new DataTableExtraInfoManager(dt).SetParam(dt.Columns["Table Name"], "TABLE");
+			{
+				DataTableExtraInfoManager info = new DataTableExtraInfoManager(dt);
+				info.SetParam(dt.Columns["Table Name"], "TABLE");
+				info.SetParam(dt.Columns["Field Name"], "FIELD");
+			}
 			return dt;
 		}
 
@@ -604,6 +635,68 @@ namespace SqlServerDriver
 				prompt.CancelButton = cancel;
 				return (prompt.ShowDialog(owner) == DialogResult.OK && textBox.Text.Trim().Length > 0) ? textBox.Text : null;
 			}
+		}
+
+		/// <summary>
+		/// The popup of a tool's grid: the Service Broker scripts of its objects, the properties
+		/// of a type, a column property's editor.
+		/// </summary>
+		private static void AddToolItems(CustomMenuItem menu, Command command)
+		{
+			Command.CommandAction text = Command.CommandAction.text;
+			switch (command.Name)
+			{
+				case SqlServerTools.BROKER_MESSAGES:
+					AddItems(menu, "Script drop message type", Tool("SB_DROPMSG", text));
+					break;
+				case SqlServerTools.BROKER_CONTRACTS:
+					AddItems(menu, "Script drop contract", Tool("SB_DROPCONTRACT", text));
+					break;
+				case SqlServerTools.BROKER_SERVICES:
+					AddItems(menu, "Script drop service", Tool("SB_DROPSERVICE", text));
+					break;
+				case SqlServerTools.BROKER_QUEUES:
+					AddItems(menu, "Script drop queue", Tool("SB_DROPQUEUE", text),
+						"Script toggle activation", Tool("SB_TOGACT", text), "Script toggle status", Tool("SB_TOGSTAT", text));
+					break;
+				case SqlServerTools.BROKER_CONVERSATIONS:
+					AddItems(menu, "Script end conversation", Tool("SB_ENDCONV", text));
+					break;
+				case SqlServerTools.EXTENDED_PROPERTIES:
+					AddItems(menu, "Show properties", Tool(SqlServerTools.EXTENDED_PROPERTY, Command.CommandAction.poptable));
+					break;
+				case SqlServerTools.EXTENDED_PROPERTY:
+					if (command[Command.TableParameterName(0)] == "COLUMN")
+						AddItems(menu, "Edit property", Tool(SqlServerTools.EDIT_FIELD_INFO, Command.CommandAction.driveraction));
+					break;
+			}
+			if (command.Name.StartsWith("SB_") && menu.Items.Count > 0)
+			{
+				AddItems(menu, "-", "", "Add Service Broker objects", Tool(SqlServerTools.BROKER_ADD, Command.CommandAction.driveraction));
+				menu.Items[menu.Items.Count - 1].IsRowIndependent = true;
+			}
+		}
+
+		/// <summary>
+		/// C# for the table: an Entity Framework class in each configuration style, a LINQ to SQL
+		/// or PetaPoco class, each in a module with a sample that reads the table.
+		/// </summary>
+		private static CustomMenuItem ClassGeneratorMenu()
+		{
+			Command.CommandAction text = Command.CommandAction.text;
+			CustomMenuItem menu = new CustomMenuItem(CustomMenuItem.ItemType.menu, "Generate class");
+			AddItems(menu,
+				"Entity Framework, annotations", Tool(SqlServerTools.EF_CLASS, text, "SCOPE", "2", "STYLE", "Annotations"),
+				"Entity Framework, fluent", Tool(SqlServerTools.EF_CLASS, text, "SCOPE", "2", "STYLE", "FluentCentral"),
+				"Entity Framework, configuration class", Tool(SqlServerTools.EF_CLASS, text, "SCOPE", "2", "STYLE", "FluentIndividual"),
+				"LINQ to SQL", Tool(SqlServerTools.LINQ_CLASS, text, "SCOPE", "2"),
+				"PetaPoco", Tool(SqlServerTools.PETAPOCO_CLASS, text, "SCOPE", "2"));
+			return menu;
+		}
+
+		private static string Tool(string name, Command.CommandAction action, params string[] namesAndValues)
+		{
+			return SqlServerTools.CommandTag(name, action, namesAndValues);
 		}
 
 		/// <summary>
