@@ -122,5 +122,37 @@ namespace DbView.Tests
                 Assert.Empty(LookupInfo.Instance.FindKeysForConnection(new LookupInfo.Key("SQLite", MainWindow.CONNECTION, "", "")));
             }
         }
+
+        [Fact]
+        public void CopiedCellsFollowTheClipboardTemplateAndLongValuesOpenInTheSourceWindow()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.Sql("update Customer set Name = '" + new string('x', 200) + "' where Id = 2");
+                w.SelectRow(0);
+                w.Popup("View data");
+                WhenShown<ClipboardTemplateForm>(f => true, f =>
+                {
+                    Get<TextBox>(f, "textTemplate").Text = "name = '{0}'";
+                    Get<Button>(f, "btnOk").PerformClick();
+                });
+                w.Menu("toolsSetClipTemplate");
+
+                RightClickCell(w, 0, 1);
+                Assert.Equal("name = 'Alice'", Clipboard.GetText());
+                Assert.Null(w.OpenForm<SourceForm2>());
+                RightClickCell(w, 1, 1);
+                SourceForm2 source = w.OpenForm<SourceForm2>();
+                Assert.Contains(new string('x', 200), source.Controls.OfType<RichTextBox>().First().Text);
+                source.Close();
+            }
+        }
+
+        static void RightClickCell(MainWindow w, int row, int column)
+        {
+            System.Drawing.Rectangle cell = w.Grid.GetCellDisplayRectangle(column, row, false);
+            w.Call("OnMouseDownInGrid", w.Grid, cell.X + 2, cell.Y + 2, true);
+            MainWindow.Pump();
+        }
     }
 }

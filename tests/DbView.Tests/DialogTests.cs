@@ -126,20 +126,5 @@ namespace DbView.Tests
                 Assert.Equal("Version " + typeof(AboutBox).Assembly.GetName().Version, Get<Label>(form, "lblVersion").Text);
             }
         }
-
-        [Fact]
-        public void ClipboardTemplateDialogReturnsTheEditedTemplate()
-        {
-            using (ClipboardTemplateForm form = new ClipboardTemplateForm("{0}"))
-            {
-                DialogResult result = Run(form, () =>
-                {
-                    Get<TextBox>(form, "textTemplate").Text = "{0}={1}";
-                    Get<Button>(form, "btnOk").PerformClick();
-                });
-                Assert.Equal(DialogResult.OK, result);
-                Assert.Equal("{0}={1}", form.Template);
-            }
-        }
     }
 }

@@ -47,6 +47,7 @@ namespace DbView.Tests
             ConnectionListMgr.Instance.CurrentDriverName = "SQLite";
             ConnectionListMgr.Instance.UpdateConnectionList(new[] { ci });
             ConnectionListMgr.Instance.SetLastUsedConnection(ci);
+            Application.Idle += CloseForgottenMessageBoxes;
             Form = new MainForm(initialConnection);
             Form.Show();
             WaitForFetch();
@@ -177,11 +178,36 @@ namespace DbView.Tests
             }
         }
 
+        /// <summary>
+        /// A message box that no test answers within 10 seconds is closed and reported when the
+        /// window is disposed, so an unexpected error fails its test instead of hanging it.
+        /// </summary>
+        private void CloseForgottenMessageBoxes(object sender, EventArgs e)
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name == "MessageBoxForm").ToList())
+            {
+                if (!boxesSeen.ContainsKey(box))
+                {
+                    boxesSeen[box] = DateTime.Now;
+                }
+                else if (DateTime.Now - boxesSeen[box] > TimeSpan.FromSeconds(10))
+                {
+                    forgottenBoxes.Add(string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)));
+                    box.DialogResult = DialogResult.Cancel;
+                }
+            }
+        }
+
+        private readonly Dictionary<Form, DateTime> boxesSeen = new Dictionary<Form, DateTime>();
+        private readonly List<string> forgottenBoxes = new List<string>();
+
         public void Dispose()
         {
+            Application.Idle -= CloseForgottenMessageBoxes;
             Form.Close();
             Form.Dispose();
             Pump();
+            Xunit.Assert.Empty(forgottenBoxes);
         }
     }
 }
