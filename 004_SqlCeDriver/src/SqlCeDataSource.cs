@@ -217,13 +217,13 @@ namespace SqlCeDriver
     /// </summary>
     protected CustomMenuItem BuildPopupMenu_Impl(Command command)
     {
+      CustomMenuItem menu = new CustomMenuItem(CustomMenuItem.ItemType.menu, "Table");
       switch (command.Cmd)
       {
         case Commands.Cmnd.Tables:
         case Commands.Cmnd.TableFieldSearch:
         case Commands.Cmnd.Indexes:
         case Commands.Cmnd.ForeignKeys:
-          CustomMenuItem menu = new CustomMenuItem(CustomMenuItem.ItemType.menu, "Table");
           menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.item, "Data", Commands.Cmnd.TableData.ToString()));
           menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.item, "Fields", Commands.Cmnd.Fields.ToString()));
           menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.item, "Indexes", Commands.Cmnd.Indexes.ToString()));
@@ -232,9 +232,12 @@ namespace SqlCeDriver
           menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.separator));
           menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.item, "Export to CSV", Commands.Cmnd.Export.ToString()));
           menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.item, "Import from CSV", Commands.Cmnd.Import.ToString()));
-          return menu;
+          menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.separator));
+          break;
       }
-      return null;
+      menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.item, "Show SQL", Commands.Cmnd.ShowCommand.ToString()));
+      menu.AddItem(new CustomMenuItem(CustomMenuItem.ItemType.item, "Save grid to Excel", Commands.Cmnd.Excel.ToString()));
+      return menu;
     }
 
     /// <summary>

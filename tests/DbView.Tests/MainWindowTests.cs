@@ -39,6 +39,24 @@ namespace DbView.Tests
         }
 
         [Fact]
+        public void CancellingTheConnectionDialogChangesNoConnection()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                WhenShown<SqliteDriver.SqliteConnectionForm>(f => true, f =>
+                {
+                    f.txtName.Text = "renamed";
+                    f.chkAllowChanges.Checked = false;
+                    f.btnTest.PerformClick();
+                    ((Button)f.CancelButton).PerformClick();
+                });
+                w.Menu("menuConnect");
+                Assert.Single(w.Field<ToolStrip>("TabHost").Items);
+                Assert.True(ConnectionListMgr.Instance.GetConnectionInfo(MainWindow.CONNECTION).AllowChanges);
+            }
+        }
+
+        [Fact]
         public void RecentConnectionsOpenAndTabsCloseButNotTheLast()
         {
             using (MainWindow w = new MainWindow())
@@ -199,6 +217,12 @@ namespace DbView.Tests
                 w.Menu("dataSum");
                 Assert.Equal(Commands.Cmnd.Average, w.Command);
                 // 5 + 2 + 9, and one for each order through the trigger
+                Assert.Equal(19.0, Convert.ToDouble(w.Data.Rows[0][0]));
+
+                // going back to an aggregate runs it on its view again
+                w.Menu("menuObjectsTables");
+                w.Toolbar(0);
+                Assert.Equal(Commands.Cmnd.Average, w.Command);
                 Assert.Equal(19.0, Convert.ToDouble(w.Data.Rows[0][0]));
             }
         }

@@ -190,7 +190,7 @@ namespace DbView
         /// Null becomes an empty field; dates are written as yyyy-MM-dd HH:mm:ss and numbers with
         /// a decimal point whatever the culture.
         /// </summary>
-        private static string CsvLine(object[] data)
+        internal static string CsvLine(object[] data)
         {
             string[] fields = new string[data.Length];
             for (int i = 0; i < data.Length; i++)

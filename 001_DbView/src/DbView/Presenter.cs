@@ -675,7 +675,7 @@ namespace DbView
             }
             Command command = state.Command;
             ViewDefinition viewDef = null;
-            if (command.Cmd == Commands.Cmnd.TableData && state.ViewDefName.Length > 0)
+            if (state.ViewDefName.Length > 0)
             {
                 viewDef = ViewDefinitionManager.FindView(state.ViewDefName, state.ConnectionTag);
             }
@@ -989,7 +989,7 @@ namespace DbView
             }
             ViewDefinition viewDef = ViewDefinitionManager.makeNewViewDefinition(lastAdhocResult);
             viewDef.Name = string.Format("Custom {0}", ViewDefinitionManager.FindViewListForConnection(model.CurrentConnection).Count + 1);
-            viewDef.TableName = "(" + lastAdhocSql.Trim() + ")";
+            viewDef.TableName = "(" + lastAdhocSql.Trim().TrimEnd(';') + ")";
             if (!view.ShowViewEditDialog(model, viewDef))
             {
                 return;
@@ -1140,22 +1140,17 @@ namespace DbView
 
         private static void WriteCsv(DataTable table, string fileName)
         {
-            using (System.IO.StreamWriter writer = new System.IO.StreamWriter(fileName))
+            using (System.IO.StreamWriter writer = new System.IO.StreamWriter(fileName, false, System.Text.Encoding.UTF8))
             {
-                List<string> fields = new List<string>();
+                List<object> names = new List<object>();
                 foreach (DataColumn col in table.Columns)
                 {
-                    fields.Add(Csv.CsvWriter.CsvField(col.ColumnName));
+                    names.Add(col.ColumnName);
                 }
-                writer.WriteLine(string.Join(",", fields.ToArray()));
+                writer.WriteLine(ExportCsvForm.CsvLine(names.ToArray()));
                 foreach (DataRow row in table.Rows)
                 {
-                    fields.Clear();
-                    foreach (object value in row.ItemArray)
-                    {
-                        fields.Add(Csv.CsvWriter.CsvField(value.ToString()));
-                    }
-                    writer.WriteLine(string.Join(",", fields.ToArray()));
+                    writer.WriteLine(ExportCsvForm.CsvLine(row.ItemArray));
                 }
             }
         }

@@ -10,7 +10,8 @@ namespace SqliteDriver
 {
     /// <summary>
     /// The driver's connection dialog: the list of SQLite connections, each a database file with
-    /// an optional password. OK saves the list and makes the selected one current.
+    /// an optional password. Edits are made on copies; OK writes them back, saves the list and
+    /// makes the selected one current.
     /// </summary>
     class SqliteConnectionForm : Form
     {
@@ -19,6 +20,7 @@ namespace SqliteDriver
         IConnectionConfig config;
         string driverName;
         List<ConnectionInfo> connections;
+        Dictionary<ConnectionInfo, ConnectionInfo> originals = new Dictionary<ConnectionInfo, ConnectionInfo>();
         ConnectionInfo shown;   // the connection whose details the boxes hold
         bool storing;
 
@@ -73,12 +75,15 @@ namespace SqliteDriver
             AcceptButton = btnOk;
             CancelButton = btnCancel;
 
-            connections = config.GetConnections();
-            foreach (ConnectionInfo ci in connections)
+            connections = new List<ConnectionInfo>();
+            foreach (ConnectionInfo original in config.GetConnections())
             {
+                ConnectionInfo ci = CopyOf(original, new ConnectionInfo());
+                originals.Add(ci, original);
+                connections.Add(ci);
                 lbConnections.Items.Add(ci.Name);
             }
-            int current = connections.IndexOf(config.GetCurrentConnection());
+            int current = connections.FindIndex(ci => originals[ci] == config.GetCurrentConnection());
             if (current == -1 && connections.Count > 0)
                 current = 0;
             lbConnections.SelectedIndex = current;
@@ -233,9 +238,25 @@ namespace SqliteDriver
                 lblStatus.Text = "Choose a connection with a name and a database file";
                 return;
             }
-            config.Save(connections);
-            config.SetCurrentConnection(shown);
+            List<ConnectionInfo> saved = new List<ConnectionInfo>();
+            foreach (ConnectionInfo ci in connections)
+            {
+                ConnectionInfo original;
+                saved.Add(CopyOf(ci, originals.TryGetValue(ci, out original) ? original : new ConnectionInfo()));
+            }
+            config.Save(saved);
+            config.SetCurrentConnection(saved[connections.IndexOf(shown)]);
             DialogResult = DialogResult.OK;
+        }
+
+        static ConnectionInfo CopyOf(ConnectionInfo from, ConnectionInfo to)
+        {
+            to.Name = from.Name;
+            to.Driver = from.Driver;
+            to.Database = from.Database;
+            to.PWD = from.PWD;
+            to.AllowChanges = from.AllowChanges;
+            return to;
         }
     }
 }

@@ -50,19 +50,29 @@ namespace SqliteDriver
             info.Command = sql;
             if (!Helper.TableIsSubQuery(table))
             {
+                // rows are saved by their key, so they are editable only with all of it shown
+                bool keyShown = false;
+                bool keyMissing = false;
                 foreach (FieldInfo fi in Helper.MakeSchemaFor(table, connStr).Fields)
                 {
                     DataColumn col = dt.Columns[fi.Name];
                     if (col == null)
+                    {
+                        keyMissing |= fi.IsPKey;
                         continue;
+                    }
                     if (fi.IsPKey)
+                    {
                         info.SetPkey(col);
+                        keyShown = true;
+                    }
                     if (fi.IsFKey)
                         info.SetFkey(col);
                     if (fi.IsIndexed)
                         info.SetIndexed(col);
                 }
-                if (Helper.ParamQuery(connStr, "select name from sqlite_master where type = 'table' and name = @p0", table).Rows.Count > 0)
+                if (keyShown && !keyMissing
+                    && Helper.ParamQuery(connStr, "select name from sqlite_master where type = 'table' and name = @p0", table).Rows.Count > 0)
                     info.SetModifiable();
             }
             return dt;

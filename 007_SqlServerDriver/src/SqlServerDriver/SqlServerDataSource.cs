@@ -348,7 +348,10 @@ namespace SqlServerDriver
 					AddToolItems(menu, command);
 					break;
 			}
-			return (menu.Items.Count > 0) ? menu : null;
+			if (menu.Items.Count > 0)
+				AddItems(menu, "-", "");
+			AddItems(menu, "Show SQL", "ShowCommand", "Save grid to Excel", "Excel");
+			return menu;
 		}
 
 		public IDatabaseExportSource DatabaseExportSource
