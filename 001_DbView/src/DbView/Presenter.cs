@@ -98,7 +98,6 @@ namespace DbView
         // the fetch in progress and what to do with its result
         private DataFetchWorker fetchWorker;
         private ThreadProcessState fetchState;
-        private bool fetchIsWanted;
         private bool fetchIsRecorded;
         private int fetchRowIndex;
 
@@ -424,7 +423,7 @@ namespace DbView
             {
                 context.ViewDef = ViewForTable(context.ObjectName);
             }
-            Fetch(command, context, true, record, rowIndex);
+            Fetch(command, context, record, rowIndex);
         }
 
         private void ShowSourceCode(Command command, string filterText)
@@ -485,14 +484,13 @@ namespace DbView
         #endregion commands
 
         #region fetching
-        private void Fetch(Command command, ViewContext context, bool isWanted, bool record, int rowIndex)
+        private void Fetch(Command command, ViewContext context, bool record, int rowIndex)
         {
             if (IsFetching)
             {
                 fetchWorker.Cancel();
             }
             fetchState = new ThreadProcessState();
-            fetchIsWanted = isWanted;
             fetchIsRecorded = record;
             fetchRowIndex = rowIndex;
             fetchWorker = new DataFetchWorker((ContainerControl)view.WindowFrame, new Action<ThreadProcessState>(OnFetchComplete), fetchState);
@@ -527,7 +525,7 @@ namespace DbView
             ViewContext context = fetchWorker.Context;
             if (fetchIsRecorded)
             {
-                RecordState(fetchWorker.Command, context.FilterString, context.ViewDef == null ? "" : context.ViewDef.Name, fetchRowIndex, fetchIsWanted);
+                RecordState(fetchWorker.Command, context.FilterString, context.ViewDef == null ? "" : context.ViewDef.Name, fetchRowIndex, true);
             }
             ShowTable(fetchWorker.Command, fetchWorker.Results, context.ViewDef, context.FilterString, fetchRowIndex);
         }
