@@ -128,20 +128,25 @@ namespace DbView.Tests
         {
             using (MainWindow w = new MainWindow())
             {
-                w.Sql("update Customer set Name = '" + new string('x', 200) + "' where Id = 2");
+                w.Sql("update Customer set Name = '" + new string('x', 200) + "' where Id = 3");
                 w.SelectRow(0);
                 w.Popup("View data");
                 WhenShown<ClipboardTemplateForm>(f => true, f =>
                 {
-                    Get<TextBox>(f, "textTemplate").Text = "name = '{0}'";
+                    Get<TextBox>(f, "textTemplate").Text = "id{0}:{1};";
                     Get<Button>(f, "btnOk").PerformClick();
                 });
                 w.Menu("toolsSetClipTemplate");
 
+                foreach (int row in new[] { 0, 1 })
+                {
+                    w.Grid.Rows[row].Cells[0].Selected = w.Grid.Rows[row].Cells[1].Selected = true;
+                }
                 RightClickCell(w, 0, 1);
-                Assert.Equal("name = 'Alice'", Clipboard.GetText());
+                Assert.Equal("id1:Alice;\nid2:Bob;", Clipboard.GetText());
                 Assert.Null(w.OpenForm<SourceForm2>());
-                RightClickCell(w, 1, 1);
+                AnswerMessageBoxes(1); // one column is fewer than the template asks for
+                RightClickCell(w, 2, 1);
                 SourceForm2 source = w.OpenForm<SourceForm2>();
                 Assert.Contains(new string('x', 200), source.Controls.OfType<RichTextBox>().First().Text);
                 source.Close();

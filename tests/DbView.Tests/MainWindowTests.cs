@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 
 using DbView.Resources;
@@ -69,12 +70,45 @@ namespace DbView.Tests
                 Assert.Equal(Commands.Cmnd.Tables, w.Command);
 
                 TabCollection collection = w.Field<TabCollection>("tabs");
-                collection.RemoveTab(collection.ActiveTab);
+                ToolStripItem other = tabs.Items.Cast<ToolStripItem>().First(t => t != collection.ActiveTab);
+                ClickTab(collection, other, other.Width / 3);
+                Assert.Same(other, collection.ActiveTab);
+                ClickTab(collection, other, other.Width - 5);
                 Assert.Single(tabs.Items);
                 AnswerMessageBoxes(1);
                 collection.RemoveTab(collection.ActiveTab);
                 MainWindow.Pump();
                 Assert.Single(tabs.Items);
+            }
+        }
+
+        // a left click at x within the tab, with the pointer there and the event's X within the
+        // strip, as Mono gives it
+        static void ClickTab(TabCollection collection, ToolStripItem tab, int x)
+        {
+            System.Drawing.Point p = new System.Drawing.Point(tab.Bounds.Left + x, tab.Bounds.Top + tab.Height / 2);
+            Cursor.Position = tab.Owner.PointToScreen(p);
+            MainWindow.Pump();
+            typeof(TabCollection).GetMethod("Button_MouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(collection, new object[] { tab, new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0) });
+            typeof(TabCollection).GetMethod("Button_Click", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(collection, new object[] { tab, EventArgs.Empty });
+            MainWindow.Pump();
+        }
+
+        [Fact]
+        public void ReturnOnAListRunsTheCurrentRowsDefaultAction()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(w.Grid, new object[] { new KeyEventArgs(Keys.Return) });
+                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(w.Grid, new object[] { new KeyPressEventArgs('\r') });
+                w.WaitForFetch();
+                Assert.Equal(Commands.Cmnd.TableData, w.Command);
+                Assert.Equal(new[] { "Alice", "Bob", "Anna" }, w.Column("Name"));
             }
         }
 
@@ -416,6 +450,7 @@ namespace DbView.Tests
                 });
                 w.Menu("toolsCreatePortableDbViewSharp");
                 Assert.True(File.Exists(Path.Combine(folder, "DbView", "DbView.exe")));
+                Assert.True(File.Exists(Path.Combine(folder, "DbView", "runtimes", "linux-x64", "native", "libe_sqlite3.so")));
             }
         }
     }

@@ -80,14 +80,19 @@ namespace DbView
             //
             // Copy the application
             //
-            string[] sourceFiles = Directory.GetFiles(ApplicationEnvironment.ProgramFolder);
+            // Subfolders go too (runtimes holds the SQLite engine), but not the documents: they are
+            // copied below when asked for.
+            string[] sourceFiles = Directory.GetFiles(ApplicationEnvironment.ProgramFolder, "*", SearchOption.AllDirectories);
             try
             {
                 foreach (string s in sourceFiles)
                 {
+                    if (s.StartsWith(ApplicationEnvironment.DocumentFolder + Path.DirectorySeparatorChar)) continue;
+                    string target = newSystemPath + s.Substring(ApplicationEnvironment.ProgramFolder.Length);
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
                     // File.Copy without overwrite throws if a file of that name is already in
                     // newSystemPath, so a folder that already holds copied files fails here.
-                    File.Copy(s, Path.Combine(newSystemPath, Path.GetFileName(s)));
+                    File.Copy(s, target);
                 }
             }
             catch (Exception e)

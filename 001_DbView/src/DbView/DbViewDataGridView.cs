@@ -97,6 +97,15 @@ namespace DbView
             DataSource = null;
         }
 
+        /// <summary>
+        /// A key that a KeyDown handler marked handled is not acted on by the grid, as on .NET;
+        /// Mono's grid would act on it regardless (Return would move the cell down).
+        /// </summary>
+        protected override bool ProcessDataGridViewKey(KeyEventArgs e)
+        {
+            return e.Handled || base.ProcessDataGridViewKey(e);
+        }
+
         public DataTable GridDataTable
         {
             get

@@ -2768,6 +2768,15 @@ namespace DbView
 				                                           System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			}
 			
+			// Mono's cells and headers keep the font they had when the grid was made, and it draws
+			// no text in a cell lower than a line of the font plus the cell's 5 pixels of border.
+			currentGrid.DefaultCellStyle.Font = currentGrid.Font;
+			currentGrid.ColumnHeadersDefaultCellStyle.Font = currentGrid.Font;
+			currentGrid.RowTemplate.Height = Math.Max(18, currentGrid.Font.Height + 5);
+			foreach (DataGridViewRow row in currentGrid.Rows)
+			{
+				row.Height = currentGrid.RowTemplate.Height;
+			}
 			m.Checked = true;
 		}
 		
@@ -3851,6 +3860,16 @@ namespace DbView
 		{
 			
 		}
+		
+		/// <summary>
+		/// A key that started a fetch here has done its work. Under Mono the Return that chooses a
+		/// menu item would otherwise go on to the AcceptButton, which by then is Cancel.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			bool wasFetching = timerConnecting.Enabled;
+			return base.ProcessCmdKey(ref msg, keyData) || (!wasFetching && timerConnecting.Enabled);
+		}
 
 		private void Results_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
@@ -4302,9 +4321,9 @@ namespace DbView
 			
 			try
 			{
-				// With no '\r', the text is a single row. Otherwise each line is formatted on its
-				// own and the lines are joined with '\n'.
-				if (formattedClipboard.IndexOf('\r') == -1)
+				// With no '\n', the text is a single row. Otherwise each line is formatted on its
+				// own and the lines are joined with '\n'. (.NET ends rows with "\r\n", Mono with '\n'.)
+				if (formattedClipboard.IndexOf('\n') == -1)
 				{
 					// only a single row
 					string formattedCell = FormatCellDataRow(formattedClipboard) ;

@@ -410,9 +410,12 @@ namespace DbView
       #region responders
       private void Button_MouseDown(object sender, MouseEventArgs e)
       {
+         // The X within the item comes from the pointer: the event's X is within the item on .NET
+         // but within the strip under Mono.
+         Int32 x = m_Parent.PointToClient(Control.MousePosition).X - (sender as ToolStripItem).Bounds.Left;
          if (e.Button == MouseButtons.Left)
          {
-            m_buttonHitX = e.X;
+            m_buttonHitX = x;
          }
          else if (e.Button == MouseButtons.Right)
          {
@@ -420,7 +423,7 @@ namespace DbView
             m_UnderPopup = sender as ToolStripItem;
             // The menu is placed relative to the parent strip, so the item's left edge is added to
             // the item-relative X.
-            menuGridButtons.Show(m_Parent, new Point(left + e.X, e.Y));
+            menuGridButtons.Show(m_Parent, new Point(left + x, e.Y));
          }
          // Click has no button information, so the pressing button is remembered for Button_Click.
          m_LastPress = e.Button;
