@@ -275,6 +275,7 @@ insert into Orders (CustomerId, Amount) values (1, 50), (1, 150), (3, 300);";
         public void GridEditsAreSavedWithUpdate()
         {
             SqliteDataSource ds = Connect();
+            SqliteHelper.ParamExecute(ds.ConnectionString, "alter table Customer add Joined date; update Customer set Joined = '2020-11-30'");
             Command command = PopupCommand("TableData", "Customer");
             ViewContext context = new ViewContext(command);
             context.ViewDef = NewView(ds, "Customer");

@@ -231,6 +231,9 @@ namespace SqliteDriver
                 using (SQLiteDataAdapter da = new SQLiteDataAdapter(sql, conn))
                 using (SQLiteCommandBuilder cb = new SQLiteCommandBuilder(da))
                 {
+                    // Rows are matched on their key alone, which an editable grid always shows: a
+                    // date stored as text is read back as a DateTime and would match no row.
+                    cb.ConflictOption = ConflictOption.OverwriteChanges;
                     conn.Open();
                     da.Update(table);
                 }
