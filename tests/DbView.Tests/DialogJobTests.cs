@@ -59,6 +59,22 @@ namespace DbView.Tests
             }
         }
 
+        [Fact]
+        public void ACsvWhoseFirstLineRepeatsANameIsNotTakenAsAHeader()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                string folder = TestConfig.NewFolder();
+                File.WriteAllText(Path.Combine(folder, "twice.csv"), "Id,Name,name,Score\r\n4,Dan,Hull,1\r\n");
+                bool? headerPossible = null;
+                w.SelectRow(0);
+                MainWindow.ChooseFile(folder, "twice.csv");
+                WhenShown<ImportCsvForm>(f => true, f => { headerPossible = Get<CheckBox>(f, "chkHeader").Enabled; f.Close(); });
+                w.Popup("Import from CSV");
+                Assert.False(headerPossible);
+            }
+        }
+
         // the import mode combo lists Replace, Merge, Append, Update
         static void Import(MainWindow w, string folder, string file, int mode)
         {

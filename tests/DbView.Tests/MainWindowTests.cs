@@ -348,6 +348,22 @@ namespace DbView.Tests
         }
 
         [Fact]
+        public void TheNewRowLineCanBeSearchedAndFiltered()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("View data");
+                w.Menu("menuEditEdit");
+                w.Grid.ApplyFilter("Alice");
+                Assert.Equal(new[] { true, false, false, true }, w.Grid.Rows.Cast<DataGridViewRow>().Select(r => r.Visible));
+                w.Grid.ApplyRegexFilter("Alice", 0);
+                // Mono's grid fails on entering the line, so its cell is taken as the filter would take it
+                Assert.Equal("", new GridCellInfo(w.Grid.Rows[w.Grid.NewRowIndex].Cells["City"]).Data);
+            }
+        }
+
+        [Fact]
         public void AFailedSaveAsksBeforeTheEditsAreDropped()
         {
             using (MainWindow w = new MainWindow())
@@ -368,6 +384,14 @@ namespace DbView.Tests
                 Assert.Equal(2, asked);
                 Assert.False(w.Field<MenuItem>("menuEditEdit").Checked);
                 Assert.Equal(1L, Convert.ToInt64(w.Data.Rows[0]["CustomerId"]));
+
+                // a close refused for the same reason leaves the window running
+                w.Data.Rows[0]["CustomerId"] = 99;
+                WhenShown<Form>(f => f.GetType().Name == "MessageBoxForm", f => { asked++; f.DialogResult = DialogResult.No; });
+                w.Form.Close();
+                MainWindow.Pump();
+                Assert.Equal(3, asked);
+                Assert.Equal("running", w.Field<object>("applicationState").ToString());
             }
         }
 

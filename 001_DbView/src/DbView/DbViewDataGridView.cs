@@ -390,6 +390,8 @@ namespace DbView
             string searchFor = filterString.ToUpper();
             foreach (DataGridViewRow dgvr in Rows)
             {
+                // The new-row line of an editable grid holds no values and cannot be hidden.
+                if (dgvr.IsNewRow) continue;
                 // An empty filter shows every row. Matching is a case-insensitive substring test
                 // on each cell's text.
                 bool visible = searchFor.Length == 0;
@@ -427,7 +429,7 @@ namespace DbView
                     Color cellBackColour = gridCell.OwningColumn.DefaultCellStyle.BackColor;
                     if (searchFor.Length > 0)
                     {
-                        String searchIn = gridCell.Value.ToString();
+                        String searchIn = Convert.ToString(gridCell.Value);
                         if (searchPattern.IsMatch(searchIn))
                         {
                             cellBackColour = matchColour;

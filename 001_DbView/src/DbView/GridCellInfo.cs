@@ -17,8 +17,8 @@ namespace DbView
             DataGridView dgv = cell.DataGridView;
             m_ColumnName = dgv.Columns[cell.ColumnIndex].Name;
             m_DataType = dgv.Columns[cell.ColumnIndex].ValueType;
-            // The value is stored as text; DBNull gives an empty string.
-            m_Data = cell.Value.ToString();
+            // The value is stored as text; DBNull and null give an empty string.
+            m_Data = Convert.ToString(cell.Value);
         }
 
         public string Data { get { return m_Data; } }

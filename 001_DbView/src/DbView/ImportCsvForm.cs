@@ -140,13 +140,14 @@ namespace DbView
             // shows the mode of the last import attempt.
             comboMode.SelectedIndex = MapModeToIndex(m_ImportMode);
 
+            StreamReader sr = null;
             try
             {
                 int previewRows = 10;
                 List<string> fields = GetFieldNames(TableName);
                 DataTable importDataTable = null;
                 Encoding filecode = GetFileEncoding(InputCsvFile);
-                StreamReader sr = new StreamReader(InputCsvFile, filecode);
+                sr = new StreamReader(InputCsvFile, filecode);
                 string line;
                 Csv.CsvReader csv = new Csv.CsvReader();
                 csv.FieldPadding = false;
@@ -164,11 +165,11 @@ namespace DbView
                     if (validLine)
                     {
                         lineData = csv.Data;
-                        // The first line fixes the import table's column count. A later line with
+                        // The first valid line fixes the import table's column count. A later line with
                         // more cells makes Rows.Add throw ArgumentException, which lands in the
                         // catch below and closes the form. A line with fewer cells leaves the rest
                         // DBNull, which reads as empty text.
-                        if (readLines <= 1)
+                        if (importDataTable == null)
                         {
                             HeaderCells = lineData;
                             importDataTable = MakeImportTable(lineData.GetLength(0));
@@ -219,6 +220,7 @@ namespace DbView
             }
             catch (Exception ex)
             {
+                if (sr != null) sr.Close();
                 string text = "Error preparing form for import configuration.\r\nThere was a problem accessing either the file \r\nor the table. Please check the message that follows\r\nand make the appropriate adjustments\r\n{0}";
                 MessageBox.Show(string.Format(text, ex.Message), "Error loading data",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -324,17 +326,20 @@ namespace DbView
 
         private bool IsHeaderPossible(DataTable importDataTable)
         {
-            // A header is only possible when a first row exists and none of its cells is empty,
-            // since DisplayImportData turns those cells into column names.
+            // A header is only possible when a first row exists and none of its cells is empty or
+            // repeats another regardless of case, since DisplayImportData turns those cells into
+            // column names.
             if (importDataTable.Rows.Count == 0)
             {
                 return false;
             }
             DataRow firstRow = importDataTable.Rows[0];
+            List<string> names = new List<string>();
             foreach (object cell in firstRow.ItemArray)
             {
                 string temp = cell.ToString().ToUpper();
-                if (temp.Length == 0) return false;
+                if (temp.Length == 0 || names.Contains(temp)) return false;
+                names.Add(temp);
             }
             return true;
         }
@@ -480,6 +485,10 @@ namespace DbView
                     BindingContext[dgvInput.DataSource].Position = 1;
                 }
                 dgvInput.Rows[0].Visible = false;
+            }
+            else
+            {
+                dgvInput.Rows[0].Visible = true;
             }
             DisableSorting(dgvInput);
         }
@@ -1018,6 +1027,7 @@ namespace DbView
             int progState = 1; // operation state - see Progress Delegate for behaviour
             bool stagingColumnTypesAreAllStrings = true;
             int bigTableFlushFactor = 10000000;
+            StreamReader theStreamReader = null;
 
             try
             {
@@ -1041,9 +1051,8 @@ namespace DbView
 
                 me.Database.GetSchema(me.TableName);
 
-                // File.OpenText reads as UTF-8 with byte order mark detection. The encoding chosen
-                // by GetFileEncoding applies only to the preview.
-                StreamReader theStreamReader = File.OpenText(me.InputCsvFile);
+                // The file is read with the encoding GetFileEncoding chose for the preview.
+                theStreamReader = new StreamReader(me.InputCsvFile, GetFileEncoding(me.InputCsvFile));
                 Csv.CsvReader csv = new Csv.CsvReader();
                 csv.FieldPadding = false;
                 string line;
@@ -1134,6 +1143,7 @@ namespace DbView
             }
             catch (Exception ex)
             {
+                if (theStreamReader != null) theStreamReader.Close();
                 progState = -1; // send cancel/error code to progress monitor
                 // A step of 0 out of 1 empties the bar, and Progress shows the message and resets
                 // the button.

@@ -1722,8 +1722,8 @@ namespace DbView
 			this.Name = "MainForm";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "DbViewSharp";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.OnClose);
 			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.OnClose);
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.Shown += new System.EventHandler(this.MainFrame_Shown);
 			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.MainForm_KeyDown);
@@ -2412,7 +2412,7 @@ namespace DbView
 		
 		/// <summary>
 		/// The presenter can veto closing. OnClose, which saves the MRU list and ends the session,
-		/// runs on the older Closing event.
+		/// runs after it, and only when the close goes ahead.
 		/// </summary>
 		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
@@ -2422,6 +2422,8 @@ namespace DbView
 		
 		private void OnClose(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			if (e.Cancel)
+				return;
 			applicationState = Appstate.closing;
 			currentGrid.CancelEdit();
 			mruMenu.SaveToRegistry();
@@ -2602,6 +2604,7 @@ namespace DbView
 		{
 			AboutBox about = new AboutBox();
 			about.ShowDialog(this);
+			about.Dispose();
 		}
 		
 		private void HelpContext_Click(object sender, System.EventArgs e)
@@ -2670,6 +2673,7 @@ namespace DbView
 			{
 				clipTemplateString = cbt.Template;
 			}
+			cbt.Dispose();
 		}
 		
 		private void ToolsCreatePortableDbViewSharp_Click(object sender, System.EventArgs e)
@@ -2932,6 +2936,11 @@ namespace DbView
 			    (e.Context & DataGridViewDataErrorContexts.Parsing) == DataGridViewDataErrorContexts.Parsing)
 			{
 				bool isCommit = (e.Context & DataGridViewDataErrorContexts.Commit) == DataGridViewDataErrorContexts.Commit;
+				if (isCommit)
+				{
+					gridEditErrorState = true;
+					InformUser(e.Exception.Message, "Invalid value", true);
+				}
 			}
 		}
 
