@@ -59,6 +59,19 @@ namespace DbView.Tests
             }
         }
 
+        [Fact]
+        public void ImportedLinesKeepBlankLinesInQuotedFieldsAndLongNumbers()
+        {
+            // the calls ImportCsvForm.DoImport makes for each line
+            Csv.CsvReader csv = new Csv.CsvReader();
+            Assert.False(csv.ParseCsvLine("7,\"first"));
+            Assert.False(csv.ParseCsvLine(""));
+            Assert.True(csv.ParseCsvLine("third\""));
+            System.Data.DataTable transfer = DataTableHelpers.MakeDataTable("T", "Id|Note", "JS");
+            DataTableHelpers.AddRow(transfer, csv.Data, new[] { 0, 1 });
+            Assert.Equal(new object[] { 7L, "first\n\nthird" }, transfer.Rows[0].ItemArray);
+        }
+
         // the import mode combo lists Replace, Merge, Append, Update
         static void Import(MainWindow w, string folder, string file, int mode)
         {

@@ -233,8 +233,9 @@ namespace Csv
             }
 
             // The text after the last comma is always a field, even when empty. For example a,
-            // gives a and an empty string. An empty line gives no fields.
-            if (line.Length > 0)
+            // gives a and an empty string. An empty line gives no fields, except inside open
+            // quotes, where it is an empty fragment that keeps the field's line break.
+            if (line.Length > 0 || isContinuation)
             {
                 if (field.Start == -1)
                 {

@@ -124,6 +124,21 @@ namespace DbView
                                     items[cix] = DBNull.Value;
                                 }
                             }
+                            else if (ty == typeof(long))
+                            {
+                                // Long
+                                long number;
+                                bool good;
+                                good = long.TryParse(val, out number);
+                                if (good)
+                                {
+                                    items[cix] = number;
+                                }
+                                else
+                                {
+                                    items[cix] = DBNull.Value;
+                                }
+                            }
                             else if (ty == typeof(decimal))
                             {
                                 // Decimal
