@@ -97,6 +97,21 @@ namespace DbView.Tests
         }
 
         [Fact]
+        public void TabsOpenedOnTheSameConnectionHaveUniqueNames()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    w.Call("OnMenuFileMru", 0, MainWindow.CONNECTION);
+                    w.WaitForFetch();
+                }
+                ToolStrip tabs = w.Field<ToolStrip>("TabHost");
+                Assert.Equal(3, tabs.Items.Cast<ToolStripItem>().Select(t => t.Name).Distinct().Count());
+            }
+        }
+
+        [Fact]
         public void ReturnOnAListRunsTheCurrentRowsDefaultAction()
         {
             using (MainWindow w = new MainWindow())
@@ -129,6 +144,19 @@ namespace DbView.Tests
                 w.Menu("menuFileSelectDatabaseSystem");
                 Assert.Equal("SQLite", w.Presenter.Model.DataSource.DriverName);
                 Assert.Equal(MainWindow.CONNECTION, w.Presenter.Model.CurrentConnection);
+            }
+        }
+
+        [Fact]
+        public void AConnectionWhoseDriverIsMissingLeavesNoCurrentConnection()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                ConnectionInfo gone = new ConnectionInfo();
+                gone.Name = "gone";
+                gone.Driver = "Missing";
+                Assert.Throws<DbViewApplicationException>(() => w.Presenter.Model.SetConnection(gone));
+                Assert.Null(w.Presenter.Model.GetCurrentConnection());
             }
         }
 
@@ -216,6 +244,21 @@ namespace DbView.Tests
                 w.Toolbar(3);
                 Assert.Equal("", w.SearchText);
                 Assert.Equal(2, w.Data.Rows.Count);
+            }
+        }
+
+        [Fact]
+        public void FastFindMarksCellsMatchingTheWildcardsAndTakesOtherCharactersLiterally()
+        {
+            using (MainWindow w = new MainWindow())
+            {
+                w.SelectRow(0);
+                w.Popup("View data");
+                w.Menu("optionsFastFind");
+                w.SearchText = "%l%e";
+                Assert.Equal(1, w.Grid.CountMarked());
+                w.SearchText = "a+";
+                Assert.Equal(0, w.Grid.CountMarked());
             }
         }
 
@@ -410,6 +453,17 @@ namespace DbView.Tests
                 Assert.Same(views, w.Data);
                 Assert.Equal(Commands.Cmnd.Views, w.Command);
             }
+        }
+
+        [Fact]
+        public void ACancelAsTheFetchStartsStopsIt()
+        {
+            // ThreadProcessState is named in two assemblies, so it is reached through the worker
+            ConstructorInfo make = typeof(DataFetchWorker).GetConstructors()[0];
+            object state = Activator.CreateInstance(make.GetParameters()[2].ParameterType);
+            state.GetType().GetMethod("start").Invoke(state, null);
+            ((DataFetchWorker)make.Invoke(new object[] { null, null, state })).Cancel();
+            Assert.Equal("cancelled", state.GetType().GetProperty("State").GetValue(state).ToString());
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace DbView
     public class DataFetchWorker : WorkerBase
     {
         public DataFetchWorker(ContainerControl sender, Delegate senderDelegate, ThreadProcessState state)
-            : base(sender, senderDelegate, state) { }
+            : base(sender, senderDelegate, state) { this.threadState = state; }
 
         Model model;    // we need this, to build the  table
 
@@ -50,7 +50,8 @@ namespace DbView
 		/// </summary>
 		protected override void DoWorkStep(ThreadProcessState processState)
 		{
-            // Stored so that Cancel can reach the running state.
+            // Stored so that Cancel can reach the running state; the constructor stores the same
+            // state, so a cancel that comes before this step still reaches it.
             this.threadState = processState;
 
 			try
@@ -69,13 +70,16 @@ namespace DbView
 
         ThreadProcessState threadState;
         /// <summary>
-        /// threadState is set only in DoWorkStep, so Cancel relies on the work step having started.
+        /// The lock keeps the worker from marking the state done between this check and cancel.
         /// </summary>
         public void Cancel()
         {
-            if (threadState.IsWorking)
+            lock (threadState)
             {
-                threadState.cancel();
+                if (threadState.IsWorking)
+                {
+                    threadState.cancel();
+                }
             }
         }
     }

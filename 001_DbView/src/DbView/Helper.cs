@@ -101,7 +101,7 @@ namespace DbView
 			if (wantNumericExact && int.TryParse(sqlPattern, out x))
 			{ 
 				// its a pure number, and we only want exact numeric values
-				return "^" + sqlPattern + "$";
+				return "^" + RegexEscapeControlChars(sqlPattern) + "$";
 			}
 
 			// Escaping must run before the '%' handling. '%' is not escaped, so it survives to
@@ -130,7 +130,8 @@ namespace DbView
 
 			if (sqlPattern.Contains("%"))
 			{
-				if (!endsWith)
+				// Only "A%C" has no anchor yet; "%A%C" must not be tied to the start.
+				if (!startsWith && !endsWith)
 					sqlPattern = "^" + sqlPattern;
 
 				sqlPattern = sqlPattern.Replace("%",".*?");	// anything, non greedy.
@@ -153,7 +154,8 @@ namespace DbView
 		// so these characters will be matched on their own, prefix with baccgslash.
 		// we wont do those that are legit in targets: - @ , space 
 		// (note: periods are legit in strings, and are NOT treated as any char)
-		return tgt.Replace("\\", "\\\\").Replace(".", "\\.").Replace("(","\\(").Replace(")","\\)").Replace("^","\\^").Replace("$","\\$").Replace("*","\\*").Replace("]","\\]").Replace("[","\\[");
+		return tgt.Replace("\\", "\\\\").Replace(".", "\\.").Replace("(","\\(").Replace(")","\\)").Replace("^","\\^").Replace("$","\\$").Replace("*","\\*").Replace("]","\\]").Replace("[","\\[")
+			.Replace("?","\\?").Replace("+","\\+").Replace("{","\\{").Replace("}","\\}").Replace("|","\\|");
 		}
 	}
 }

@@ -151,7 +151,9 @@ namespace DbView
         public void SetConnection(ConnectionInfo ci)
         {
             // Cleared first so the null check below can detect that no plugin matched ci.Driver.
+            // The name goes with it, so a failed change leaves no connection without a driver.
             this.m_Source = null;
+            m_CurrentConnectionTag = "";
 
             // we have to find the data source driver named ci.Driver among the plugins
             List<object> dependenies = PluginManager.Instance.GetPlugins("DbViewDriver.IDataSource");

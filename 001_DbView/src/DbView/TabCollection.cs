@@ -212,17 +212,18 @@ namespace DbView
       /// </summary>
       private string CheckAdjustTag(string tag)
       {
-         // A name already used twice, as in "a" and "a:1" by separate adds, gives "a:2";
-         // uniqueness is not checked after the suffix is added.
+         // A suffixed name may be taken too, as "a:1" is when a third "a" is added, so the
+         // number rises until the name is free.
          int cnt = 0;
          foreach (ToolStripItem tab in m_Tabs)
          {
             if (tab.Name == tag)
                cnt++;
          }
-         if (cnt > 0)
-            tag = String.Format("{0}:{1}", tag, cnt);
-         return tag;
+         string name = tag;
+         while (m_Tabs.Exists(tab => tab.Name == name))
+            name = String.Format("{0}:{1}", tag, cnt++);
+         return name;
       }
 
       /// <summary>

@@ -82,10 +82,14 @@ namespace WinFormThreading
                 }
             }
 
-            // Keeps a cancelled or errored state rather than overwriting it with done.
-            if (!m_processState.IsAborted)
+            // Keeps a cancelled or errored state rather than overwriting it with done. The lock
+            // stops a cancel from the UI thread landing between the check and finish.
+            lock (m_processState)
             {
-                m_processState.finish();
+                if (!m_processState.IsAborted)
+                {
+                    m_processState.finish();
+                }
             }
 
             // kick off the finsh event
