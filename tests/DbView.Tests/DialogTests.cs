@@ -98,6 +98,7 @@ namespace DbView.Tests
             SchemaField number = new SchemaField("id", "I");
             Assert.Equal("('a','b''c')", new Condition(Condition.op.InList).FormatRhs("a,b'c", text));
             Assert.Equal("(1,2)", new Condition(Condition.op.NotInList).FormatRhs("1,2", number));
+            Assert.Equal("('a','b')", new Condition(Condition.op.InList).FormatRhs("a, b", text));
             Assert.Equal("'%ab%'", new Condition(Condition.op.DoesNotContain).FormatRhs("ab", text));
             Assert.Equal("'ab%'", new Condition(Condition.op.StartsWith).FormatRhs("ab", text));
             Assert.Equal("NULL", new Condition(Condition.op.Empty).FormatRhs("x", text));
@@ -114,6 +115,26 @@ namespace DbView.Tests
             Assert.Equal("1 and 2", between.FormatRhs("1  2", new SchemaField("id", "I")));
             // no single separator: the value stays as typed
             Assert.Equal("1 2 3", between.FormatRhs("1 2 3", new SchemaField("id", "I")));
+        }
+
+        [Fact]
+        public void SelectWithNoDriverChosenLeavesTheDialogOpen()
+        {
+            Model model = new Model();
+            model.SetDriver(new SqliteDriver.SqliteDataSource());
+            using (SelectDriverForm form = new SelectDriverForm(model))
+            {
+                bool open = false;
+                DialogResult result = Run(form, () =>
+                {
+                    Get<ListBox>(form, "listDrivers").ClearSelected();
+                    Get<Button>(form, "btnOk").PerformClick();
+                    open = form.DialogResult == DialogResult.None;
+                    Get<Button>(form, "btnCancel").PerformClick();
+                });
+                Assert.True(open);
+                Assert.Equal(DialogResult.Cancel, result);
+            }
         }
 
         [Fact]

@@ -168,7 +168,8 @@ namespace DbView
 				string sep = "";
 				foreach (string s in members)
 				{
-					rhs_restated +=  sep + (wantNumeric ? s : QuoteLiteral(s));
+					// Spaces typed after the commas are not part of the values.
+					rhs_restated +=  sep + (wantNumeric ? s : QuoteLiteral(s.Trim()));
 					sep = ",";
 				}
 				rhs_restated += ")";

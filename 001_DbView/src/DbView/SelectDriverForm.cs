@@ -137,6 +137,12 @@ namespace DbView
         /// </summary>
         void OnSelect()
         {
+            // With no driver selected there is nothing to choose, so the dialog stays open.
+            if (listDrivers.SelectedItem == null)
+            {
+                return;
+            }
+
             // get the model setup to the new dataset
             this.DialogResult = DialogResult.OK; // need this in case the user double-clicks
 
