@@ -59,5 +59,17 @@ namespace DbView.Tests
             Assert.Equal("", SettingsMgr.Instance.GetValue("ui", "FastFind"));
             Assert.Equal("", SettingsMgr.Instance.GetValue("other", "Tabmode"));
         }
+
+        [Fact]
+        public void AViewNamedWithAnApostropheIsStoredAndFound()
+        {
+            TestConfig.LoadEmpty();
+            ViewDefinition view = ViewDefinitionManager.makeNewViewDefinition(new System.Data.DataTable("Customer"));
+            view.Name = "Bob's";
+            ViewDefinitionManager.AddOrReplace(view, "shop");
+            ViewDefinitionManager.AddOrReplace(view, "shop");
+            Assert.NotNull(ViewDefinitionManager.FindView("Bob's", "shop"));
+            Assert.Equal(new[] { "Bob's" }, ViewDefinitionManager.FindViewListForConnection("shop"));
+        }
     }
 }

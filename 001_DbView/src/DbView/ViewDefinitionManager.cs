@@ -44,8 +44,8 @@ namespace DbView
         /// </summary>
         public static void AddOrReplace( ViewDefinition viewDef, string connectionTag )
         {
-            string fmt = "//{0}/{1}[@Name='{2}']/OWNERS/OWNER[@Name='{3}']/../.." ;
-            string xp = string.Format( fmt, "Views", "View", viewDef.Name, connectionTag ) ;
+            string fmt = "//{0}/{1}[@Name={2}]/OWNERS/OWNER[@Name={3}]/../.." ;
+            string xp = string.Format( fmt, "Views", "View", XPathLiteral( viewDef.Name ), XPathLiteral( connectionTag ) ) ;
 
             // The owner is set before the lookup, so a node already in the store can match itself;
             // that case returns with nothing moved.
@@ -73,8 +73,8 @@ namespace DbView
 
         public static ViewDefinition FindView(  string nameKey,  string connectionTag )
         {
-            string fmt = "//{0}/{1}[@Name='{2}']/OWNERS/OWNER[@Name='{3}']/../.." ;
-            string xp = string.Format( fmt,  "Views", "View", nameKey, connectionTag ) ;
+            string fmt = "//{0}/{1}[@Name={2}]/OWNERS/OWNER[@Name={3}]/../.." ;
+            string xp = string.Format( fmt,  "Views", "View", XPathLiteral( nameKey ), XPathLiteral( connectionTag ) ) ;
 
             XmlNode root = ConfigDoc.Instance.SelectSingleNode( xp );
             // Null means no view of that name is owned by connectionTag.
@@ -88,8 +88,8 @@ namespace DbView
         {
             List<string> viewList = new List<string>( );
 
-            string fmt = "//{0}/{1}/OWNERS/OWNER[@Name='{2}']/../..";
-            string xp = string.Format( fmt, "Views", "View", connectionTag );
+            string fmt = "//{0}/{1}/OWNERS/OWNER[@Name={2}]/../..";
+            string xp = string.Format( fmt, "Views", "View", XPathLiteral( connectionTag ) );
 
             XmlNodeList nodeList = ConfigDoc.Instance.SelectNodes( xp );
 
@@ -108,8 +108,8 @@ namespace DbView
 
             // Views with a Temp attribute, whatever its value, are left out here;
             // FindViewListForConnection includes them.
-            string fmt = "//{0}/{1}[not(@Temp)]/OWNERS/OWNER[@Name='{2}']/../..";
-            string xp = string.Format( fmt, "Views", "View", connectionTag );
+            string fmt = "//{0}/{1}[not(@Temp)]/OWNERS/OWNER[@Name={2}]/../..";
+            string xp = string.Format( fmt, "Views", "View", XPathLiteral( connectionTag ) );
 
             XmlNodeList nodeList = ConfigDoc.Instance.SelectNodes( xp );
 
@@ -120,5 +120,17 @@ namespace DbView
             return viewList;
         }
 
+        /// <summary>
+        /// value as an XPath string literal. XPath has no escapes, so a value holding both kinds
+        /// of quote is joined from pieces with concat.
+        /// </summary>
+        private static string XPathLiteral( string value )
+        {
+            if ( !value.Contains( "'" ) )
+                return "'" + value + "'";
+            if ( !value.Contains( "\"" ) )
+                return "\"" + value + "\"";
+            return "concat('" + value.Replace( "'", "', \"'\", '" ) + "')";
+        }
     }
 }
