@@ -58,5 +58,33 @@ namespace DbView.Tests
             // the second run loaded the first run's file, which gave it its version
             Assert.Equal("1.3", saved.DocumentElement.GetAttribute("VERSION"));
         }
+
+        [Fact]
+        public void AFileThatIsNoAssemblyDoesNotStopThePluginsBesideIt()
+        {
+            string bad = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "NotAnAssembly.dll");
+            File.WriteAllText(bad, "not an assembly");
+            try
+            {
+                PluginLoader.LoadPlugins(typeof(ITestPlugin).FullName);
+            }
+            finally
+            {
+                File.Delete(bad);
+            }
+            Assert.NotEmpty(PluginManager.Instance.GetPlugins(typeof(ITestPlugin).FullName));
+        }
+
+        [Fact]
+        public void ARunProgramThatReadsItsInputEnds()
+        {
+            ProcessRunner runner = new ProcessRunner("cat");
+            Assert.True(System.Threading.Tasks.Task.Run(() => runner.Run("")).Wait(10000));
+            Assert.False(runner.LastProcessErrored);
+        }
     }
+
+    public interface ITestPlugin { }
+
+    public class TestPlugin : ITestPlugin { }
 }

@@ -34,11 +34,19 @@ namespace DbView
             {
                 System.Diagnostics.Debug.Print("GetPluginObjects - Load Classes for assembly [{0}]",  f.FullName);
 
-                a = System.Reflection.Assembly.LoadFile(f.FullName);
+                // A file that is no .NET assembly, or whose types cannot be loaded, is skipped.
+                try
+                {
+                    a = System.Reflection.Assembly.LoadFile(f.FullName);
 
-                System.Diagnostics.Debug.Print(" GetPluginObjects - loaded[{0}]", a.FullName);
+                    System.Diagnostics.Debug.Print(" GetPluginObjects - loaded[{0}]", a.FullName);
 
-                loader.AddFromAssembly(a, PluginInterface);
+                    loader.AddFromAssembly(a, PluginInterface);
+                }
+                catch (Exception e) when (e is BadImageFormatException || e is System.IO.FileLoadException || e is System.Reflection.ReflectionTypeLoadException)
+                {
+                    System.Diagnostics.Debug.Print(" GetPluginObjects - skipped: {0}", e.Message);
+                }
 
             }
             return loader.PluginList;
@@ -68,13 +76,20 @@ namespace DbView
             foreach (System.IO.FileInfo f in list)
             {
                 System.Diagnostics.Debug.Print("Second: Load Classes for assembly {0}",  f.Name);
-                // LoadFile throws for a file that is not a .NET assembly, which ends the scan for
-                // all later files.
-                assem = System.Reflection.Assembly.LoadFile(f.FullName);
+                // LoadFile throws for a file that is not a .NET assembly, and GetTypes for one
+                // whose types cannot be loaded; that file is skipped and the scan goes on.
+                try
+                {
+                    assem = System.Reflection.Assembly.LoadFile(f.FullName);
 
-                System.Diagnostics.Debug.Print(" Loaded {0}", assem.FullName);
+                    System.Diagnostics.Debug.Print(" Loaded {0}", assem.FullName);
 
-                loader.LoadFromAssembly(assem, PluginInterface);
+                    loader.LoadFromAssembly(assem, PluginInterface);
+                }
+                catch (Exception e) when (e is BadImageFormatException || e is System.IO.FileLoadException || e is System.Reflection.ReflectionTypeLoadException)
+                {
+                    System.Diagnostics.Debug.Print(" Skipped {0}: {1}", f.Name, e.Message);
+                }
 
             }
         }

@@ -50,22 +50,24 @@ namespace DbView
             {
                 System.IO.StreamReader output = null;
                 System.IO.StreamReader errors = null;
+                Process proc = null;
                 try
                 {
                     ProcessStartInfo startinfo = new ProcessStartInfo(m_ExeName, parameters);
                     startinfo.ErrorDialog = false;
                     startinfo.UseShellExecute = false;
                     startinfo.RedirectStandardError = true;
-                    // Standard input is redirected but never written to, so the child cannot wait
-                    // on console input from this app.
+                    // Standard input is redirected and closed at once, so a child that reads it
+                    // gets end of input instead of waiting on console input from this app.
                     startinfo.RedirectStandardInput = true;
                     startinfo.RedirectStandardOutput = true;
                     startinfo.CreateNoWindow = true;
-                    Process proc = new Process();
+                    proc = new Process();
                     proc.StartInfo = startinfo;
                     // If Start returns false, Output stays empty and no error is flagged.
                     if (proc.Start())
                     {
+                        proc.StandardInput.Close();
                         output = proc.StandardOutput;
                         errors = proc.StandardError;
                         // read both streams while the process runs so a full pipe cannot block it
@@ -89,7 +91,7 @@ namespace DbView
                 }
                 finally
                 {
-                    // The readers are closed even when reading or waiting throws.
+                    // The readers and the process are closed even when reading or waiting throws.
                     if (output != null)
                     {
                         output.Close();
@@ -97,6 +99,10 @@ namespace DbView
                     if (errors != null)
                     {
                         errors.Close();
+                    }
+                    if (proc != null)
+                    {
+                        proc.Dispose();
                     }
                 }
             }
@@ -129,9 +135,11 @@ namespace DbView
                     startinfo.RedirectStandardInput = false;
                     startinfo.RedirectStandardOutput = false;
                     startinfo.CreateNoWindow = false;
-                    Process proc = new Process();
-                    proc.StartInfo = startinfo;
-                    proc.Start();
+                    using (Process proc = new Process())
+                    {
+                        proc.StartInfo = startinfo;
+                        proc.Start();
+                    }
                 }
                 catch (Exception e)
                 {
