@@ -69,9 +69,8 @@ namespace DbView
             //
             // Make sure the application isn't there
             //
-            string application = Path.Combine(destinationPathFolder, ApplicationEnvironment.ProgramName);
-            // This checks the destination folder itself, not newSystemPath, where the files are
-            // copied.
+            // This checks newSystemPath, where the files are copied.
+            string application = Path.Combine(newSystemPath, ApplicationEnvironment.ProgramName);
             if (File.Exists(application))
             {
                 message = String.Format("{0} already exists.\nAn overwrite is not permitted.", application);

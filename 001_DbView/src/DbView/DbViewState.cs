@@ -72,11 +72,12 @@ namespace DbView
         }
 
         /// <summary>
-        /// Built from the fields that Equals compares. RowIndex and Sequence are left out.
+        /// Built from the fields that Equals compares, with an empty view name read as the
+        /// command's text as Equals reads it. RowIndex and Sequence are left out.
         /// </summary>
         public override int GetHashCode()
         {
-            return String.Format("{0}{1}{2}{3}", Command, ConnectionTag, Filter, ViewDefName).GetHashCode();
+            return String.Format("{0}{1}{2}{3}", Command, ConnectionTag, Filter, ViewDefName.Length == 0 ? Command.ToString() : ViewDefName).GetHashCode();
         }
 
         public override bool Equals(object other)

@@ -352,9 +352,10 @@ namespace DbView
                     // copy the exisitng file to new prog setup to upgrade
                     File.Copy(upgradePath, initialConfigFile);
 
-                    // The template is taken only from the folder the config came from.
+                    // The template is taken only from the folder the config came from, and only
+                    // when the current folder has none of its own.
                     upgradePath = currentPath + "\\" + TEMPLATE_FILE;
-                    if (File.Exists(upgradePath))
+                    if (File.Exists(upgradePath) && !File.Exists(initialTemplateFile))
                     {
                         File.Copy(upgradePath, initialTemplateFile);
                     }
