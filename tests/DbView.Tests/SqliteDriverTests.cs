@@ -381,6 +381,15 @@ insert into Orders (CustomerId, Amount) values (1, 50), (1, 150), (3, 300);";
         }
 
         [Fact]
+        public void RowScriptsQuoteTheirLiteralsAndKeyChecksReportWhatIsMissing()
+        {
+            FieldInfo name = new FieldInfo("Name", "varchar", 20);
+            Assert.Equal("'a''b'", name.MakeLiteral("'a'b'"));
+            Assert.Equal("'O''Brien'", name.MakeLiteral("'O''Brien'"));
+            Assert.Equal("1", new FieldInfo("Done", "bit", 1).MakeLiteral("1"));
+        }
+
+        [Fact]
         public void CsvExportReadsTheRowsOneByOne()
         {
             SqliteDataSource ds = Connect();

@@ -195,9 +195,11 @@ namespace DbView
 
             if (Type == "B")
             {
-                // Only TRUE/YES/Y and FALSE/NO/N are recognised, case-insensitively; any other
-                // text, including "1", gives "0".
-                if (data.ToUpper() == "TRUE")
+                // Only 1/TRUE/YES/Y and FALSE/NO/N are recognised, case-insensitively; any other
+                // text gives "0".
+                if (data == "1")
+                    return "1";
+                else if (data.ToUpper() == "TRUE")
                     return "1";
                 else if (data.ToUpper() == "FALSE")
                     return "0";
@@ -251,13 +253,16 @@ namespace DbView
             if (!IsQuoted(data, out isUnicodeQuoted))
                 return (IsUnicode ? "N" : "") + "'" + data.Replace("'", "''") + "'";
 
-            // Data that already looks quoted is not escaped again; for a non-unicode field a
-            // leading N is stripped, so N'abc' becomes 'abc'.
+            // Data that already looks quoted keeps its doubled quotes and has any other quote
+            // inside doubled, so 'O''Brien' stays as it is and 'a'b' becomes 'a''b'; for a
+            // non-unicode field a leading N is stripped, so N'abc' becomes 'abc'.
+            int start = isUnicodeQuoted ? 2 : 1;
+            string literal = "'" + data.Substring(start, data.Length - start - 1).Replace("''", "'").Replace("'", "''") + "'";
             if (isUnicodeQuoted && !IsUnicode)
-                return data.Substring(1);
+                return literal;
 
             else
-                return (IsUnicode && !isUnicodeQuoted ? "N" : "") + data;
+                return (IsUnicode && !isUnicodeQuoted ? "N" : "") + data.Substring(0, start - 1) + literal;
         }
 
         // does the data appear to be quoted and what form ad we need
@@ -282,7 +287,7 @@ namespace DbView
             // Only the first and last characters are checked, so a value such as 'a'b' is treated
             // as already quoted.
             if (data[0] == 'N' || data[0] == 'n')
-                if (data[1] == '\'')
+                if (data[1] == '\'' && data.Length > 2)
                 {
                     isUnicodeQuoted = true;
                     return true;

@@ -456,6 +456,7 @@ else
             }
 
             string s = o.ToString();
+            if (s == "1") return "1";
             if (s.ToUpper() == "TRUE") return "1";
             if (s.ToUpper() == "FALSE") return "0";
             if (s.ToUpper() == "YES") return "1";
