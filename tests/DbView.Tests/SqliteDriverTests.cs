@@ -387,6 +387,24 @@ insert into Orders (CustomerId, Amount) values (1, 50), (1, 150), (3, 300);";
             Assert.Equal("'a''b'", name.MakeLiteral("'a'b'"));
             Assert.Equal("'O''Brien'", name.MakeLiteral("'O''Brien'"));
             Assert.Equal("1", new FieldInfo("Done", "bit", 1).MakeLiteral("1"));
+
+            FieldInfo id = new FieldInfo("Id", "int", 4);
+            id.IsPKey = true;
+            FieldInfo amount = new FieldInfo("Amount", "float", 8);
+            DataTable table = new DataTable("Src");
+            table.Columns.Add("Id", typeof(int));
+            table.Columns.Add("Amount", typeof(double));
+            table.Rows.Add(1, 2.5);
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("insert into T ([Id], [Amount]) values (1, 2.5);", SqlScripter.ScriptInsert(table.Rows[0], "T", new[] { id, amount }));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 
 namespace DbView
 {
@@ -401,7 +402,7 @@ else
         {
             // An empty string form becomes NULL, so DBNull and an empty text value both script as
             // NULL.
-            string literal = dataItem.ToString();
+            string literal = Convert.ToString(dataItem, CultureInfo.InvariantCulture);
 
             if (literal.Length == 0)
             {
@@ -436,7 +437,7 @@ else
         private static string MakeDateLiteral(object o)
         {
             DateTime rv = (DateTime)o;
-            string dt = rv.ToString("yyyyMMdd HH:mm:ss");
+            string dt = rv.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
             return dt;
         }
 
