@@ -391,6 +391,8 @@ insert into Orders (CustomerId, Amount) values (1, 50), (1, 150), (3, 300);";
             FieldInfo id = new FieldInfo("Id", "int", 4);
             id.IsPKey = true;
             FieldInfo amount = new FieldInfo("Amount", "float", 8);
+            FieldInfo code = new FieldInfo("Code", "int", 4);
+            code.IsPKey = true;
             DataTable table = new DataTable("Src");
             table.Columns.Add("Id", typeof(int));
             table.Columns.Add("Amount", typeof(double));
@@ -405,6 +407,10 @@ insert into Orders (CustomerId, Amount) values (1, 50), (1, 150), (3, 300);";
             {
                 System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
+
+            Assert.Equal("", SqlScripter.KeyCheck("T", new[] { id, amount }, table.Rows[0], null, null));
+            Assert.Contains("has no non-PK matches", SqlScripter.KeyCheck("T", new[] { id }, table.Rows[0], null, null));
+            Assert.StartsWith("ERROR[-1]: Key Code from T not found", SqlScripter.KeyCheck("T", new[] { code, amount }, table.Rows[0], null, null));
         }
 
         [Fact]

@@ -196,12 +196,12 @@ else
             string table = dr == null ? sourceTableName : dr.Table.TableName;
 
             bool hasPkeys = false;
-            bool hasMatches = true;
+            bool hasMatches = false;
             foreach (FieldInfo fi in targetFields)
             {
-                // A row match is checked by reading the column from the row, a field list match by
-                // FieldInfo.Match returning an index.
-                bool foundMatch = dr == null ? fi.Match(sourceFields) != -1 :  dr[fi.Name] != null;
+                // A row match is checked by looking for the column in the row's table, a field list
+                // match by FieldInfo.Match returning an index.
+                bool foundMatch = dr == null ? fi.Match(sourceFields) != -1 :  dr.Table.Columns.Contains(fi.Name);
 
                 if (fi.IsPKey)
                 {
@@ -211,11 +211,10 @@ else
                         sqr += String.Format("ERROR[-1]: Key {1} from {0} not found in fields for {2}\r\n", targetTableName, fi.Name, table);
                     }
                 }
-                else if (!fi.IsCalc)
+                else if (!fi.IsCalc && foundMatch)
                 {
-                    // Any non-key, non-calculated target field clears this flag, regardless of
-                    // whether foundMatch is true.
-                    hasMatches = false;
+                    // Any matched non-key, non-calculated target field sets this flag.
+                    hasMatches = true;
                 }
             }
 
@@ -252,9 +251,9 @@ else
 
             foreach (FieldInfo fi in fields)
             {
-                // Values are taken from the row by field name; a null value skips the field, while
-                // DBNull still reaches the builder.
-                object dataValue = dr[fi.Name];
+                // Values are taken from the row by field name; a column missing from the row skips
+                // the field, while DBNull still reaches the builder.
+                object dataValue = dr.Table.Columns.Contains(fi.Name) ? dr[fi.Name] : null;
                 if (dataValue != null)
                 {
                     string field = builder(fi, dataValue);
