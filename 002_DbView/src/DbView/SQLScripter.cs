@@ -49,16 +49,20 @@ namespace DbView
         {
             string sqlTemplate = "update {0} set {1} where {2};";
 
-            // Only key fields give a comparison; with no key field this is empty and the where
-            // clause is left blank.
+            // Only key fields give a comparison; with no key field this is empty and there is no
+            // where clause to script.
             string key = MakeFieldListStringWithData(fields, dr, PKCompare, " and ");
             string assignments = MakeFieldListStringWithData(fields, dr, UpdateWithLiteral, ", ");
 
-            // Only the assignment list is checked: a row with nothing but key or calculated fields
-            // has no update to script.
+            // A row with nothing but key or calculated fields has no update to script.
             if (String.IsNullOrEmpty(assignments))
             {
                 return "-- No fields found to script an update for.";
+            }
+
+            if (String.IsNullOrEmpty(key))
+            {
+                return "-- No key fields found to script an update for.";
             }
 
             return String.Format(sqlTemplate, tableName, assignments, key);
@@ -72,7 +76,7 @@ namespace DbView
 
         /// <summary>
         /// Script that updates the row when a key match exists and inserts it otherwise; there is
-        /// no empty-list guard here, unlike ScriptUpdate.
+        /// no empty assignment list guard here, unlike ScriptUpdate.
         /// </summary>
         public static string ScriptUpsert(DataRow dr, string tableName, FieldInfo[] fields)
         {
@@ -88,6 +92,11 @@ else
 
                 string key = MakeFieldListStringWithData(fields, dr, PKCompare, " and ");
                 string assignments = MakeFieldListStringWithData(fields, dr, UpdateWithLiteral, ", ");
+
+                if (String.IsNullOrEmpty(key))
+                {
+                    return "-- No key fields found to script an update for.";
+                }
 
                 // Argument order maps to the template: {1} assignments, {2} key, {3} names, {4}
                 // literals.
