@@ -36,5 +36,15 @@ namespace DbView.Tests
             Assert.Equal(new[] { "1:Local.Views", "2:Local.Tables" }, memos);
             Assert.Equal(0, current);
         }
+
+        [Fact]
+        public void ABuiltInCommandReadBackFromItsMemoKeepsItsNameAndHelp()
+        {
+            Command tables = State(new Command(Commands.Cmnd.Tables).ToXml()).Command;
+            Assert.Equal(Commands.Cmnd.Tables, tables.Cmd);
+            Assert.Equal("Tables", tables.Name);
+            Commands.ResetHelp(CommandHelpRepository.Instance);
+            Assert.Equal("List the tables in the database", CommandHelpRepository.Instance.GetHelp(tables));
+        }
     }
 }

@@ -179,12 +179,14 @@ namespace DbView {
                         }
                     }
                 }
-                // Only custom commands keep the name from the XML. A name with no match also comes
-                // out as Extension but keeps Name "Extension", because the chained constructor is
-                // not called.
+                // Custom commands, and names that match no built-in command, keep the name from the
+                // XML; a built-in command takes its usual name.
                 Cmd = isCustom == "Y" ? Commands.Cmnd.Extension : InternalTranslateCommand(name);
                 if (Cmd == Commands.Cmnd.Extension) {
                     Name = name;
+                }
+                else {
+                    Name = Cmd.ToString();
                 }
                 // Set directly from the XML, so a built-in command does not get its usual action
                 // from ConfigureKnownCommands.
