@@ -59,5 +59,13 @@ namespace DbView.Tests
             Assert.Equal("", SettingsMgr.Instance.GetValue("ui", "FastFind"));
             Assert.Equal("", SettingsMgr.Instance.GetValue("other", "Tabmode"));
         }
+
+        [Fact]
+        public void AViewFieldReloadsFromItsXml()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(new SchemaField("Q&A \"<1>\"", "S").ToXml());
+            Assert.Equal("Q&A \"<1>\"", new SchemaField(doc.DocumentElement).Name);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Xml;
 
 namespace DbView
@@ -149,9 +150,8 @@ namespace DbView
         public string ToXml()
         {
             string ord = (order == "D" ? " Ord=\"D\"" : "");
-            // Name and Type are inserted without escaping, so a name holding a double quote or &
-            // yields malformed XML.
-            return string.Format("<FIELD Name=\"{0}\" Type=\"{1}\"{2}/>", Name, Type, ord);
+            // Name and Type are escaped, so a name holding a double quote or & still reloads.
+            return string.Format("<FIELD Name=\"{0}\" Type=\"{1}\"{2}/>", SecurityElement.Escape(Name), SecurityElement.Escape(Type), ord);
         }
 
         /// <summary>
