@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 
 namespace DbView.Resources
@@ -258,9 +259,9 @@ namespace DbView.Resources
         public void RemoveTempViews()
         {
             string xpath = string.Format("//{0}/{1}[@Temp]", CFGELM_VIEWDEFS, CFGELM_VIEWDEF);
-            XmlNodeList nodes = this.SelectNodes(xpath);
-            // SelectNodes has already gathered the matches, so removing each one during the loop
-            // is handled by that list.
+            // SelectNodes' list is read lazily and would stop after the first node removed, so the
+            // matches are copied to a list before any is removed.
+            List<XmlNode> nodes = this.SelectNodes(xpath).Cast<XmlNode>().ToList();
             foreach (XmlNode node in nodes)
             {
                 RemoveRecord(node);
