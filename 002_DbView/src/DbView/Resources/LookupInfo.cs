@@ -89,10 +89,10 @@ namespace DbView.Resources {
             if (String.IsNullOrEmpty(partialKey.Driver) || String.IsNullOrEmpty(partialKey.Connection)) {
                 throw new Exception(String.Format("LookupInfo2.FindKeysForConnection called with missing key info: {0}", partialKey.ToString()));
             }
-            // Driver and connection go into the XPath text unescaped, so a name containing a
-            // single quote gives an expression that fails to parse.
-            string xpath = String.Format("/{0}/{1}[@{2}='{3}']/{4}[@{5}='{6}']/{7}", LUELM_DOC, LUELM_DRIVER, LUATT_NAME,
-                partialKey.Driver, LUELM_CONNECTION, LUATT_NAME, partialKey.Connection, LUELM_LOOKUP);
+            // Driver and connection go into the XPath text as quoted literals, so a name containing
+            // a single quote still parses.
+            string xpath = String.Format("/{0}/{1}[@{2}={3}]/{4}[@{5}={6}]/{7}", LUELM_DOC, LUELM_DRIVER, LUATT_NAME,
+                XPathLiteral(partialKey.Driver), LUELM_CONNECTION, LUATT_NAME, XPathLiteral(partialKey.Connection), LUELM_LOOKUP);
             return FindKeyList(partialKey, xpath);
         }
         public bool RemoveLookup(LookupInfo.Key key) {
@@ -139,7 +139,7 @@ namespace DbView.Resources {
         /// gives null.
         /// </summary>
         private XmlNode FindDriver(XmlNode parent, LookupInfo.Key key, bool createIfMissing) {
-            string xpath = String.Format("{0}[@{1}='{2}']", LUELM_DRIVER , LUATT_NAME, key.Driver);
+            string xpath = String.Format("{0}[@{1}={2}]", LUELM_DRIVER , LUATT_NAME, XPathLiteral(key.Driver));
             XmlNode child = parent.SelectSingleNode(xpath);
             if (child == null) {
                 if (createIfMissing) {
@@ -150,7 +150,7 @@ namespace DbView.Resources {
         }
 
         private XmlNode FindConnection(XmlNode parent, LookupInfo.Key key, bool createIfMissing) {
-            string xpath = String.Format("{0}[@{1}='{2}']", LUELM_CONNECTION, LUATT_NAME, key.Connection);
+            string xpath = String.Format("{0}[@{1}={2}]", LUELM_CONNECTION, LUATT_NAME, XPathLiteral(key.Connection));
             XmlNode child = parent.SelectSingleNode(xpath);
             if (child == null) {
                 if (createIfMissing) {
@@ -165,8 +165,8 @@ namespace DbView.Resources {
         /// connection has at most one node and adding it again overwrites that node.
         /// </summary>
         private XmlNode FindLookup(XmlNode parent, LookupInfo.Key key, bool createIfMissing) {
-            string xpath = String.Format("{0}[@{1}='{2}' and @{3}='{4}']", LUELM_LOOKUP, LUATT_TABLE, key.Table,
-                LUATT_FIELD, key.Field);
+            string xpath = String.Format("{0}[@{1}={2} and @{3}={4}]", LUELM_LOOKUP, LUATT_TABLE, XPathLiteral(key.Table),
+                LUATT_FIELD, XPathLiteral(key.Field));
             XmlNode child = parent.SelectSingleNode(xpath);
             if (child == null) {
                 if (createIfMissing) {
@@ -174,7 +174,7 @@ namespace DbView.Resources {
                     AddAttribute(child, LUATT_TABLE, key.Table);
                     AddAttribute(child, LUATT_FIELD, key.Field);
                     // insert it after the last lookup for the same table to keep them together
-                    xpath = String.Format("({0}[@{1}='{2}'])[last()]", LUELM_LOOKUP, LUATT_TABLE, key.Table);
+                    xpath = String.Format("({0}[@{1}={2}])[last()]", LUELM_LOOKUP, LUATT_TABLE, XPathLiteral(key.Table));
                     XmlNode matchingFirstSibling = parent.SelectSingleNode(xpath);
                     if (matchingFirstSibling == null) {
                         // no lookups for this table yet
@@ -197,9 +197,8 @@ namespace DbView.Resources {
         }
 
         private void UnpackReportFieldMemoString(LookupInfo.Data data, string reportFieldMemo) {
-            // An empty memo still splits into one empty string, so a lookup saved with no report
-            // fields reads back with one empty report field.
-            string[] split = reportFieldMemo.Split(new char[] { '|' });
+            // Empty entries are dropped, so a lookup saved with no report fields reads back with none.
+            string[] split = reportFieldMemo.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string s in split) {
                 data.AddReportField(s);
             }
@@ -217,9 +216,9 @@ namespace DbView.Resources {
         /// all match.
         /// </summary>
         private XmlNode Find(XmlNode rootNode, LookupInfo.Key key) {
-            string driverCriteria = String.Format("{0}[@{1}='{2}']", LUELM_DRIVER, LUATT_NAME, key.Driver);
-            string connCriteria = String.Format("{0}[@{1}='{2}']", LUELM_CONNECTION, LUATT_NAME, key.Connection);
-            string tblCriteria = String.Format("{0}[@{1}='{2}' and @{3}='{4}']", LUELM_LOOKUP, LUATT_TABLE, key.Table, LUATT_FIELD, key.Field);
+            string driverCriteria = String.Format("{0}[@{1}={2}]", LUELM_DRIVER, LUATT_NAME, XPathLiteral(key.Driver));
+            string connCriteria = String.Format("{0}[@{1}={2}]", LUELM_CONNECTION, LUATT_NAME, XPathLiteral(key.Connection));
+            string tblCriteria = String.Format("{0}[@{1}={2} and @{3}={4}]", LUELM_LOOKUP, LUATT_TABLE, XPathLiteral(key.Table), LUATT_FIELD, XPathLiteral(key.Field));
 
             string xpath = String.Format("{0}/{1}/{2}", driverCriteria, connCriteria, tblCriteria);
             XmlNode match = rootNode.SelectSingleNode(xpath);
@@ -234,8 +233,8 @@ namespace DbView.Resources {
                 || String.IsNullOrEmpty(partialKey.Table)) {
                 throw new Exception(String.Format("LookupInfo2.FindKeysForTable called with missing key info: {0}", partialKey.ToString()));
             }
-            string xpath = String.Format("/{0}/{1}[@{2}='{3}']/{4}[@{5}='{6}']/{7}[@{8}='{9}']", LUELM_DOC, LUELM_DRIVER, LUATT_NAME,
-                partialKey.Driver, LUELM_CONNECTION, LUATT_NAME, partialKey.Connection, LUELM_LOOKUP, LUATT_TABLE, partialKey.Table);
+            string xpath = String.Format("/{0}/{1}[@{2}={3}]/{4}[@{5}={6}]/{7}[@{8}={9}]", LUELM_DOC, LUELM_DRIVER, LUATT_NAME,
+                XPathLiteral(partialKey.Driver), LUELM_CONNECTION, LUATT_NAME, XPathLiteral(partialKey.Connection), LUELM_LOOKUP, LUATT_TABLE, XPathLiteral(partialKey.Table));
             return FindKeyList(partialKey, xpath);
         }
         private LookupInfo.Key[] FindKeyList(LookupInfo.Key partialKey, string xpath) {
@@ -273,6 +272,17 @@ namespace DbView.Resources {
                 return defaultVal;
             }
             return att.Value;
+        }
+        // an XPath 1.0 string literal for the value: XPath has no escape, so a value holding both
+        // quote kinds is built with concat()
+        private static string XPathLiteral(string value) {
+            if (value.IndexOf('\'') == -1) {
+                return "'" + value + "'";
+            }
+            if (value.IndexOf('"') == -1) {
+                return "\"" + value + "\"";
+            }
+            return "concat('" + value.Replace("'", "',\"'\",'") + "')";
         }
 
         #endregion
