@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Xml;
 using DbView.Resources;
 
@@ -43,10 +44,11 @@ namespace DbView
                     return String.Format("Data Source=.\\SQLEXPRESS;AttachDbFilename={0};Integrated Security=True;Connect Timeout=30;User Instance=True", Name);
                 } else if (UID.Length == 0)
 				{
-					return String.Format("data source={0};initial catalog={1};Trusted_Connection=yes;", Server, Database);
+					// the builder quotes a value holding ; or quotes, so it cannot end the value early
+					return new DbConnectionStringBuilder { { "data source", Server }, { "initial catalog", Database }, { "Trusted_Connection", "yes" } }.ConnectionString + ";";
 				} else
 				{
-					return String.Format("data source={0};initial catalog={1};user id={2};password={3}", Server, Database, UID, PWD);
+					return new DbConnectionStringBuilder { { "data source", Server }, { "initial catalog", Database }, { "user id", UID }, { "password", PWD } }.ConnectionString;
 				}
 			}
 		}
