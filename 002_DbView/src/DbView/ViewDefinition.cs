@@ -219,9 +219,9 @@ namespace DbView
         /// </summary>
         public void SetOwner(string tag, bool attach)
         {
-            // The tag is placed inside single quotes in XPath, so a tag holding an apostrophe
-            // breaks the query.
-            string ownerTag = string.Format("OWNER[@Name='{0}']", tag);
+            // The tag goes into XPath as a quoted literal, so a tag holding an apostrophe still
+            // parses.
+            string ownerTag = string.Format("OWNER[@Name={0}]", Resources.LookupInfo.XPathLiteral(tag));
             System.Xml.XmlNode ownerNode = Owners.SelectSingleNode(ownerTag);
 
             // Attaching an existing owner or detaching a missing one does nothing, so owners are
@@ -459,7 +459,7 @@ namespace DbView
             foreach (string name in removeList)
             {
                 // smelly string pattern build
-                string pattern = string.Format("FIELD[@Name='{0}']", name);
+                string pattern = string.Format("FIELD[@Name={0}]", Resources.LookupInfo.XPathLiteral(name));
                 // Only the first node with that name is removed; duplicate entries of a missing
                 // field remain.
                 XmlNode doomed = fieldNode.SelectSingleNode(pattern);
@@ -498,7 +498,7 @@ namespace DbView
             {
                 // A name that is not in the schema gives a null node, and the SchemaField
                 // constructor then throws.
-                string pattern = string.Format("FIELD[@Name=\"{0}\"]", s);
+                string pattern = string.Format("FIELD[@Name={0}]", Resources.LookupInfo.XPathLiteral(s));
                 System.Xml.XmlNode node = Schema.SelectSingleNode(pattern);
                 SchemaField field = new SchemaField(node);
                 return field;
