@@ -66,10 +66,18 @@ namespace DbView.Tests
             TestConfig.LoadEmpty();
             ViewDefinition view = ViewDefinitionManager.makeNewViewDefinition(new System.Data.DataTable("Customer"));
             view.Name = "Bob's";
-            ViewDefinitionManager.AddOrReplace(view, "shop");
-            ViewDefinitionManager.AddOrReplace(view, "shop");
-            Assert.NotNull(ViewDefinitionManager.FindView("Bob's", "shop"));
-            Assert.Equal(new[] { "Bob's" }, ViewDefinitionManager.FindViewListForConnection("shop"));
+            ViewDefinitionManager.AddOrReplace(view, "Ann's shop");
+            ViewDefinitionManager.AddOrReplace(view, "Ann's shop");
+            Assert.NotNull(ViewDefinitionManager.FindView("Bob's", "Ann's shop"));
+            Assert.Equal(new[] { "Bob's" }, ViewDefinitionManager.FindViewListForConnection("Ann's shop"));
+        }
+
+        [Fact]
+        public void AViewFieldReloadsFromItsXml()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(new SchemaField("Q&A \"<1>\"", "S").ToXml());
+            Assert.Equal("Q&A \"<1>\"", new SchemaField(doc.DocumentElement).Name);
         }
     }
 }

@@ -381,6 +381,39 @@ insert into Orders (CustomerId, Amount) values (1, 50), (1, 150), (3, 300);";
         }
 
         [Fact]
+        public void RowScriptsQuoteTheirLiteralsAndKeyChecksReportWhatIsMissing()
+        {
+            FieldInfo name = new FieldInfo("Name", "varchar", 20);
+            Assert.Equal("'a''b'", name.MakeLiteral("'a'b'"));
+            Assert.Equal("'O''Brien'", name.MakeLiteral("'O''Brien'"));
+            Assert.Equal("1", new FieldInfo("Done", "bit", 1).MakeLiteral("1"));
+
+            FieldInfo id = new FieldInfo("Id", "int", 4);
+            id.IsPKey = true;
+            FieldInfo amount = new FieldInfo("Amount", "float", 8);
+            FieldInfo code = new FieldInfo("Code", "int", 4);
+            code.IsPKey = true;
+            DataTable table = new DataTable("Src");
+            table.Columns.Add("Id", typeof(int));
+            table.Columns.Add("Amount", typeof(double));
+            table.Rows.Add(1, 2.5);
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("insert into T ([Id], [Amount]) values (1, 2.5);", SqlScripter.ScriptInsert(table.Rows[0], "T", new[] { id, amount }));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            Assert.Equal("", SqlScripter.KeyCheck("T", new[] { id, amount }, table.Rows[0], null, null));
+            Assert.Contains("has no non-PK matches", SqlScripter.KeyCheck("T", new[] { id }, table.Rows[0], null, null));
+            Assert.StartsWith("ERROR[-1]: Key Code from T not found", SqlScripter.KeyCheck("T", new[] { code, amount }, table.Rows[0], null, null));
+        }
+
+        [Fact]
         public void CsvExportReadsTheRowsOneByOne()
         {
             SqliteDataSource ds = Connect();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 
 namespace DbView
 {
@@ -48,16 +49,20 @@ namespace DbView
         {
             string sqlTemplate = "update {0} set {1} where {2};";
 
-            // Only key fields give a comparison; with no key field this is empty and the where
-            // clause is left blank.
+            // Only key fields give a comparison; with no key field this is empty and there is no
+            // where clause to script.
             string key = MakeFieldListStringWithData(fields, dr, PKCompare, " and ");
             string assignments = MakeFieldListStringWithData(fields, dr, UpdateWithLiteral, ", ");
 
-            // Only the assignment list is checked: a row with nothing but key or calculated fields
-            // has no update to script.
+            // A row with nothing but key or calculated fields has no update to script.
             if (String.IsNullOrEmpty(assignments))
             {
                 return "-- No fields found to script an update for.";
+            }
+
+            if (String.IsNullOrEmpty(key))
+            {
+                return "-- No key fields found to script an update for.";
             }
 
             return String.Format(sqlTemplate, tableName, assignments, key);
@@ -71,7 +76,7 @@ namespace DbView
 
         /// <summary>
         /// Script that updates the row when a key match exists and inserts it otherwise; there is
-        /// no empty-list guard here, unlike ScriptUpdate.
+        /// no empty assignment list guard here, unlike ScriptUpdate.
         /// </summary>
         public static string ScriptUpsert(DataRow dr, string tableName, FieldInfo[] fields)
         {
@@ -87,6 +92,11 @@ else
 
                 string key = MakeFieldListStringWithData(fields, dr, PKCompare, " and ");
                 string assignments = MakeFieldListStringWithData(fields, dr, UpdateWithLiteral, ", ");
+
+                if (String.IsNullOrEmpty(key))
+                {
+                    return "-- No key fields found to script an update for.";
+                }
 
                 // Argument order maps to the template: {1} assignments, {2} key, {3} names, {4}
                 // literals.
@@ -195,12 +205,12 @@ else
             string table = dr == null ? sourceTableName : dr.Table.TableName;
 
             bool hasPkeys = false;
-            bool hasMatches = true;
+            bool hasMatches = false;
             foreach (FieldInfo fi in targetFields)
             {
-                // A row match is checked by reading the column from the row, a field list match by
-                // FieldInfo.Match returning an index.
-                bool foundMatch = dr == null ? fi.Match(sourceFields) != -1 :  dr[fi.Name] != null;
+                // A row match is checked by looking for the column in the row's table, a field list
+                // match by FieldInfo.Match returning an index.
+                bool foundMatch = dr == null ? fi.Match(sourceFields) != -1 :  dr.Table.Columns.Contains(fi.Name);
 
                 if (fi.IsPKey)
                 {
@@ -210,11 +220,10 @@ else
                         sqr += String.Format("ERROR[-1]: Key {1} from {0} not found in fields for {2}\r\n", targetTableName, fi.Name, table);
                     }
                 }
-                else if (!fi.IsCalc)
+                else if (!fi.IsCalc && foundMatch)
                 {
-                    // Any non-key, non-calculated target field clears this flag, regardless of
-                    // whether foundMatch is true.
-                    hasMatches = false;
+                    // Any matched non-key, non-calculated target field sets this flag.
+                    hasMatches = true;
                 }
             }
 
@@ -251,9 +260,9 @@ else
 
             foreach (FieldInfo fi in fields)
             {
-                // Values are taken from the row by field name; a null value skips the field, while
-                // DBNull still reaches the builder.
-                object dataValue = dr[fi.Name];
+                // Values are taken from the row by field name; a column missing from the row skips
+                // the field, while DBNull still reaches the builder.
+                object dataValue = dr.Table.Columns.Contains(fi.Name) ? dr[fi.Name] : null;
                 if (dataValue != null)
                 {
                     string field = builder(fi, dataValue);
@@ -401,7 +410,7 @@ else
         {
             // An empty string form becomes NULL, so DBNull and an empty text value both script as
             // NULL.
-            string literal = dataItem.ToString();
+            string literal = Convert.ToString(dataItem, CultureInfo.InvariantCulture);
 
             if (literal.Length == 0)
             {
@@ -436,7 +445,7 @@ else
         private static string MakeDateLiteral(object o)
         {
             DateTime rv = (DateTime)o;
-            string dt = rv.ToString("yyyyMMdd HH:mm:ss");
+            string dt = rv.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
             return dt;
         }
 
@@ -456,6 +465,7 @@ else
             }
 
             string s = o.ToString();
+            if (s == "1") return "1";
             if (s.ToUpper() == "TRUE") return "1";
             if (s.ToUpper() == "FALSE") return "0";
             if (s.ToUpper() == "YES") return "1";
