@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 using DbViewDriver;
@@ -120,6 +122,29 @@ namespace DbView.Tests
         public void ProfileFilterRulesHold()
         {
             ProfileFilterTests.DoTests();
+        }
+
+        [Fact]
+        public void ProfilerFiltersAndNamesReadBackAndReachTheTrace()
+        {
+            ProfileFilter filter;
+            Assert.True(ProfileFilter.TryParse(new ProfileFilter(2, ProfileFilter.Op.noteq, "a==b").ToString(), out filter));
+            Assert.Equal(new object[] { 2, ProfileFilter.Op.noteq, "a==b" }, new object[] { filter.ColumnId, filter.Operator, filter.Rhs });
+
+            ProfilerColumnConfiguration duration = new ProfilerColumnConfiguration(13, "Duration", "bigint") { Filter = "13<<250" };
+            ProfilerColumnConfiguration text = new ProfilerColumnConfiguration(1, "TextData", "ntext") { Filter = "1%%say \"hi\" & <b>" };
+            ExpressProfiler.RawTraceReader reader = new ExpressProfiler.RawTraceReader();
+            ProfilerColumnConfiguration.SetFilter(reader, duration);
+            object filters = reader.GetType().GetField("filters", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
+            Assert.Equal(new object[] { 13, 0, 3, 250000L }, ((List<object[]>)filters)[0]);
+
+            string name;
+            ProfilerEventsConfiguration[] events;
+            ProfilerColumnConfiguration[] columns;
+            ProfilerConfiguration.LoadXml(ProfilerConfiguration.ToXml("Last", "R&D <\"x\">", new ProfilerEventsConfiguration[0], new[] { duration, text }),
+                out name, out events, out columns);
+            Assert.Equal("R&D <\"x\">", name);
+            Assert.Equal(new[] { duration.Filter, text.Filter }, columns.Select(c => c.Filter));
         }
 
         [Fact]
@@ -319,11 +344,24 @@ namespace DbView.Tests
                 shown = new[] { DialogDriver.Get<ListBox>(form, "listSelectedEvents").Items[0].ToString(),
                     DialogDriver.Get<ListBox>(form, "listSelectedColumns").Items[0].ToString(),
                     DialogDriver.Get<TextBox>(form, "textFilter").Text };
+                DialogDriver.Get<TabControl>(form, "tabControl1").SelectedIndex = (int)ProfileConfigurationForm.Tab.columns;
+                DialogDriver.Get<Button>(form, "btnColumnsClear").PerformClick();
+                DialogDriver.Get<TabControl>(form, "tabControl1").SelectedIndex = (int)ProfileConfigurationForm.Tab.filters;
+                DialogDriver.Get<Button>(form, "btnAddFilter").PerformClick();
                 DialogDriver.Get<Button>(form, "btnCancel2").PerformClick();
             });
             SqlServerTools.EditProfilerConfiguration(null);
 
             Assert.Equal(new[] { "TSQL:SQL:BatchCompleted", "Duration", "Duration <= 250" }, shown);
+            DialogDriver.WhenShown<ProfileConfigurationForm>(f => true, form =>
+            {
+                DialogDriver.Get<TabControl>(form, "tabControl1").SelectedIndex = (int)ProfileConfigurationForm.Tab.filters;
+                DialogDriver.Get<Button>(form, "btnClearAllFilters").PerformClick();
+                DialogDriver.Get<Button>(form, "btnOk2").PerformClick();
+            });
+            SqlServerTools.EditProfilerConfiguration(null);
+
+            Assert.Contains("Filter=\"\"", File.ReadAllText(Path.Combine(folder, "DbViewData4.xml")));
         }
 
         [Fact]

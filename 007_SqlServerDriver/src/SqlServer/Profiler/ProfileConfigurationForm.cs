@@ -458,6 +458,10 @@ namespace SqlServer.Profiler
         private void AddFilter()
         {
             ProfilerColumnConfiguration col = listFilterColumns.SelectedItem as ProfilerColumnConfiguration;
+            if (col == null)
+            {
+                return;
+            }
             ProfileFilter filter = MakeFilterFromControls();
             // Stored on the shared column object, so it survives tab switches and later rebuilds
             // of listFilterColumns.
@@ -506,6 +510,8 @@ namespace SqlServer.Profiler
 
             UpdateFilterDisplay(listFilterColumns, textFilter);
             listFilterColumns.SelectedIndex = (listFilterColumns.Items.Count == 0) ? -1 : 0;
+            // The index may not change, so the editor is refilled here from the cleared column.
+            OnFilterComboChanged();
         }
         /// <summary>
         /// Columns with no filter, or one that does not parse, are skipped. Two filters read as
@@ -659,6 +665,7 @@ namespace SqlServer.Profiler
         /// </summary>
         private void PopulateColumns(string strMatch)
         {
+            Object thisItem = listColumns.SelectedItem;
             listColumns.Items.Clear();
 
             if (strMatch.Length > 0)
@@ -672,7 +679,6 @@ namespace SqlServer.Profiler
                 listColumns.Sorted = false;
             }
 
-            Object thisItem = listColumns.SelectedItem;
             foreach (ProfilerColumnConfiguration col in ProfilerConfiguration.ColumnConfig)
             {
                 string buf = col.Title;

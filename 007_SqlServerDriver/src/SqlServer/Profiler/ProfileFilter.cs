@@ -84,20 +84,21 @@ namespace SqlServer.Profiler
         }
 
         /// <summary>
-        /// Codes are tried in array order and the first hit wins, so "1&gt;=5" is found as "&gt;="
-        /// at index 1, while "1==&gt;&gt;x" stops at "==" even though "&gt;&gt;" also appears.
+        /// The earliest hit of any code wins, so "1!===x" is found as "!=" at index 1 even though
+        /// "==" comes first in the array and also appears in the value.
         /// </summary>
         private static int FindOperator(string filterString)
         {
             string filterStringLocal = filterString;
+            int found = -1;
             foreach (string operatorCode in operatorCodes)
             {
                 int iOperatorIndex = filterStringLocal.IndexOf(operatorCode);
 
-                if (iOperatorIndex != -1) return iOperatorIndex;
+                if (iOperatorIndex != -1 && (found == -1 || iOperatorIndex < found)) found = iOperatorIndex;
             }
 
-            return -1;
+            return found;
         }
 
         /// <summary>

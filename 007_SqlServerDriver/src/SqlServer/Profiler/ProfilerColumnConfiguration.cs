@@ -96,7 +96,7 @@ namespace SqlServer.Profiler
 
         public string ToXml()
         {
-            // Only Filter is escaped ('&', '<' and '"', which its operators and values hold).
+            // Only Filter is escaped, as its operators and values hold '&', '<' and '"'.
             // Title and DataType are written raw, so a quote or '<' in them produces XML that
             // LoadXml cannot read back.
             string template = @"<column Id=""{0}"" Title=""{1}"" DataType=""{2}"" Filter=""{3}""/>";
@@ -108,7 +108,7 @@ namespace SqlServer.Profiler
 
         private string EncodeXml(string text)
         {
-            return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace("\"", "&quot;");
+            return System.Security.SecurityElement.Escape(text);
         }
 
         public static string GetEventData(ExpressProfiler.ProfilerEvent evt, ProfilerColumnConfiguration column)
@@ -209,8 +209,7 @@ namespace SqlServer.Profiler
         private static int MapOperator(ProfileFilter.Op op)
         {
             // These numbers are the comparison codes the trace reader expects, and they must stay
-            // in step with it. lt and lteq both map to 5. Any operator not listed falls back to 0
-            // (equals).
+            // in step with it. Any operator not listed falls back to 0 (equals).
             switch (op)
             {
                 case ProfileFilter.Op.eq:
@@ -222,7 +221,7 @@ namespace SqlServer.Profiler
                 case ProfileFilter.Op.gteq:
                     return 4;
                 case ProfileFilter.Op.lt:
-                    return 5;
+                    return 3;
                 case ProfileFilter.Op.lteq:
                     return 5;
                 case ProfileFilter.Op.like:

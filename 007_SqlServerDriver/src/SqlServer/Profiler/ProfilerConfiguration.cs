@@ -194,9 +194,9 @@ select trace_event_id, trace_column_id from sys.trace_event_bindings
         /// <returns></returns>
         public static string ToXml(string key, string name, ProfilerEventsConfiguration[] events, ProfilerColumnConfiguration[] columns)
         {
-            // The key becomes the root element name and must be a valid XML name. name is not
-            // escaped.
-            string res = string.Format("<{0} name=\"{1}\">\n", key, name);
+            // The key becomes the root element name and must be a valid XML name. name is
+            // escaped, so any text reads back.
+            string res = string.Format("<{0} name=\"{1}\">\n", key, System.Security.SecurityElement.Escape(name));
             res += "<events>\n";
             foreach (ProfilerEventsConfiguration ev in events)
             {
