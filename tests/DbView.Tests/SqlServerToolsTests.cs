@@ -279,6 +279,34 @@ namespace DbView.Tests
         }
 
         [Fact]
+        public void BrokerAddFormReCreatesAKnownContractOnceAndWarnsOfAServiceWithoutQueue()
+        {
+            BrokerObjectAddForm form = new BrokerObjectAddForm(OrderBroker());
+            string script = null;
+            DialogDriver.Run(form, () =>
+            {
+                DialogDriver.Get<TextBox>(form, "textService").Text = "NewService";
+                DialogDriver.AnswerMessageBoxes(1);
+                DialogDriver.Get<Button>(form, "btnCopy").PerformClick();
+                DialogDriver.Get<TextBox>(form, "textMessage").Text = "NewMsg";
+                DialogDriver.Get<TextBox>(form, "textContract").Text = "OrderContract";
+                DialogDriver.Get<TextBox>(form, "textService").Text = "OrderService";
+                DialogDriver.Get<Button>(form, "btnTest").PerformClick();
+                script = DialogDriver.Get<TextBox>(form, "textScript").Text;
+                form.Close();
+            });
+            form.Dispose();
+
+            Assert.Contains("CREATE CONTRACT [OrderContract] ([OrderMsg] SENT BY INITIATOR,[ReplyMsg] SENT BY TARGET,[NewMsg] SENT BY ANY)", script);
+            Assert.Single(Regex.Matches(script, "add contract", RegexOptions.IgnoreCase));
+
+            // The script's run ends quietly though its window has gone.
+            ContentRefreshThreadClass run = new ContentRefreshThreadClass(form, "", script);
+            run.RunProcess();
+            Assert.True(run.ProcessState.IsDone);
+        }
+
+        [Fact]
         public void ColumnPropertyScriptAddsOrChangesItWithQuotedValues()
         {
             StringBuilder sb = new StringBuilder();

@@ -240,7 +240,7 @@ check-box items and Max readers option.
                         foreach (BrokerObjectCollection.MessageType msg in bc.Messages)
                         {
                             string usage = bc.GetUsage(msg);
-                            string frag = string.Format("{0} SENT BY {1}", msg.Name, usage);
+                            string frag = string.Format("[{0}] SENT BY {1}", msg.Name, usage);
                             msgList.Add(frag);
                         }
                         // Add new message type statement
@@ -280,6 +280,10 @@ check-box items and Max readers option.
                     {
                         desiredReaders = 1;
                     }
+                    catch (OverflowException)
+                    {
+                        desiredReaders = 1;
+                    }
                     if (desiredReaders <= 0 || desiredReaders > 25)
                     {
                         desiredReaders = 1;
@@ -309,7 +313,8 @@ check-box items and Max readers option.
                 {
                     sb += string.Format(TMPL_6, service, queue);
                 }
-                if (contractState != -1)
+                // A service already bound to a known contract was re-attached by TMPL_8 above.
+                if (contractState != -1 && (contractState == 1 || !brokerObjects.FindContract(contract).Services.Contains(brokerObjects.FindService(service))))
                 {
                     // TMPL_3 has no existence guard. The service must exist already or be created
                     // just above.
@@ -392,6 +397,7 @@ check-box items and Max readers option.
             {
                 targetTextBox.Text = dialog.SelectedObjectName;
             }
+            dialog.Dispose();
         }
 
         private void BtnPickMessage_Click(object sender, EventArgs e)
@@ -404,6 +410,7 @@ check-box items and Max readers option.
             {
                 targetTextBox.Text = dialog.SelectedObjectName;
             }
+            dialog.Dispose();
         }
 
         private void BtnPickService_Click(object sender, EventArgs e)
@@ -416,6 +423,7 @@ check-box items and Max readers option.
             {
                 targetTextBox.Text = dialog.SelectedObjectName;
             }
+            dialog.Dispose();
         }
 
         private void BtnPickQueue_Click(object sender, EventArgs e)
@@ -434,6 +442,7 @@ check-box items and Max readers option.
                     textReaders.Text = q.MaxReaders.ToString();
                 }
             }
+            dialog.Dispose();
         }
 
         private void BtnTest_Click(object sender, EventArgs e)
@@ -453,7 +462,16 @@ check-box items and Max readers option.
         private void BtnCopy_Click(object sender, EventArgs e)
         {
             // Gather all changes made (may not have pressed test)
-            string fullScript = MakeScript();
+            string fullScript;
+            try
+            {
+                fullScript = MakeScript();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, "Could not generate a safe script", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
             // The script is rebuilt because inputs may have changed since the last Refresh.
             // Answering No keeps the text as shown, including any hand edits.
             if (fullScript != this.textScript.Text)

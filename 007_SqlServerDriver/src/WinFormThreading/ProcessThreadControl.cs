@@ -72,7 +72,9 @@ namespace WinFormThreading {
 			threadState = ThreadState.cancelled;
 		}
 		public void Start() {
-			threadState = ThreadState.working;
+			// A Cancel that came before the work began is kept.
+			if (threadState != ThreadState.cancelled)
+				threadState = ThreadState.working;
 		}
 		public void Finish() {
 			threadState = ThreadState.done;
@@ -163,8 +165,12 @@ namespace WinFormThreading {
 		}
 		protected void Callback()
 		{
-			if (container != null && containerDelegate != null)
-				container.BeginInvoke(containerDelegate, new object[] {processState});
+			// A window closed while the work ran takes no callback.
+			try {
+				if (container != null && containerDelegate != null)
+					container.BeginInvoke(containerDelegate, new object[] {processState});
+			} catch (InvalidOperationException) {
+			}
 		}
 	}
 }
