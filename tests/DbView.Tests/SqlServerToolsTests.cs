@@ -322,11 +322,13 @@ namespace DbView.Tests
             list.AddParam("COLUMN1", "COLUMN");
             list.AddParam("PROP", "Owner's");
             Assert.Contains("SEP.name = 'Owner''s'", ExtendedPropertiesTemplates.GetExtendedPropertiesTemplate(list));
+            Assert.Contains("SEP.class_desc = N'DATASPACE'", ExtendedPropertiesTemplates.GetExtendedPropertiesTemplate("DATASPACE", "x"));
+            Assert.DoesNotContain("(cols.object_id)", new SyncObjectFactory()["Tables"].Query);
             Assert.Equal("Edit property", new SqlServerDataSource().BuildPopupMenu(list).Items[0].Name);
         }
 
         [Fact]
-        public void DescriptionEditorShowsTheColumnAndReturnsTheNewText()
+        public void DescriptionEditorShowsTheColumnAndStaysOpenWhenTheSaveFails()
         {
             MetaDataEditorForm form = new MetaDataEditorForm("Server=" + ClosedServer() + ";User ID=sa;Connect Timeout=1", "Orders", "Note", "", "old");
             string label = null;

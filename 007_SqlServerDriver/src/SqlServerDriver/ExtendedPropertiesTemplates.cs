@@ -339,7 +339,8 @@ order by SCH.name + '.' + TBL.name, TRG.name, SEP.name
 ";
 
         /// <summary>
-        /// Restricted to ROWS_FILEGROUP data spaces. The id is returned as DataSpaceID.
+        /// Restricted to ROWS_FILEGROUP data spaces and to DATASPACE properties. The id is returned
+        /// as DataSpaceID.
         /// </summary>
         private const string DATASPACE_TEMPLATE = @"
 SELECT  DSP.name AS DataSpace,
@@ -349,6 +350,7 @@ SELECT  DSP.name AS DataSpace,
 FROM    sys.extended_properties SEP
 INNER JOIN sys.data_spaces DSP ON SEP.major_id = DSP.data_space_id
 WHERE   DSP.type_desc = 'ROWS_FILEGROUP'
+  and SEP.class_desc = N'DATASPACE'
   and SEP.name = '{0}'
 ";
 

@@ -29,8 +29,8 @@ select     ' ' as [Status],
                 end as [Length], 
            case cols.is_nullable when 0 then 'No' else '' end as [Nulls?], 
            case when ind.is_primary_key = 1 then 'Yes' else '' end as [PKey?],
-           case when cols.is_identity = 1 then '('+LTRIM(STR(ISNULL(IDENT_SEED(cols.object_id),1)))+','
-                                                  +LTRIM(STR(ISNULL(IDENT_INCR(cols.object_id),1)))+')' 
+           case when cols.is_identity = 1 then '('+LTRIM(STR(ISNULL(IDENT_SEED(QUOTENAME(SCHEMA_NAME(t.schema_id))+'.'+QUOTENAME(t.name)),1)))+','
+                                                  +LTRIM(STR(ISNULL(IDENT_INCR(QUOTENAME(SCHEMA_NAME(t.schema_id))+'.'+QUOTENAME(t.name)),1)))+')' 
                                           else '' end as [Auto?],
            case when ind.is_non_pk_index = 0 then 'Yes' else '' end as [Index?],
            case when fkey.parent_object_id is not null then 'Yes' else '' end as [FKey?],
