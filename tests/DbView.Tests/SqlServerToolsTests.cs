@@ -336,12 +336,14 @@ namespace DbView.Tests
             {
                 label = DialogDriver.Get<Label>(form, "labelField").Text;
                 DialogDriver.Get<TextBox>(form, "textInfo").Text = "new";
+                DialogDriver.AnswerMessageBoxes(1);
                 DialogDriver.Get<Button>(form, "btnClose").PerformClick();
+                DialogDriver.Get<Button>(form, "btnCancel").PerformClick();
             });
 
             Assert.Equal("dbo.Orders.Note", label);
-            Assert.Equal(DialogResult.OK, result);
-            Assert.Equal("new", form.FieldInfo);
+            Assert.Equal(DialogResult.Cancel, result);
+            Assert.Equal("old", form.FieldInfo);
         }
 
         [Fact]

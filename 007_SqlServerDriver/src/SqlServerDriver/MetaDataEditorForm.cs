@@ -28,7 +28,9 @@ namespace SqlServerDriver {
 
     public string FieldInfo { get { return fieldInfo; } }
 
-    void UpdateInfo() {
+    bool UpdateInfo() {
+      var saved = false;
+      var message = "";
       try {
         var right = labelField.Text;
         var sr = new SimpleRegex(@"^\s*(.*?)\.\s*(.*?)\.(.*?)\s*$");
@@ -42,17 +44,27 @@ namespace SqlServerDriver {
           ExtendedPropertyScripting.ScriptAddTableColumnProperty(sb, left, middle, lastBit, name, info);
           var script = ExtendedPropertyScripting.MakeScript(sb, ExtendedPropertyScripting.ScriptOption.addColumn);
           var conn = currentConnection;
-          Helper.GenericExecute(conn, script);
+          message = Helper.GenericExecute(conn, script, out saved);
         }
-      } catch (SystemException) {
+      } catch (SystemException ex) {
+        message = ex.Message;
       }
+      if (!saved) {
+        System.Windows.Forms.MessageBox.Show(this, message, Text);
+      }
+      return saved;
     }
 
     void BtnClose_Click(object sender, EventArgs e) {
       var temp = textInfo.Text;
       if (temp.CompareTo(fieldInfo) != 0) {
+        var old = fieldInfo;
         fieldInfo = temp;
-        UpdateInfo();
+        if (!UpdateInfo()) {
+          // Not saved: the dialog stays open and FieldInfo keeps the old text.
+          fieldInfo = old;
+          return;
+        }
       }
       DialogResult = System.Windows.Forms.DialogResult.OK;
     }
