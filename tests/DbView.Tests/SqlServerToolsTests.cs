@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 using DbViewDriver;
@@ -120,6 +122,29 @@ namespace DbView.Tests
         public void ProfileFilterRulesHold()
         {
             ProfileFilterTests.DoTests();
+        }
+
+        [Fact]
+        public void ProfilerFiltersAndNamesReadBackAndReachTheTrace()
+        {
+            ProfileFilter filter;
+            Assert.True(ProfileFilter.TryParse(new ProfileFilter(2, ProfileFilter.Op.noteq, "a==b").ToString(), out filter));
+            Assert.Equal(new object[] { 2, ProfileFilter.Op.noteq, "a==b" }, new object[] { filter.ColumnId, filter.Operator, filter.Rhs });
+
+            ProfilerColumnConfiguration duration = new ProfilerColumnConfiguration(13, "Duration", "bigint") { Filter = "13<<250" };
+            ProfilerColumnConfiguration text = new ProfilerColumnConfiguration(1, "TextData", "ntext") { Filter = "1%%say \"hi\" & <b>" };
+            ExpressProfiler.RawTraceReader reader = new ExpressProfiler.RawTraceReader();
+            ProfilerColumnConfiguration.SetFilter(reader, duration);
+            object filters = reader.GetType().GetField("filters", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
+            Assert.Equal(new object[] { 13, 0, 3, 250000L }, ((List<object[]>)filters)[0]);
+
+            string name;
+            ProfilerEventsConfiguration[] events;
+            ProfilerColumnConfiguration[] columns;
+            ProfilerConfiguration.LoadXml(ProfilerConfiguration.ToXml("Last", "R&D <\"x\">", new ProfilerEventsConfiguration[0], new[] { duration, text }),
+                out name, out events, out columns);
+            Assert.Equal("R&D <\"x\">", name);
+            Assert.Equal(new[] { duration.Filter, text.Filter }, columns.Select(c => c.Filter));
         }
 
         [Fact]
@@ -254,6 +279,34 @@ namespace DbView.Tests
         }
 
         [Fact]
+        public void BrokerAddFormReCreatesAKnownContractOnceAndWarnsOfAServiceWithoutQueue()
+        {
+            BrokerObjectAddForm form = new BrokerObjectAddForm(OrderBroker());
+            string script = null;
+            DialogDriver.Run(form, () =>
+            {
+                DialogDriver.Get<TextBox>(form, "textService").Text = "NewService";
+                DialogDriver.AnswerMessageBoxes(1);
+                DialogDriver.Get<Button>(form, "btnCopy").PerformClick();
+                DialogDriver.Get<TextBox>(form, "textMessage").Text = "NewMsg";
+                DialogDriver.Get<TextBox>(form, "textContract").Text = "OrderContract";
+                DialogDriver.Get<TextBox>(form, "textService").Text = "OrderService";
+                DialogDriver.Get<Button>(form, "btnTest").PerformClick();
+                script = DialogDriver.Get<TextBox>(form, "textScript").Text;
+                form.Close();
+            });
+            form.Dispose();
+
+            Assert.Contains("CREATE CONTRACT [OrderContract] ([OrderMsg] SENT BY INITIATOR,[ReplyMsg] SENT BY TARGET,[NewMsg] SENT BY ANY)", script);
+            Assert.Single(Regex.Matches(script, "add contract", RegexOptions.IgnoreCase));
+
+            // The script's run ends quietly though its window has gone.
+            ContentRefreshThreadClass run = new ContentRefreshThreadClass(form, "", script);
+            run.RunProcess();
+            Assert.True(run.ProcessState.IsDone);
+        }
+
+        [Fact]
         public void ColumnPropertyScriptAddsOrChangesItWithQuotedValues()
         {
             StringBuilder sb = new StringBuilder();
@@ -269,11 +322,13 @@ namespace DbView.Tests
             list.AddParam("COLUMN1", "COLUMN");
             list.AddParam("PROP", "Owner's");
             Assert.Contains("SEP.name = 'Owner''s'", ExtendedPropertiesTemplates.GetExtendedPropertiesTemplate(list));
+            Assert.Contains("SEP.class_desc = N'DATASPACE'", ExtendedPropertiesTemplates.GetExtendedPropertiesTemplate("DATASPACE", "x"));
+            Assert.DoesNotContain("(cols.object_id)", new SyncObjectFactory()["Tables"].Query);
             Assert.Equal("Edit property", new SqlServerDataSource().BuildPopupMenu(list).Items[0].Name);
         }
 
         [Fact]
-        public void DescriptionEditorShowsTheColumnAndReturnsTheNewText()
+        public void DescriptionEditorShowsTheColumnAndStaysOpenWhenTheSaveFails()
         {
             MetaDataEditorForm form = new MetaDataEditorForm("Server=" + ClosedServer() + ";User ID=sa;Connect Timeout=1", "Orders", "Note", "", "old");
             string label = null;
@@ -281,12 +336,14 @@ namespace DbView.Tests
             {
                 label = DialogDriver.Get<Label>(form, "labelField").Text;
                 DialogDriver.Get<TextBox>(form, "textInfo").Text = "new";
+                DialogDriver.AnswerMessageBoxes(1);
                 DialogDriver.Get<Button>(form, "btnClose").PerformClick();
+                DialogDriver.Get<Button>(form, "btnCancel").PerformClick();
             });
 
             Assert.Equal("dbo.Orders.Note", label);
-            Assert.Equal(DialogResult.OK, result);
-            Assert.Equal("new", form.FieldInfo);
+            Assert.Equal(DialogResult.Cancel, result);
+            Assert.Equal("old", form.FieldInfo);
         }
 
         [Fact]
@@ -319,11 +376,24 @@ namespace DbView.Tests
                 shown = new[] { DialogDriver.Get<ListBox>(form, "listSelectedEvents").Items[0].ToString(),
                     DialogDriver.Get<ListBox>(form, "listSelectedColumns").Items[0].ToString(),
                     DialogDriver.Get<TextBox>(form, "textFilter").Text };
+                DialogDriver.Get<TabControl>(form, "tabControl1").SelectedIndex = (int)ProfileConfigurationForm.Tab.columns;
+                DialogDriver.Get<Button>(form, "btnColumnsClear").PerformClick();
+                DialogDriver.Get<TabControl>(form, "tabControl1").SelectedIndex = (int)ProfileConfigurationForm.Tab.filters;
+                DialogDriver.Get<Button>(form, "btnAddFilter").PerformClick();
                 DialogDriver.Get<Button>(form, "btnCancel2").PerformClick();
             });
             SqlServerTools.EditProfilerConfiguration(null);
 
             Assert.Equal(new[] { "TSQL:SQL:BatchCompleted", "Duration", "Duration <= 250" }, shown);
+            DialogDriver.WhenShown<ProfileConfigurationForm>(f => true, form =>
+            {
+                DialogDriver.Get<TabControl>(form, "tabControl1").SelectedIndex = (int)ProfileConfigurationForm.Tab.filters;
+                DialogDriver.Get<Button>(form, "btnClearAllFilters").PerformClick();
+                DialogDriver.Get<Button>(form, "btnOk2").PerformClick();
+            });
+            SqlServerTools.EditProfilerConfiguration(null);
+
+            Assert.Contains("Filter=\"\"", File.ReadAllText(Path.Combine(folder, "DbViewData4.xml")));
         }
 
         [Fact]
