@@ -45,7 +45,7 @@ namespace DbView
         public static void AddOrReplace( ViewDefinition viewDef, string connectionTag )
         {
             string fmt = "//{0}/{1}[@Name={2}]/OWNERS/OWNER[@Name={3}]/../.." ;
-            string xp = string.Format( fmt, "Views", "View", XPathLiteral( viewDef.Name ), XPathLiteral( connectionTag ) ) ;
+            string xp = string.Format( fmt, "Views", "View", LookupInfo.XPathLiteral( viewDef.Name ), LookupInfo.XPathLiteral( connectionTag ) ) ;
 
             // The owner is set before the lookup, so a node already in the store can match itself;
             // that case returns with nothing moved.
@@ -74,7 +74,7 @@ namespace DbView
         public static ViewDefinition FindView(  string nameKey,  string connectionTag )
         {
             string fmt = "//{0}/{1}[@Name={2}]/OWNERS/OWNER[@Name={3}]/../.." ;
-            string xp = string.Format( fmt,  "Views", "View", XPathLiteral( nameKey ), XPathLiteral( connectionTag ) ) ;
+            string xp = string.Format( fmt,  "Views", "View", LookupInfo.XPathLiteral( nameKey ), LookupInfo.XPathLiteral( connectionTag ) ) ;
 
             XmlNode root = ConfigDoc.Instance.SelectSingleNode( xp );
             // Null means no view of that name is owned by connectionTag.
@@ -89,7 +89,7 @@ namespace DbView
             List<string> viewList = new List<string>( );
 
             string fmt = "//{0}/{1}/OWNERS/OWNER[@Name={2}]/../..";
-            string xp = string.Format( fmt, "Views", "View", XPathLiteral( connectionTag ) );
+            string xp = string.Format( fmt, "Views", "View", LookupInfo.XPathLiteral( connectionTag ) );
 
             XmlNodeList nodeList = ConfigDoc.Instance.SelectNodes( xp );
 
@@ -109,7 +109,7 @@ namespace DbView
             // Views with a Temp attribute, whatever its value, are left out here;
             // FindViewListForConnection includes them.
             string fmt = "//{0}/{1}[not(@Temp)]/OWNERS/OWNER[@Name={2}]/../..";
-            string xp = string.Format( fmt, "Views", "View", XPathLiteral( connectionTag ) );
+            string xp = string.Format( fmt, "Views", "View", LookupInfo.XPathLiteral( connectionTag ) );
 
             XmlNodeList nodeList = ConfigDoc.Instance.SelectNodes( xp );
 
@@ -118,19 +118,6 @@ namespace DbView
                 viewList.Add( node.Attributes[ "Name" ].Value );
             }
             return viewList;
-        }
-
-        /// <summary>
-        /// value as an XPath string literal. XPath has no escapes, so a value holding both kinds
-        /// of quote is joined from pieces with concat.
-        /// </summary>
-        private static string XPathLiteral( string value )
-        {
-            if ( !value.Contains( "'" ) )
-                return "'" + value + "'";
-            if ( !value.Contains( "\"" ) )
-                return "\"" + value + "\"";
-            return "concat('" + value.Replace( "'", "', \"'\", '" ) + "')";
         }
     }
 }

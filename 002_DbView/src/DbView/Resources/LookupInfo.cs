@@ -275,7 +275,7 @@ namespace DbView.Resources {
         }
         // an XPath 1.0 string literal for the value: XPath has no escape, so a value holding both
         // quote kinds is built with concat()
-        internal static string XPathLiteral(string value) {
+        public static string XPathLiteral(string value) {
             if (value.IndexOf('\'') == -1) {
                 return "'" + value + "'";
             }
