@@ -129,9 +129,8 @@ namespace SimpleEntry
 
             T val = (T)o;
 
-            // Only -1 and 1 are tested, so a CompareTo that returns other magnitudes would slip
-            // through.
-            if (val.CompareTo(m_Min) == -1 || val.CompareTo(m_Max) == 1)
+            // Only the sign is tested, as CompareTo of char, byte or short returns the difference.
+            if (val.CompareTo(m_Min) < 0 || val.CompareTo(m_Max) > 0)
             {
                 errorMessage = string.Format("input should be between {0} and {1}.", m_Min, m_Max);
                 return false;

@@ -51,7 +51,7 @@ namespace SimpleEntry
         /// <summary>
         /// Formats the data into the control, or parses the control into the data. Parse failures
         /// are not checked here, so a bad entry stores null, or the converter's default value.
-        /// Validate first.
+        /// Validate first. A value the data refuses throws to the caller.
         /// </summary>
         public void DataExchange(BindingDirection direction)
         {
@@ -70,7 +70,7 @@ namespace SimpleEntry
                     object objectVal = m_Converter.Parse(controlVal, out parseError);
                     m_Data.Value = objectVal;
                 }
-                catch (Exception ex) { Console.WriteLine(ex.Message); }
+                catch (Exception ex) { Console.WriteLine(ex.Message); throw; }
             }
         }
 

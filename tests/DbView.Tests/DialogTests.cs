@@ -118,6 +118,18 @@ namespace DbView.Tests
         }
 
         [Fact]
+        public void EntryFieldsRefuseValuesOutOfRangeOrThatTheirDataCannotHold()
+        {
+            Assert.False(new SimpleEntry.RangeValidater<short>(1, 5).Validate((short)9));
+            DataTable dt = new DataTable();
+            dt.Columns.Add("code", typeof(string)).MaxLength = 2;
+            DataRow row = dt.Rows.Add("ab");
+            SimpleEntry.EntryBinding bind = new SimpleEntry.EntryBinding(new SimpleEntry.DataRowElement(row, 0),
+                new SimpleEntry.TextEditControl(new TextBox { Text = "abc" }));
+            Assert.ThrowsAny<ArgumentException>(() => bind.DataExchange(SimpleEntry.EntryBinding.BindingDirection.FromControl));
+        }
+
+        [Fact]
         public void SelectWithNoDriverChosenLeavesTheDialogOpen()
         {
             Model model = new Model();
