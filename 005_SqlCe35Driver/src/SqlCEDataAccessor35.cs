@@ -153,17 +153,21 @@ namespace SqlCe35Driver
 
 		public override void CreateDatabaseFile(string strConnectionString)
 		{
-			SqlCeEngine engine = new SqlCeEngine(strConnectionString);
-			engine.CreateDatabase();
+			using (SqlCeEngine engine = new SqlCeEngine(strConnectionString))
+			{
+				engine.CreateDatabase();
+			}
 		}
 
 		public override void ResetPassword(string oldConnStr, string newConnStr)
 		{
-			SqlCeEngine engine = new SqlCeEngine(oldConnStr);
-			// The first Compact rebuilds the file in place with the old settings, and the second
-			// rebuilds it using newConnStr, which applies the new password.
-			engine.Compact(null);
-			engine.Compact(newConnStr);
+			using (SqlCeEngine engine = new SqlCeEngine(oldConnStr))
+			{
+				// The first Compact rebuilds the file in place with the old settings, and the second
+				// rebuilds it using newConnStr, which applies the new password.
+				engine.Compact(null);
+				engine.Compact(newConnStr);
+			}
 		}
 
 		public override void UpgradeDatabase(string connStr)
@@ -186,6 +190,8 @@ namespace SqlCe35Driver
 		{
 			SqlCeConnection cn = new SqlCeConnection();
 			SqlCeConnection cnOut = new SqlCeConnection();
+			SqlCeDataReader dr = null;
+			SqlCeResultSet output = null;
 			try
 			{
 				cn = new SqlCeConnection(sourceConnection);
@@ -197,10 +203,11 @@ namespace SqlCe35Driver
 				// The count is used only for progress reports; copying still reads until the
 				// reader runs out.
 				int rc = (int)oDr[0];
+				oDr.Close();
 
 
 				SqlCeCommand cmdReader = new SqlCeCommand("SELECT * FROM " + sourceTable, cn);
-				SqlCeDataReader dr = cmdReader.ExecuteReader();
+				dr = cmdReader.ExecuteReader();
 
 				// With identical connection strings the writer shares the reader's connection, and
 				// the finally block then closes that connection twice.
@@ -226,7 +233,7 @@ namespace SqlCe35Driver
 					// as well as the running maximum.
 					maxAutoInc = 1;
 				}
-				SqlCeResultSet output = cmdWriter.ExecuteResultSet(
+				output = cmdWriter.ExecuteResultSet(
 						ResultSetOptions.Scrollable
 					  | ResultSetOptions.Sensitive
 					  | ResultSetOptions.Updatable);
@@ -277,6 +284,10 @@ namespace SqlCe35Driver
 			}
 			finally
 			{
+				if (output != null)
+					output.Close();
+				if (dr != null)
+					dr.Close();
 				cn.Close();
 				cnOut.Close();
 			}
@@ -326,6 +337,7 @@ namespace SqlCe35Driver
 			{
 				if (output != null)
 					output.Close();
+				cmd.Connection.Close();
 				cmd.Dispose();
 			}
 
@@ -357,45 +369,56 @@ order by {2}
 			cmd.Connection = new SqlCeConnection(connectionString);
 			cmd.Connection.Open();
 
-			// the updatable record
-			cmd.CommandText = string.Format(sqlFmt,
-										Helper.SafeTableName(targetName),
-										Helper.SafeTableName(stagingName),
-										MakePKListSqlPart(pkeys, targetName),
-										MakeUpdateListSqlPart(updateFields, targetName),
-										MakeJoinClauseSqlPart(pkeys, targetName, stagingName),
-										MakeInequalityTestSqlPart(updateFields, targetName, stagingName)
-								);
-			cmd.CommandType = CommandType.Text;
-			SqlCeResultSet recTarget = cmd.ExecuteResultSet(ResultSetOptions.Scrollable
-														  | ResultSetOptions.Updatable);
-
-			// the read only record (make it as forward only as possible to increase performance).
-			cmd.CommandText = string.Format(sqlFmt,
-										Helper.SafeTableName(stagingName),
-										Helper.SafeTableName(targetName),
-										MakePKListSqlPart(pkeys, stagingName),
-										MakeUpdateListSqlPart(updateFields, stagingName),
-										MakeJoinClauseSqlPart(pkeys, stagingName, targetName),
-										MakeInequalityTestSqlPart(updateFields, stagingName, targetName)
-								);
-			cmd.CommandType = CommandType.Text;
-			// The staging side is read forward only; it is advanced once per target row and relies
-			// on both result sets holding the same keys in the same order.
-			SqlCeResultSet recStaging = cmd.ExecuteResultSet(ResultSetOptions.None);
-
-
-			int numPkeys = pkeys.GetLength(0);
-			while (recTarget.Read())
+			SqlCeResultSet recTarget = null;
+			SqlCeResultSet recStaging = null;
+			try
 			{
-				recStaging.Read();
-				this.TransferData(recTarget, recStaging, updateFields, numPkeys);
-				recTarget.Update();
-			}
+				// the updatable record
+				cmd.CommandText = string.Format(sqlFmt,
+											Helper.SafeTableName(targetName),
+											Helper.SafeTableName(stagingName),
+											MakePKListSqlPart(pkeys, targetName),
+											MakeUpdateListSqlPart(updateFields, targetName),
+											MakeJoinClauseSqlPart(pkeys, targetName, stagingName),
+											MakeInequalityTestSqlPart(updateFields, targetName, stagingName)
+									);
+				cmd.CommandType = CommandType.Text;
+				recTarget = cmd.ExecuteResultSet(ResultSetOptions.Scrollable
+															  | ResultSetOptions.Updatable);
 
-			recStaging.Close();
-			recTarget.Close();
-			cmd.Dispose();
+				// the read only record (make it as forward only as possible to increase performance).
+				cmd.CommandText = string.Format(sqlFmt,
+											Helper.SafeTableName(stagingName),
+											Helper.SafeTableName(targetName),
+											MakePKListSqlPart(pkeys, stagingName),
+											MakeUpdateListSqlPart(updateFields, stagingName),
+											MakeJoinClauseSqlPart(pkeys, stagingName, targetName),
+											MakeInequalityTestSqlPart(updateFields, stagingName, targetName)
+									);
+				cmd.CommandType = CommandType.Text;
+				// The staging side is read forward only; it is advanced once per target row and relies
+				// on both result sets holding the same keys in the same order.
+				recStaging = cmd.ExecuteResultSet(ResultSetOptions.None);
+
+
+				int numPkeys = pkeys.GetLength(0);
+				while (recTarget.Read())
+				{
+					recStaging.Read();
+					this.TransferData(recTarget, recStaging, updateFields, numPkeys);
+					recTarget.Update();
+				}
+			}
+			finally
+			{
+				// The result sets and the connection are closed even when a query or update throws.
+				if (recStaging != null)
+					recStaging.Close();
+				if (recTarget != null)
+					recTarget.Close();
+				cmd.Connection.Close();
+				cmd.Dispose();
+			}
 		}
 
 

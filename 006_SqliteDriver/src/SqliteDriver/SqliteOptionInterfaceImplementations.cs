@@ -77,8 +77,10 @@ namespace SqliteDriver
                 case 'Y':    case 'y':
                 case 'T':    case 't':
                 case '1':
-                case '0':
                     { return true; }
+
+                case '0':
+                    { return false; }
 
                 case 'N': case 'n':
                     {

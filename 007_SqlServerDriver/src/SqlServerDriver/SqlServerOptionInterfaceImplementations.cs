@@ -106,7 +106,7 @@ where case when sc.name='dbo' then t.name else sc.name+'.'+t.name end in ('{0}')
         case 'Y': case 'y': case 'T': case 't': return true;
       }
       if (data[0] == '1') { return true; }
-      if (data[0] == '0') { return true; }
+      if (data[0] == '0') { return false; }
       if (data[0] == 'N' || data[0] == 'n') {
         if (data.Length <= 2) { return false; }
       }
