@@ -99,7 +99,7 @@ namespace SqlCeDriver
       foreach (ConnectionInfo ci in config.GetConnections())
       {
         originals.Add(ci);
-        copies.Add(CopyOf(ci, new ConnectionInfo()));
+        copies.Add(ci.CopyTo(new ConnectionInfo()));
         listConnections.Items.Add(ci.Name);
         if (current != null && current.Name == ci.Name)
           listConnections.SelectedIndex = copies.Count - 1;
@@ -107,18 +107,6 @@ namespace SqlCeDriver
       if (listConnections.SelectedIndex == -1 && copies.Count > 0)
         listConnections.SelectedIndex = 0;
       ShowSelected();
-    }
-
-    static ConnectionInfo CopyOf(ConnectionInfo from, ConnectionInfo to)
-    {
-      to.Name = from.Name;
-      to.Driver = from.Driver;
-      to.Server = from.Server;
-      to.Database = from.Database;
-      to.UID = from.UID;
-      to.PWD = from.PWD;
-      to.AllowChanges = from.AllowChanges;
-      return to;
     }
 
     /// <summary>
@@ -267,7 +255,7 @@ namespace SqlCeDriver
 
       List<ConnectionInfo> saved = new List<ConnectionInfo>();
       for (int i = 0; i < copies.Count; i++)
-        saved.Add(CopyOf(copies[i], (originals[i] == null) ? new ConnectionInfo() : originals[i]));
+        saved.Add(copies[i].CopyTo((originals[i] == null) ? new ConnectionInfo() : originals[i]));
       config.Save(saved);
       config.SetCurrentConnection(saved[shown]);
       DialogResult = DialogResult.OK;

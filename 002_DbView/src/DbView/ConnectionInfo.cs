@@ -98,6 +98,21 @@ namespace DbView
                 parent.InsertAfter(node, parent.LastChild);
         }
 
+        /// <summary>
+        /// Copies the settings that the drivers' connection dialogs edit into to, and returns to.
+        /// </summary>
+        public ConnectionInfo CopyTo(ConnectionInfo to)
+        {
+            to.Name = Name;
+            to.Driver = Driver;
+            to.Server = Server;
+            to.Database = Database;
+            to.UID = UID;
+            to.PWD = PWD;
+            to.AllowChanges = AllowChanges;
+            return to;
+        }
+
         public static string EncryptPWD(string pwdIn)
         {
             return GetEncrypter().Encrpyt(pwdIn);

@@ -78,7 +78,7 @@ namespace SqliteDriver
             connections = new List<ConnectionInfo>();
             foreach (ConnectionInfo original in config.GetConnections())
             {
-                ConnectionInfo ci = CopyOf(original, new ConnectionInfo());
+                ConnectionInfo ci = original.CopyTo(new ConnectionInfo());
                 originals.Add(ci, original);
                 connections.Add(ci);
                 lbConnections.Items.Add(ci.Name);
@@ -242,21 +242,11 @@ namespace SqliteDriver
             foreach (ConnectionInfo ci in connections)
             {
                 ConnectionInfo original;
-                saved.Add(CopyOf(ci, originals.TryGetValue(ci, out original) ? original : new ConnectionInfo()));
+                saved.Add(ci.CopyTo(originals.TryGetValue(ci, out original) ? original : new ConnectionInfo()));
             }
             config.Save(saved);
             config.SetCurrentConnection(saved[connections.IndexOf(shown)]);
             DialogResult = DialogResult.OK;
-        }
-
-        static ConnectionInfo CopyOf(ConnectionInfo from, ConnectionInfo to)
-        {
-            to.Name = from.Name;
-            to.Driver = from.Driver;
-            to.Database = from.Database;
-            to.PWD = from.PWD;
-            to.AllowChanges = from.AllowChanges;
-            return to;
         }
     }
 }

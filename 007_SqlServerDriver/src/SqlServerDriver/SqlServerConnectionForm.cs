@@ -35,7 +35,7 @@ namespace SqlServerDriver
 				if (current != null && ci.Name == current.Name)
 					selected = originals.Count;
 				originals.Add(ci);
-				edits.Add(Copy(ci, new ConnectionInfo()));
+				edits.Add(ci.CopyTo(new ConnectionInfo()));
 				listConnections.Items.Add(ci.Name);
 			}
 			listConnections.SelectedIndex = selected;
@@ -51,18 +51,6 @@ namespace SqlServerDriver
 		/// The chosen connection, set on OK; null when the list is empty.
 		/// </summary>
 		public ConnectionInfo SelectedConnection { get; private set; }
-
-		private static ConnectionInfo Copy(ConnectionInfo from, ConnectionInfo to)
-		{
-			to.Name = from.Name;
-			to.Driver = from.Driver;
-			to.Server = from.Server;
-			to.Database = from.Database;
-			to.UID = from.UID;
-			to.PWD = from.PWD;
-			to.AllowChanges = from.AllowChanges;
-			return to;
-		}
 
 		private void ShowConnection()
 		{
@@ -154,7 +142,7 @@ namespace SqlServerDriver
 		{
 			Connections = new List<ConnectionInfo>();
 			for (int i = 0; i < edits.Count; i++)
-				Connections.Add(Copy(edits[i], originals[i] ?? new ConnectionInfo()));
+				Connections.Add(edits[i].CopyTo(originals[i] ?? new ConnectionInfo()));
 			int index = listConnections.SelectedIndex;
 			SelectedConnection = (index >= 0) ? Connections[index] : null;
 			DialogResult = DialogResult.OK;
