@@ -58,8 +58,7 @@ namespace SqlCe35Driver
 					string errorMsg = string.Format("Sql Error: {0}\nconnection: {1}\nSql: {2}\n",
 						ex.Message, strConnectionString, sqlForError);
 
-					Exception newEx = new Exception(errorMsg);
-					throw newEx;
+					throw new Exception(errorMsg);
 				}
 				finally
 				{
@@ -243,10 +242,9 @@ namespace SqlCe35Driver
 					SqlCeUpdatableRecord rec = output.CreateRecord();
 					for (int j = 0; j < dr.FieldCount; j++)
 					{
-						object foo = dr[j];
 						// Columns are matched by position, so the target table must have the
 						// source's columns in the same order.
-						rec[j] = foo;
+						rec[j] = dr[j];
 					}
 					output.Insert(rec);
 					if (maxAutoInc > -1)
