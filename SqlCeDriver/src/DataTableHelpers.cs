@@ -26,10 +26,8 @@ namespace SqlCeDriver
       // "Id|Name" with "IS" gives two columns, but with "I" it throws.
       if (nn != columnTypes.Length)
       {
-        int n = names.GetLength(0);
-        int m = columnTypes.Length;
         string S = string.Format("Invalid table specification for MakeDataTable\nThe number of columns must equal the number of column type characters.\nThere are {0} names in {1}\nThere are {2} chars in {3}"
-          , n, columnNames, m, columnTypes);
+          , nn, columnNames, columnTypes.Length, columnTypes);
         throw new Exception(S);
       }
 
