@@ -95,9 +95,9 @@ namespace SqliteDriver
 
         public string[] GetTables()
         {
-            string version = "";
+            string filter = "";
             string fetch = Templates.FetchTemplate(3, DbView.Commands.Cmnd.Tables);           
-            string queryCmnd = Templates.ProcessFilterClause(fetch, version);
+            string queryCmnd = Templates.ProcessFilterClause(fetch, filter);
             DataTable data = Helper.GenericQuery(this.ConnectionString, queryCmnd, "TABLES");
 
             List<string> tableInfo = new List<string>();
