@@ -96,7 +96,7 @@ namespace SqliteDriver
         public string[] GetTables()
         {
             string filter = "";
-            string fetch = Templates.FetchTemplate(3, DbView.Commands.Cmnd.Tables);           
+            string fetch = Templates.FetchTemplate((int)SqliteTemplates.Version.Three, DbView.Commands.Cmnd.Tables);           
             string queryCmnd = Templates.ProcessFilterClause(fetch, filter);
             DataTable data = Helper.GenericQuery(this.ConnectionString, queryCmnd, "TABLES");
 
