@@ -112,8 +112,7 @@ namespace SqliteDriver
                     conn.Close();
                 string err = string.Format("Sql Error: {0}\nconnection: {1}\nSql: {2}\n",
                     e.Message, Depassword(strConnectionString), sql);
-                Exception ee = new Exception(err);
-                throw ee;
+                throw new Exception(err);
             }
 
             return dt;

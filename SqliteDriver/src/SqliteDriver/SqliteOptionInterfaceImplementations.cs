@@ -115,8 +115,7 @@ namespace SqliteDriver
             string sql = Templates.ProcessFilterClause(fmt, "");
 
             DataTable dt = Helper.GenericQuery(this.ConnectionString, sql, "FK");
-            DataTable res = TableCommandProcessor.GetTableFKInfo(this.ConnectionString, dt);
-            return res;
+            return TableCommandProcessor.GetTableFKInfo(this.ConnectionString, dt);
         }
 
         #endregion
@@ -125,7 +124,7 @@ namespace SqliteDriver
 
         public ISchemaInfo GetSchemaInfo()
         {
-            return (ISchemaInfo)this;
+            return this;
         }
 
         #endregion
