@@ -243,12 +243,12 @@ namespace DbView
             chkHeader.Enabled = isFileSelected;
         }
 
-        private int MapModeToIndex(CsvImportMode m_ImportMode)
+        private int MapModeToIndex(CsvImportMode importMode)
         {
 
             // The returned index must match the order of comboMode's items: Replace, Merge,
             // Append, Update. An unlisted mode gives -1, which leaves no item selected.
-            switch (m_ImportMode)
+            switch (importMode)
             {
                 case CsvImportMode.Replace:
                     return 0;
@@ -262,7 +262,7 @@ namespace DbView
             return -1;
         }
 
-        private CsvImportMode MapModeToIndex(int index)
+        private CsvImportMode MapIndexToMode(int index)
         {
             // This is the inverse of the mapping above. Any index outside 0 to 3, including -1 for
             // no selection, gives Append.
@@ -321,7 +321,7 @@ namespace DbView
 
         private void UpdateImportMode()
         {
-            m_ImportMode = MapModeToIndex(comboMode.SelectedIndex);
+            m_ImportMode = MapIndexToMode(comboMode.SelectedIndex);
         }
 
         private bool IsHeaderPossible(DataTable importDataTable)
@@ -847,7 +847,7 @@ namespace DbView
         {
             UpdateImportMode();
             string confirmMessage = "";
-            // MapModeToIndex always returns one of the four modes, so the empty fallback is not
+            // MapIndexToMode always returns one of the four modes, so the empty fallback is not
             // reached through the combo.
             string confirmMessageText =
                 m_ImportMode == CsvImportMode.Replace ? CONFIRM_REPLACE :
