@@ -772,13 +772,12 @@ namespace DbView
             string csv = button.Tag.ToString();
             string[] strs = csv.Split(',');
 
-            // The tag is written as preview index then input index, so here sourceColumn holds the
-            // preview column and destinationColumn the input column.
-            int sourceColumn = System.Convert.ToInt32(strs[0]);
-            int destinationColumn = System.Convert.ToInt32(strs[1]);
+            // The tag is written as preview index then input index.
+            int previewColumn = System.Convert.ToInt32(strs[0]);
+            int inputColumn = System.Convert.ToInt32(strs[1]);
 
-            Mappings[destinationColumn] = sourceColumn;
-            UpdateMapDisplay(destinationColumn);
+            Mappings[inputColumn] = previewColumn;
+            UpdateMapDisplay(inputColumn);
         }
 
 
