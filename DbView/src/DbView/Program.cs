@@ -152,9 +152,9 @@ namespace DbView
             ApplicationEnvironment.DataFolder = pathUserDataFolder;
 
             Assembly assem = Assembly.GetExecutingAssembly();
-            string progFolder = assem.Location;
-            ApplicationEnvironment.ProgramFolder = Path.GetDirectoryName (progFolder);
-            ApplicationEnvironment.ProgramName = Path.GetFileName(progFolder);
+            string progFile = assem.Location;
+            ApplicationEnvironment.ProgramFolder = Path.GetDirectoryName (progFile);
+            ApplicationEnvironment.ProgramName = Path.GetFileName(progFile);
             ApplicationEnvironment.DocumentFolder = Path.Combine(ApplicationEnvironment.ProgramFolder, DBVIEW_DOC_FOLDER_NAME);
 
         }
@@ -221,12 +221,12 @@ namespace DbView
             string ConfigFilePath = null;
 
             Assembly assem = Assembly.GetExecutingAssembly();
-            string progFolder = assem.Location;
+            string progFile = assem.Location;
             
-            string progPath = Path.GetDirectoryName (progFolder);
+            string progPath = Path.GetDirectoryName (progFile);
 
-            string localDataFolder = Path.Combine(progPath, XML_CONFIG_FILE);
-            if (File.Exists (localDataFolder) )
+            string localConfigFile = Path.Combine(progPath, XML_CONFIG_FILE);
+            if (File.Exists (localConfigFile) )
             {
                 // local files are there so portable mode is activated
                 // and all config comes from program folder.
@@ -418,9 +418,9 @@ namespace DbView
         {
             // identify the plugins attached
             string interfaceTypeName = PLUGIN_INTERFACE;
-            List<object> objected = PluginManager.Instance.GetPlugins(interfaceTypeName);
+            List<object> plugins = PluginManager.Instance.GetPlugins(interfaceTypeName);
 
-            foreach (object o in objected)
+            foreach (object o in plugins)
             {
                 DbViewDriver.IDataSource ds = o as DbViewDriver.IDataSource;
                 if (ds != null)
