@@ -83,16 +83,14 @@ namespace ExcelUtils
             DateTimeStyle = ExcelBuilder.MakeStyle(Workbook, DateStyle);
             NumberStyle = ExcelBuilder.MakeStyle(Workbook, BodyStyleRight);
 
-            // The same index variable also carries the number format "#,##0.00" below, despite its
-            // name.
-            short dateFormatIndex = ExcelBuilder.RegisterSetCellFormat(Workbook, "m/d/yy");
-            DateStyle.DataFormat = dateFormatIndex;
+            short formatIndex = ExcelBuilder.RegisterSetCellFormat(Workbook, "m/d/yy");
+            DateStyle.DataFormat = formatIndex;
 
-            dateFormatIndex = ExcelBuilder.RegisterSetCellFormat(Workbook, "m/d/yy h:mm");
-            DateTimeStyle.DataFormat = dateFormatIndex;
+            formatIndex = ExcelBuilder.RegisterSetCellFormat(Workbook, "m/d/yy h:mm");
+            DateTimeStyle.DataFormat = formatIndex;
 
-            dateFormatIndex = ExcelBuilder.RegisterSetCellFormat(Workbook, "#,##0.00");
-            NumberStyle.DataFormat = dateFormatIndex;
+            formatIndex = ExcelBuilder.RegisterSetCellFormat(Workbook, "#,##0.00");
+            NumberStyle.DataFormat = formatIndex;
         }
 
         /// <summary>
