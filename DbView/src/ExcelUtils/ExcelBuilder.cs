@@ -328,7 +328,7 @@ namespace ExcelUtils
             short dateFormatIndex = HSSFDataFormat.GetBuiltinFormat(dateFormat);
 
             // If not then we can get a new custom one from a datformat object
-            if (dateFormatIndex == (short)-1)
+            if (dateFormatIndex == -1)
             {
 
                 NPOI.SS.UserModel.IDataFormat dateFormatObject = workbook.CreateDataFormat();
