@@ -11,8 +11,7 @@ namespace DbView
         internal static string PortableExeName(string destinationPathFolder, string folderName)
         {
             string subFolder = Path.Combine(destinationPathFolder, folderName);
-            string exeName = Path.Combine(subFolder, ApplicationEnvironment.ProgramName);
-            return exeName;
+            return Path.Combine(subFolder, ApplicationEnvironment.ProgramName);
         }
 
         // Identify the lowest level of the document folder name

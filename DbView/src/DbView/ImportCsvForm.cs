@@ -452,8 +452,7 @@ namespace DbView
                 columnNames += string.Format("Column {0}", c + 1);
                 columnTypes += "S";
             }
-            DataTable dt = DataTableHelpers.MakeDataTable(TableName, columnNames, columnTypes);
-            return dt;
+            return DataTableHelpers.MakeDataTable(TableName, columnNames, columnTypes);
         }
 
         private void DisplayImportData(bool hasHeader)
@@ -673,7 +672,6 @@ namespace DbView
             DataGridView theDgv = sender as DataGridView;
             var hitTest = theDgv.HitTest(e.X, e.Y);
 
-            MouseButtons mouseButton = e.Button;
             if (e.Button == MouseButtons.Right && hitTest.Type == DataGridViewHitTestType.ColumnHeader)
             {
                 MakeInputColumnPopup(hitTest.ColumnIndex).Show(theDgv, new Point(e.X, e.Y));
@@ -716,7 +714,6 @@ namespace DbView
             DataGridView dgv = sender as DataGridView;
             var hitTest = dgv.HitTest(e.X, e.Y);
 
-            MouseButtons mouseButton = e.Button;
             if (e.Button == MouseButtons.Right && hitTest.Type == DataGridViewHitTestType.ColumnHeader)
             {
                 MakePreviewColumnPopup(hitTest.ColumnIndex).Show(dgv, new Point(e.X, e.Y));

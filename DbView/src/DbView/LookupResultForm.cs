@@ -74,8 +74,7 @@ namespace DbView {
 			// Attach infomation about lookup keys to dataTable
 			Object optionalLookup = this.dataSource.TryToGetOptionalInterface(OptionalInterface.Lookup);
 			if (optionalLookup != null) {
-				String tableLookup = tableName;
-				LookupInfo.Key key = new LookupInfo.Key(dataSource.DriverName, connectionName, tableLookup, "");
+				LookupInfo.Key key = new LookupInfo.Key(dataSource.DriverName, connectionName, tableName, "");
 				// An empty field in the key matches every lookup key stored for the table.
 				LookupInfo.Key[] keys = LookupInfo.Instance.FindKeysForTable(key);
 				foreach (LookupInfo.Key k in keys) {
@@ -212,8 +211,7 @@ namespace DbView {
 			String data = clipboardContent.GetText();
 			// Clipboard text separates columns with tabs, so text without a tab means every
 			// selected cell is in one column.
-			bool singleColumnSelected = !data.Contains("\t");
-			return singleColumnSelected;
+			return !data.Contains("\t");
 		}
 		private LookupModel MakeLookupModel(DbViewDataGridView grid, int columnIndex) {
 			DataTable table = grid.GridDataTable;
@@ -225,8 +223,7 @@ namespace DbView {
 			LookupInfo.Data newData = LookupInfo.Instance.FindData(newKey);
 			// Table and Field are set above only to build the key; the returned model replaces
 			// this one.
-			newModel = LookupModel.DataTransfer(newKey, newData);
-			return newModel;
+			return LookupModel.DataTransfer(newKey, newData);
 		}
 		private void btnModify_Click(object sender, EventArgs e) {
 			Object optionalLookup = this.dataSource.TryToGetOptionalInterface(OptionalInterface.Lookup);

@@ -106,9 +106,7 @@ namespace DbView
             System.IO.DirectoryInfo directory = new System.IO.DirectoryInfo(exeFolder);
 
             // Finds all the assemblies in the application folder
-            System.IO.FileInfo[] list = directory.GetFiles("*.dll");
-
-            return list;
+            return directory.GetFiles("*.dll");
         }
 
         // This version creates the plugin objects and keeps them in this loader's list

@@ -59,11 +59,9 @@ namespace DbView
         {
             if (m_Heap.ContainsKey(InterfaceTypeName))
             {
-                List<Object> slot = m_Heap[InterfaceTypeName];
-
                 // Returns the stored list itself, so changes made by a caller alter the registry.
                 // An unknown name gets a new empty list.
-                return slot;
+                return m_Heap[InterfaceTypeName];
             }
             return new List<object>();
         }

@@ -18,9 +18,7 @@ namespace DbView
         {
 
             XmlNode viewNode = ConfigDoc.Instance.CreateElement( "View" );
-            ViewDefinition vd = new ViewDefinition( ConfigDoc.Instance, viewNode );
-
-            return vd;
+            return new ViewDefinition( ConfigDoc.Instance, viewNode );
         }
 
         public static ViewDefinition makeNewViewDefinition(  DataTable dt )
@@ -32,8 +30,7 @@ namespace DbView
 
         public static ViewDefinition makeNewViewDefinition( XmlNode node )
         {
-            ViewDefinition vd = new ViewDefinition( ConfigDoc.Instance, node );
-            return vd;
+            return new ViewDefinition( ConfigDoc.Instance, node );
 
         }
 
