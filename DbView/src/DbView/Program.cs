@@ -79,14 +79,13 @@ namespace DbView
                 InitialiseResources(ConfigFilePath);
 
 
-                string interfaceTypeName = PLUGIN_INTERFACE;
                 // Creates one instance of each class implementing PLUGIN_INTERFACE, matched by
                 // full name, and registers it. SelectDriverForm repeats the same string.
-                PluginLoader.LoadPlugins(interfaceTypeName);
+                PluginLoader.LoadPlugins(PLUGIN_INTERFACE);
 
 
                 // attempt each driver before launching
-                foreach (object p in PluginManager.Instance.GetPlugins(interfaceTypeName))
+                foreach (object p in PluginManager.Instance.GetPlugins(PLUGIN_INTERFACE))
                 {
                     // A failed check only warns; the driver stays registered.
                     DbViewDriver.IDataSource ds = p as DbViewDriver.IDataSource;
@@ -232,15 +231,12 @@ namespace DbView
                 // and all config comes from program folder.
 
                 ConfigDoc.Instance.PortableMode = true;
-                ConfigFilePath = progPath;
-                
-                return ConfigFilePath;
+                return progPath;
 
             }
 
             // otherwise use the DbView folder in the user's roaming application data
-            string folderName = DBVIEW_FOLDER_NAME;
-            ConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), folderName);
+            ConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DBVIEW_FOLDER_NAME);
             Directory.CreateDirectory(ConfigFilePath);
             return ConfigFilePath;
 
@@ -417,8 +413,7 @@ namespace DbView
         private static void ReleasePlugins ()
         {
             // identify the plugins attached
-            string interfaceTypeName = PLUGIN_INTERFACE;
-            List<object> plugins = PluginManager.Instance.GetPlugins(interfaceTypeName);
+            List<object> plugins = PluginManager.Instance.GetPlugins(PLUGIN_INTERFACE);
 
             foreach (object o in plugins)
             {
