@@ -73,7 +73,7 @@ namespace DbView
         /// </summary>
         public void KeyPress(char key)
         {
-            if (key == (char)27)
+            if (key == (char)Keys.Escape)
             {
                 ShowAll();
                 return;
