@@ -243,12 +243,12 @@ namespace DbView
             chkHeader.Enabled = isFileSelected;
         }
 
-        private int MapModeToIndex(CsvImportMode m_ImportMode)
+        private int MapModeToIndex(CsvImportMode importMode)
         {
 
             // The returned index must match the order of comboMode's items: Replace, Merge,
             // Append, Update. An unlisted mode gives -1, which leaves no item selected.
-            switch (m_ImportMode)
+            switch (importMode)
             {
                 case CsvImportMode.Replace:
                     return 0;
@@ -262,7 +262,7 @@ namespace DbView
             return -1;
         }
 
-        private CsvImportMode MapModeToIndex(int index)
+        private CsvImportMode MapIndexToMode(int index)
         {
             // This is the inverse of the mapping above. Any index outside 0 to 3, including -1 for
             // no selection, gives Append.
@@ -321,7 +321,7 @@ namespace DbView
 
         private void UpdateImportMode()
         {
-            m_ImportMode = MapModeToIndex(comboMode.SelectedIndex);
+            m_ImportMode = MapIndexToMode(comboMode.SelectedIndex);
         }
 
         private bool IsHeaderPossible(DataTable importDataTable)
@@ -452,8 +452,7 @@ namespace DbView
                 columnNames += string.Format("Column {0}", c + 1);
                 columnTypes += "S";
             }
-            DataTable dt = DataTableHelpers.MakeDataTable(TableName, columnNames, columnTypes);
-            return dt;
+            return DataTableHelpers.MakeDataTable(TableName, columnNames, columnTypes);
         }
 
         private void DisplayImportData(bool hasHeader)
@@ -673,7 +672,6 @@ namespace DbView
             DataGridView theDgv = sender as DataGridView;
             var hitTest = theDgv.HitTest(e.X, e.Y);
 
-            MouseButtons mouseButton = e.Button;
             if (e.Button == MouseButtons.Right && hitTest.Type == DataGridViewHitTestType.ColumnHeader)
             {
                 MakeInputColumnPopup(hitTest.ColumnIndex).Show(theDgv, new Point(e.X, e.Y));
@@ -716,7 +714,6 @@ namespace DbView
             DataGridView dgv = sender as DataGridView;
             var hitTest = dgv.HitTest(e.X, e.Y);
 
-            MouseButtons mouseButton = e.Button;
             if (e.Button == MouseButtons.Right && hitTest.Type == DataGridViewHitTestType.ColumnHeader)
             {
                 MakePreviewColumnPopup(hitTest.ColumnIndex).Show(dgv, new Point(e.X, e.Y));
@@ -772,13 +769,12 @@ namespace DbView
             string csv = button.Tag.ToString();
             string[] strs = csv.Split(',');
 
-            // The tag is written as preview index then input index, so here sourceColumn holds the
-            // preview column and destinationColumn the input column.
-            int sourceColumn = System.Convert.ToInt32(strs[0]);
-            int destinationColumn = System.Convert.ToInt32(strs[1]);
+            // The tag is written as preview index then input index.
+            int previewColumn = System.Convert.ToInt32(strs[0]);
+            int inputColumn = System.Convert.ToInt32(strs[1]);
 
-            Mappings[destinationColumn] = sourceColumn;
-            UpdateMapDisplay(destinationColumn);
+            Mappings[inputColumn] = previewColumn;
+            UpdateMapDisplay(inputColumn);
         }
 
 
@@ -847,7 +843,7 @@ namespace DbView
         {
             UpdateImportMode();
             string confirmMessage = "";
-            // MapModeToIndex always returns one of the four modes, so the empty fallback is not
+            // MapIndexToMode always returns one of the four modes, so the empty fallback is not
             // reached through the combo.
             string confirmMessageText =
                 m_ImportMode == CsvImportMode.Replace ? CONFIRM_REPLACE :

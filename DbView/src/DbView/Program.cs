@@ -79,14 +79,13 @@ namespace DbView
                 InitialiseResources(ConfigFilePath);
 
 
-                string interfaceTypeName = PLUGIN_INTERFACE;
                 // Creates one instance of each class implementing PLUGIN_INTERFACE, matched by
                 // full name, and registers it. SelectDriverForm repeats the same string.
-                PluginLoader.LoadPlugins(interfaceTypeName);
+                PluginLoader.LoadPlugins(PLUGIN_INTERFACE);
 
 
                 // attempt each driver before launching
-                foreach (object p in PluginManager.Instance.GetPlugins(interfaceTypeName))
+                foreach (object p in PluginManager.Instance.GetPlugins(PLUGIN_INTERFACE))
                 {
                     // A failed check only warns; the driver stays registered.
                     DbViewDriver.IDataSource ds = p as DbViewDriver.IDataSource;
@@ -152,9 +151,9 @@ namespace DbView
             ApplicationEnvironment.DataFolder = pathUserDataFolder;
 
             Assembly assem = Assembly.GetExecutingAssembly();
-            string progFolder = assem.Location;
-            ApplicationEnvironment.ProgramFolder = Path.GetDirectoryName (progFolder);
-            ApplicationEnvironment.ProgramName = Path.GetFileName(progFolder);
+            string progFile = assem.Location;
+            ApplicationEnvironment.ProgramFolder = Path.GetDirectoryName (progFile);
+            ApplicationEnvironment.ProgramName = Path.GetFileName(progFile);
             ApplicationEnvironment.DocumentFolder = Path.Combine(ApplicationEnvironment.ProgramFolder, DBVIEW_DOC_FOLDER_NAME);
 
         }
@@ -221,26 +220,23 @@ namespace DbView
             string ConfigFilePath = null;
 
             Assembly assem = Assembly.GetExecutingAssembly();
-            string progFolder = assem.Location;
+            string progFile = assem.Location;
             
-            string progPath = Path.GetDirectoryName (progFolder);
+            string progPath = Path.GetDirectoryName (progFile);
 
-            string localDataFolder = Path.Combine(progPath, XML_CONFIG_FILE);
-            if (File.Exists (localDataFolder) )
+            string localConfigFile = Path.Combine(progPath, XML_CONFIG_FILE);
+            if (File.Exists (localConfigFile) )
             {
                 // local files are there so portable mode is activated
                 // and all config comes from program folder.
 
                 ConfigDoc.Instance.PortableMode = true;
-                ConfigFilePath = progPath;
-                
-                return ConfigFilePath;
+                return progPath;
 
             }
 
             // otherwise use the DbView folder in the user's roaming application data
-            string folderName = DBVIEW_FOLDER_NAME;
-            ConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), folderName);
+            ConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DBVIEW_FOLDER_NAME);
             Directory.CreateDirectory(ConfigFilePath);
             return ConfigFilePath;
 
@@ -417,10 +413,9 @@ namespace DbView
         private static void ReleasePlugins ()
         {
             // identify the plugins attached
-            string interfaceTypeName = PLUGIN_INTERFACE;
-            List<object> objected = PluginManager.Instance.GetPlugins(interfaceTypeName);
+            List<object> plugins = PluginManager.Instance.GetPlugins(PLUGIN_INTERFACE);
 
-            foreach (object o in objected)
+            foreach (object o in plugins)
             {
                 DbViewDriver.IDataSource ds = o as DbViewDriver.IDataSource;
                 if (ds != null)
