@@ -158,8 +158,8 @@ namespace SqlServer.Profiler
             string filterValue = filter.Rhs;
             int filterOp = MapOperator(filter.Operator);
 
-            // Numeric columns take a single long value at comparison slot 0. A right-hand side
-            // that does not parse as long is dropped without error.
+            // Numeric columns take a single long value, joined with AND. A right-hand side that
+            // does not parse as long is dropped without error.
             if (column.DataType == "bigint" || column.DataType == "int")
             {
                 long value;
@@ -170,17 +170,17 @@ namespace SqlServer.Profiler
                     if (column.Id == 13)
                         value = value * 1000;
 
-                    rdr.SetFilter(column.Id, 0, filterOp, value);
+                    rdr.SetFilter(column.Id, ExpressProfiler.LogicalOperators.AND, filterOp, value);
                 }
             }
             else
             {
-                bool excludeColumn;
+                bool connectWithOr;
                 // String filters may expand to several values. Each one is applied to the reader
                 // in turn.
-                string[] valList = ProfileFilter.ParseStringFilter(filter.Rhs, filter.Operator, out excludeColumn);
+                string[] valList = ProfileFilter.ParseStringFilter(filter.Rhs, filter.Operator, out connectWithOr);
 
-                int filterCompareIndex = 0;
+                int logicalOperator = ExpressProfiler.LogicalOperators.AND;
                 foreach (string val in valList)
                 {
                     if (filter.Operator == ProfileFilter.Op.like || filter.Operator == ProfileFilter.Op.notlike)
@@ -193,12 +193,12 @@ namespace SqlServer.Profiler
                     {
                         filterValue = val;
                     }
-                    rdr.SetFilter(column.Id, filterCompareIndex, filterOp, filterValue);
-                    // When ParseStringFilter reports an excluding filter, the first value goes to
-                    // slot 0 and every later value to slot 1. Otherwise all values share slot 0.
-                    if (excludeColumn)
+                    rdr.SetFilter(column.Id, logicalOperator, filterOp, filterValue);
+                    // When ParseStringFilter says the values connect with OR, the first value is
+                    // joined with AND and every later value with OR. Otherwise all are ANDed.
+                    if (connectWithOr)
                     {
-                        filterCompareIndex = 1;
+                        logicalOperator = ExpressProfiler.LogicalOperators.OR;
                     }
                 }
             }
