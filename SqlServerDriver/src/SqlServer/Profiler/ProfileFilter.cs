@@ -89,11 +89,10 @@ namespace SqlServer.Profiler
         /// </summary>
         private static int FindOperator(string filterString)
         {
-            string filterStringLocal = filterString;
             int found = -1;
             foreach (string operatorCode in operatorCodes)
             {
-                int iOperatorIndex = filterStringLocal.IndexOf(operatorCode);
+                int iOperatorIndex = filterString.IndexOf(operatorCode);
 
                 if (iOperatorIndex != -1 && (found == -1 || iOperatorIndex < found)) found = iOperatorIndex;
             }
@@ -108,8 +107,6 @@ namespace SqlServer.Profiler
         public static bool TryParse(string operatorString, out Op operatorOut)
         {
             operatorOut = Op.eq;
-
-            bool result = false;
 
             for (int iOpIndex = 0; iOpIndex < operatorCodes.GetLength(0); iOpIndex++)
             {
@@ -135,7 +132,7 @@ namespace SqlServer.Profiler
                 }
             }
 
-            return result;
+            return false;
         }
 
         public static string GetOpCode(Op operatorParam, bool shortCode)

@@ -127,7 +127,7 @@ select trace_event_id, trace_column_id from sys.trace_event_bindings
                 {
                     // The event id is column 2 and the category id is column 0, matching the
                     // select list order above, not the constructor order.
-                    EventConfig[count++] = new ProfilerEventsConfiguration((int)(short)dr[2], dr[3].ToString(), (short)dr[0], dr[1].ToString());
+                    EventConfig[count++] = new ProfilerEventsConfiguration((short)dr[2], dr[3].ToString(), (short)dr[0], dr[1].ToString());
                 }
             }
         }
