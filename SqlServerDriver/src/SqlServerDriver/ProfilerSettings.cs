@@ -35,8 +35,7 @@ namespace SqlServerDriver
 			SqlServerSettingsMgr configMgr = new SqlServerSettingsMgr();
 			// The key becomes an XPath step, so it must be a valid element name.
 			string path = string.Format("{0}/{1}", SqlServerSettingsMgr.SQLSERVER_SETTING_PROFILER, key);
-			string profSettings = configMgr.GetValue(path);
-			return profSettings;
+			return configMgr.GetValue(path);
 		}
 
 		public static void Update(string key, string settingsXml) 
