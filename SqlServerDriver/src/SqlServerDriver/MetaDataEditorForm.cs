@@ -32,19 +32,15 @@ namespace SqlServerDriver {
       var saved = false;
       var message = "";
       try {
-        var right = labelField.Text;
         var sr = new SimpleRegex(@"^\s*(.*?)\.\s*(.*?)\.(.*?)\s*$");
-        if (sr.MatchText(right)) {
-          var left = sr[1];
-          var middle = sr[2];
-          var lastBit = sr[3];
-          var name = propertyName;
-          var info = fieldInfo;
+        if (sr.MatchText(labelField.Text)) {
+          var schema = sr[1];
+          var table = sr[2];
+          var column = sr[3];
           var sb = new StringBuilder();
-          ExtendedPropertyScripting.ScriptAddTableColumnProperty(sb, left, middle, lastBit, name, info);
+          ExtendedPropertyScripting.ScriptAddTableColumnProperty(sb, schema, table, column, propertyName, fieldInfo);
           var script = ExtendedPropertyScripting.MakeScript(sb, ExtendedPropertyScripting.ScriptOption.addColumn);
-          var conn = currentConnection;
-          message = Helper.GenericExecute(conn, script, out saved);
+          message = Helper.GenericExecute(currentConnection, script, out saved);
         }
       } catch (SystemException ex) {
         message = ex.Message;
