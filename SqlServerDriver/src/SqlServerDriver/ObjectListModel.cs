@@ -10,10 +10,10 @@ namespace SqlServerDriver
     /// </summary>
     class ObjectListModel
     {
-        public List<String> l1 = new List<string>();
+        public List<String> itemsSelected = new List<string>();
         public List<string> ItemsSelected
         {
-            get { return l1; }
+            get { return itemsSelected; }
         }
 
         internal void CopyFrom(ObjectListModel source)
@@ -27,10 +27,10 @@ namespace SqlServerDriver
 
         public override bool Equals(object target)
         {
-            ObjectListModel pdt = target as ObjectListModel;
-            if (pdt == null)
+            ObjectListModel other = target as ObjectListModel;
+            if (other == null)
                 return false;
-            if (!this.ListsAreEqual(this.ItemsSelected, pdt.ItemsSelected))
+            if (!this.ListsAreEqual(this.ItemsSelected, other.ItemsSelected))
             {
                 return false;
             }
