@@ -62,7 +62,7 @@ namespace SqlServerDriver
             {
                 res += string.Format("{0}\n", str);
             }
-            return string.Format("{0}", res);
+            return res;
         }
 
 
