@@ -46,9 +46,9 @@ namespace SqlServerDriver
 		public string GetValue(string settingName) 
 		{
 			string settingPath = string.Format("//{0}/{1}", SQLSERVERNODE, settingName);
-			XmlNode xNodeList = ConfigDoc.Instance.SelectSingleNode(settingPath);
+			XmlNode setting = ConfigDoc.Instance.SelectSingleNode(settingPath);
 			// A missing setting reads as an empty string, never null.
-			string ret = (xNodeList == null) ? "" : xNodeList.InnerText;
+			string ret = (setting == null) ? "" : setting.InnerText;
 			return ret;
 		}
 
