@@ -40,25 +40,22 @@ namespace SqlServerDriver
 			// The leading "//" matches a SqlServer element anywhere in the document, not only
 			// under the root.
 			string settingPath = string.Format("//{0}/{1}", SQLSERVERNODE, settingName);
-			XmlNodeList xNodeList = ConfigDoc.Instance.SelectNodes(settingPath);
-			return xNodeList;
+			return ConfigDoc.Instance.SelectNodes(settingPath);
 		}
 		public string GetValue(string settingName) 
 		{
 			string settingPath = string.Format("//{0}/{1}", SQLSERVERNODE, settingName);
 			XmlNode setting = ConfigDoc.Instance.SelectSingleNode(settingPath);
 			// A missing setting reads as an empty string, never null.
-			string ret = (setting == null) ? "" : setting.InnerText;
-			return ret;
+			return (setting == null) ? "" : setting.InnerText;
 		}
 
 		public void SetValue(string settingName, string value, bool setAsCData) 
 		{
 			XmlNode node = SettingsNode();
-			string xpath = settingName;
 			// The path is relative to the SqlServer node, so settingName may hold several steps,
 			// e.g. "ProfilerConfiguration/key".
-			XmlNode setting = node.SelectSingleNode(xpath);
+			XmlNode setting = node.SelectSingleNode(settingName);
 			if (setting == null)
 			{
 				setting = ConfigDoc.CreateSettingNode(node, settingName);
