@@ -128,8 +128,7 @@ where case when sc.name='dbo' then t.name else sc.name+'.'+t.name end in ('{0}')
     public DataTable GetFkInfo() {
       var sql = SqlServerTemplates.Templates.FetchTemplate(datasource.SqlVersion, Commands.Cmnd.ForeignKeys);
       var command = SqlServerTemplates.Templates.ProcessFilterClause(sql, "", datasource.IsCaseSensitive);
-      var dt = Helper.GenericQuery(ConnectionString, command);
-      return dt;
+      return Helper.GenericQuery(ConnectionString, command);
     }
 
     public DbViewDriver.ISchemaInfo GetSchemaInfo() {
