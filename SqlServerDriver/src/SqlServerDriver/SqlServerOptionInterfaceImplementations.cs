@@ -138,7 +138,7 @@ where case when sc.name='dbo' then t.name else sc.name+'.'+t.name end in ('{0}')
     public string BuildLookupCommand(string pkTable, string[] pkFields, string keyField, string lookupData) {
       var sqlSa = "select [{0}] from {1} where {2} in ({3})";
       var fields = string.Join("],[", pkFields);
-      string str1 = string.Format(sqlSa, fields, Helper.SafeTableName(pkTable), Helper.SafeSqlField(keyField),
+      string command = string.Format(sqlSa, fields, Helper.SafeTableName(pkTable), Helper.SafeSqlField(keyField),
         lookupData);
       if (lookupData.Contains(",")) {
         // There could be issues when 200 or 1000 params are used, so only add in the order criteria when there are less. 
@@ -149,10 +149,10 @@ where case when sc.name='dbo' then t.name else sc.name+'.'+t.name end in ('{0}')
             clause += string.Format("when {0} then {1} ", data[k], k);
           }
           var extra = string.Format(" order by case {0} {1} end", Helper.SafeSqlField(keyField), clause);
-          str1 = str1 + extra;
+          command = command + extra;
         }
       }
-      return str1;
+      return command;
     }
   }
 }
