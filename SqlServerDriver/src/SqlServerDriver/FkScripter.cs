@@ -40,7 +40,7 @@ namespace SqlServerDriver
 		public string ScriptKeys(string tgtTableName, bool allTables, bool dropOnly)
 		{
 			string scriptText = "";
-			string saveFk = "";
+			string lastTable = "";
 			for (int rIdx = 0; rIdx < KeyInfoTable.Rows.Count; rIdx++)
 			{
 				DataRow dr = KeyInfoTable.Rows[rIdx];
@@ -56,10 +56,10 @@ namespace SqlServerDriver
 
 					// Writes a heading only when the table changes, so rows for the same table
 					// should be grouped to avoid repeated headings.
-					if (tableName != saveFk)
+					if (tableName != lastTable)
 					{
 						scriptText += ("\n-- *** Scripting " + Helper.SafeTableName(tableName) + " ***");
-						saveFk = tableName;
+						lastTable = tableName;
 					}
 
 					scriptText +=
