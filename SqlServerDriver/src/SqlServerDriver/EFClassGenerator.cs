@@ -304,7 +304,7 @@ using System.Data.Entity.ModelConfiguration;");
 			List<String> keyProperties = new List<String>();
 			
 			String fieldFluentTemplate = @"			%%ENTITY%%.Property(p => p.{0}).HasColumnName(""{1}"");";
-			String relationFluentTemplate = @"			%%ENTITY%%.HasKey( k => new {{k.{0}}} );";
+			String keyFluentTemplate = @"			%%ENTITY%%.HasKey( k => new {{k.{0}}} );";
 			
 			for (int j=0; j < this.schema.Count; j++)
 			{
@@ -330,7 +330,7 @@ using System.Data.Entity.ModelConfiguration;");
 			// All key columns go into one HasKey call, e.g. k => new {k.OrderId, k.LineNo}.
 			if (keyProperties.Count > 0)
 			{
-				fluentProperties.Add(String.Format(relationFluentTemplate,
+				fluentProperties.Add(String.Format(keyFluentTemplate,
 				                                   String.Join(", k.", keyProperties.ToArray())));
 			}
 			
