@@ -250,13 +250,13 @@ using System.Data.Entity.ModelConfiguration;");
 
 			// Counts key columns seen so far, giving each key its zero-based Column Order for
 			// composite keys.
-			int keyField = 0;
+			int keyOrder = 0;
 			for (int j=0; j < this.schema.Count; j++)
             {
                 FieldInfo fi = this.schema[j];
 
 				String fieldProperty = (cfgOption == ConfigStyle.Annotations) 
-							? MakeColumnParams(fi, keyField)
+							? MakeColumnParams(fi, keyOrder)
 							: "";
 
 				if (fieldProperty.Length > 0)
@@ -273,7 +273,7 @@ using System.Data.Entity.ModelConfiguration;");
 
 				if (fi.IsPKey)
 				{
-					keyField += 1;
+					keyOrder += 1;
 				}
 			}
 					
