@@ -113,7 +113,7 @@ namespace SqlServerDriver
 		private string FormatTable(bool isFk, bool safe)
 		{
 			string tableName = isFk ? fkeyTable : pkeyTable;
-			return (safe ? string.Format("{0}", Helper.SafeTableName(tableName)) : tableName);
+			return (safe ? Helper.SafeTableName(tableName) : tableName);
 		}
 	}
 }

@@ -235,7 +235,7 @@ namespace SqlServerDriver
             }
             catch (Exception e)
             {
-                message = string.Format("{0}", e.Message);
+                message = e.Message;
                 result = false;
             }
 
