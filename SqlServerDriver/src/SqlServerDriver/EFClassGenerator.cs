@@ -250,13 +250,13 @@ using System.Data.Entity.ModelConfiguration;");
 
 			// Counts key columns seen so far, giving each key its zero-based Column Order for
 			// composite keys.
-			int keyField = 0;
+			int keyOrder = 0;
 			for (int j=0; j < this.schema.Count; j++)
             {
                 FieldInfo fi = this.schema[j];
 
 				String fieldProperty = (cfgOption == ConfigStyle.Annotations) 
-							? MakeColumnParams(fi, keyField)
+							? MakeColumnParams(fi, keyOrder)
 							: "";
 
 				if (fieldProperty.Length > 0)
@@ -273,7 +273,7 @@ using System.Data.Entity.ModelConfiguration;");
 
 				if (fi.IsPKey)
 				{
-					keyField += 1;
+					keyOrder += 1;
 				}
 			}
 					
@@ -304,7 +304,7 @@ using System.Data.Entity.ModelConfiguration;");
 			List<String> keyProperties = new List<String>();
 			
 			String fieldFluentTemplate = @"			%%ENTITY%%.Property(p => p.{0}).HasColumnName(""{1}"");";
-			String relationFluentTemplate = @"			%%ENTITY%%.HasKey( k => new {{k.{0}}} );";
+			String keyFluentTemplate = @"			%%ENTITY%%.HasKey( k => new {{k.{0}}} );";
 			
 			for (int j=0; j < this.schema.Count; j++)
 			{
@@ -330,7 +330,7 @@ using System.Data.Entity.ModelConfiguration;");
 			// All key columns go into one HasKey call, e.g. k => new {k.OrderId, k.LineNo}.
 			if (keyProperties.Count > 0)
 			{
-				fluentProperties.Add(String.Format(relationFluentTemplate,
+				fluentProperties.Add(String.Format(keyFluentTemplate,
 				                                   String.Join(", k.", keyProperties.ToArray())));
 			}
 			
