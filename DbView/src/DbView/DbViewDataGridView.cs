@@ -420,7 +420,7 @@ namespace DbView
             SimpleRegex searchPattern = new SimpleRegex(searchFor);
             // True until the first match; the first match scrolls into view and becomes the
             // current cell.
-            bool firstMatchDone = true;
+            bool noMatchYet = true;
             bool appliedColours = false;
             foreach (DataGridViewRow gridRow in Rows)
             {
@@ -433,11 +433,11 @@ namespace DbView
                         if (searchPattern.IsMatch(searchIn))
                         {
                             cellBackColour = matchColour;
-                            if (firstMatchDone)
+                            if (noMatchYet)
                             {
                                 FirstDisplayedScrollingRowIndex = gridCell.OwningRow.Index;
                                 CurrentCell = gridCell;
-                                firstMatchDone = false;
+                                noMatchYet = false;
                             }
                         }
                     }
@@ -450,7 +450,7 @@ namespace DbView
                     }
                 }
             }
-            if (firstMatchDone && RowCount > 0)
+            if (noMatchYet && RowCount > 0)
             {
                 if (appliedColours)
                 {
