@@ -113,8 +113,7 @@ namespace DbView
                 // Casts assume DataSource was set by BindDataTable; any other non-null source
                 // throws.
                 BindingSource bs = (BindingSource) DataSource;
-                DataTable rval = bs == null ? null : (DataTable) bs.DataSource;
-                return rval;
+                return bs == null ? null : (DataTable) bs.DataSource;
             }
         }
         
