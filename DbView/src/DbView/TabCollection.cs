@@ -246,8 +246,7 @@ namespace DbView
       }
       private int[] getMarginInfo()
       {
-         int[] marginInfo = new int[4];
-         int[] ret = marginInfo;
+         int[] ret = new int[4];
          // System render mode uses zero margins; other modes use 1,1,1,0 (left, top, right,
          // bottom).
          if (m_Parent.RenderMode != ToolStripRenderMode.System)
