@@ -156,12 +156,12 @@ namespace DbView
             m_CurrentConnectionTag = "";
 
             // we have to find the data source driver named ci.Driver among the plugins
-            List<object> dependenies = PluginManager.Instance.GetPlugins("DbViewDriver.IDataSource");
+            List<object> plugins = PluginManager.Instance.GetPlugins("DbViewDriver.IDataSource");
 
             // There is no break. If several plugins report the same DriverName, the last one wins.
-            for (int i = 0; i < dependenies.Count; i++)
+            for (int i = 0; i < plugins.Count; i++)
             {
-                IDataSource src = (IDataSource)dependenies[i];
+                IDataSource src = (IDataSource)plugins[i];
                 if (src.DriverName == ci.Driver)
                 {
                     SetDriver(src);
