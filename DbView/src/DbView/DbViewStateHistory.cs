@@ -139,7 +139,7 @@ namespace DbView
             return null;
         }
 
-        public void UpdateRowIndex(Command currentComand, int indexValue)
+        public void UpdateRowIndex(Command currentCommand, int indexValue)
         {
             if (this.history.IsEmpty)
             {
@@ -150,22 +150,22 @@ namespace DbView
 
             // A row index is kept only for the same kind of command, and for view definitions only
             // for the same view name. This keeps a position from one grid off another.
-            if (this.IsSameTypeOfCommand(state.Command, currentComand))
+            if (this.IsSameTypeOfCommand(state.Command, currentCommand))
             {
                 state.RowIndex = indexValue;
             }
         }
 
-        private bool IsSameTypeOfCommand(Command command, Command currentComand)
+        private bool IsSameTypeOfCommand(Command command, Command currentCommand)
         {
-            if (command.Cmd != currentComand.Cmd)
+            if (command.Cmd != currentCommand.Cmd)
             {
                 return false;
             }
 
             if (command.Cmd == Commands.Cmnd.TableData)
             {
-                return (command.Name == currentComand.Name);
+                return (command.Name == currentCommand.Name);
             }
             return true;
         }
