@@ -28,7 +28,7 @@ namespace DbView
         bool ShowViewEditDialog(Model model, ViewDefinition viewDef);
         bool ShowConnectionDialog(Model model);
         bool ShowDriverDialog(Model model);
-        bool ShowViewFilterForm(ViewDefinition currentView, string fieldName, string fileValue);
+        bool ShowViewFilterForm(ViewDefinition currentView, string fieldName, string fieldValue);
         bool ShowSourceSearchDialog(SearchSourceParams dialogParams);
         bool ShowImportDialog(IDatabaseExportSource DbDriver, string tableName, string fileName);
         bool ShowExportDialog(IDatabaseExportSource DbDriver, string tableName, string fileName, ViewDefinition viewDef);

@@ -2190,9 +2190,9 @@ namespace DbView
 			}
 		}
 		
-		public bool ShowViewFilterForm(ViewDefinition currentView, string fieldName, string fileValue)
+		public bool ShowViewFilterForm(ViewDefinition currentView, string fieldName, string fieldValue)
 		{
-			using (var viewFilter = new ViewFilterForm(currentView, fieldName, fileValue)) {
+			using (var viewFilter = new ViewFilterForm(currentView, fieldName, fieldValue)) {
 				return viewFilter.ShowDialog() == DialogResult.OK;
 			}
 		}
