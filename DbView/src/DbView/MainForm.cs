@@ -2172,15 +2172,13 @@ namespace DbView
 		public bool ShowViewEditDialog(Model model, ViewDefinition viewDef)
 		{
 			using (ViewEditForm ve = new ViewEditForm(viewDef, model)) {
-				bool ret = ve.ShowDialog() == DialogResult.OK;
-				return ret;
+				return ve.ShowDialog() == DialogResult.OK;
 			}
 		}
 		
 		public bool ShowConnectionDialog(Model model)
 		{
-			bool ret = model.DataSource.ConfigureConnection(model);
-			return ret;
+			return model.DataSource.ConfigureConnection(model);
 		}
 		
 		public bool ShowDriverDialog(Model model)
@@ -3071,8 +3069,7 @@ namespace DbView
 					return null;
 				}
 				
-				DataTable dSet = (DataTable)bSource.DataSource;
-				return dSet;
+				return (DataTable)bSource.DataSource;
 			}
 		}
 		#endregion
@@ -3530,8 +3527,7 @@ namespace DbView
 			{
 				// The connection name of the tab being left is reused, so the new tab opens on the
 				// same database.
-				string foo = tmpPresenter.Model.CurrentConnection;
-				currentPresenter.MakeInitialConnection(foo);
+				currentPresenter.MakeInitialConnection(tmpPresenter.Model.CurrentConnection);
 				tabs.SetActive(insertedTab);
 			}
 		}
@@ -4187,8 +4183,7 @@ namespace DbView
 
 			LookupInfo.Data ldata = LookupInfo.Instance.FindData(lkey);
 
-			LookupModel lm = LookupModel.DataTransfer(lkey, ldata);
-			return lm;
+			return LookupModel.DataTransfer(lkey, ldata);
 		}
 		
 		bool IsLookupColumn(DbViewDataGridView grid, int columnIndex)
@@ -4944,8 +4939,7 @@ namespace DbView
 				return null;
 			}
 			
-			DataTable dSet = (DataTable)bSource.DataSource;
-			return dSet;
+			return (DataTable)bSource.DataSource;
 		}
 		
 		bool ReturnsData(string script)
