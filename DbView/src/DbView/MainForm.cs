@@ -4960,7 +4960,7 @@ namespace DbView
 			if (!enlargeResults)
 			{
 				Size size = splitter.Size;
-				s = (int)((size.Height * (divisions-1))/divisions);
+				s = (size.Height * (divisions-1))/divisions;
 			}
 			else
 			{
