@@ -4361,10 +4361,10 @@ namespace DbView
 		string FormatCellDataRow(string CellDataRow)
 		{
 			string[] rowArray = CellDataRow.Split('\t');
-			string foo;
+			string formattedRow;
 			try
 			{
-				foo = string.Format(clipTemplateString, rowArray);
+				formattedRow = string.Format(clipTemplateString, rowArray);
 			}
 			catch (FormatException)
 			{
@@ -4374,7 +4374,7 @@ namespace DbView
 				                       "\r\nb. Change or clear the clipboard template\r\n";
 				throw new DbViewApplicationException(message);
 			}
-			return foo;
+			return formattedRow;
 		}
 		#endregion Grid Navigation and Context Menu
 		
