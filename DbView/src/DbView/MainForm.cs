@@ -5006,8 +5006,8 @@ namespace DbView
 			ComboBox cb = sender as ComboBox;
 			if (FastFindActivated)
 			{
-				int selector = 0;
-				currentGrid.ApplyRegexFilter( Helper.SqlToRegex(cb.Text, true), selector);
+				int minPatternLength = 0;
+				currentGrid.ApplyRegexFilter( Helper.SqlToRegex(cb.Text, true), minPatternLength);
 				UpdateStatusBarFastFindCount();
 			}
 		}
