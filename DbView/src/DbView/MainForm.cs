@@ -3142,8 +3142,8 @@ namespace DbView
 		
 		void SetFieldSelectorWindowState(Commands.Cmnd CurrentCommand)
 		{
-			bool isExecuteView = (CurrentCommand == Commands.Cmnd.Tables);
-			if (isExecuteView && fieldPanelActive)
+			bool isTableList = (CurrentCommand == Commands.Cmnd.Tables);
+			if (isTableList && fieldPanelActive)
 			{
 				ShowFieldSelector();
 			}
