@@ -3090,16 +3090,16 @@ namespace DbView
 		{
 			// The presenter is asked only when the grid allows edits. Its answer decides the final
 			// state.
-			bool wantReadonly = !(currentGrid.ReadOnly);
+			bool editable = !(currentGrid.ReadOnly);
 			
 			if (currentGrid.Modifiable)
 			{
-				wantReadonly = currentPresenter.UserRequestedEdit(!wantReadonly);
+				editable = currentPresenter.UserRequestedEdit(!editable);
 			}
 
-			SetEditMode(wantReadonly);
+			SetEditMode(editable);
 			
-			if (wantReadonly)
+			if (editable)
 			{
 				currentGrid.Focus();
 			}
