@@ -3774,12 +3774,12 @@ namespace DbView
 			
 			if (this.TabHost.Items.Count == 1)
 			{
-				const string db2 = "\r\nYou are not permitted to close the final tab until you create another." +
+				const string message = "\r\nYou are not permitted to close the final tab until you create another." +
 									"\r\nIf you wish to close the application then please use one of the " +
 									"\r\nstandard methods. If you wish to disconnect from the present database then" +
 									"\r\nplease select File, Connect from the menu or press the Connection icon " +
 									"\r\non the toolbar.\r\n";
-				InformUser(db2, "Close tab not permitted", true);
+				InformUser(message, "Close tab not permitted", true);
 				return false;
 			}
 			return true;
