@@ -1786,7 +1786,7 @@ namespace DbView
 			#region Init ui tab control mode
 			// An unknown or missing setting leaves the default standard mode, because only an
 			// exact name match changes it.
-			string tabMode = SettingsMgr.Instance.GetValue("ui", "Tabmode");
+			string tabMode = SettingsMgr.Instance.GetValue(ConfigDoc.CFGELM_NS_UI, "Tabmode");
 			foreach (TabMode m in Enum.GetValues(typeof(TabMode)))
 			{
 				if (m.ToString() == tabMode)
@@ -1801,7 +1801,7 @@ namespace DbView
 		void SetInitialFastFindMode()
 		{
 			#region Init ui fastfind mode
-			string fastfind = SettingsMgr.Instance.GetValue("ui", "FastFind");
+			string fastfind = SettingsMgr.Instance.GetValue(ConfigDoc.CFGELM_NS_UI, "FastFind");
 			if (!string.IsNullOrEmpty(fastfind))
 			{
 				// Only the first character counts, without regard to case. For example "yes" or
@@ -2706,14 +2706,14 @@ namespace DbView
 			else {
 				currentTabMode = TabMode.legacy;
 			}
-			SettingsMgr.Instance.SetValue("ui", "Tabmode", currentTabMode.ToString());
+			SettingsMgr.Instance.SetValue(ConfigDoc.CFGELM_NS_UI, "Tabmode", currentTabMode.ToString());
 			OnUpdateTabMode();
 		}
 
 		void OptionsFastFind_Click(object sender, EventArgs e)
 		{
 			FastFindActivated = !FastFindActivated;
-			SettingsMgr.Instance.SetValue("ui", "FastFind", (FastFindActivated) ? "Y" : "N");
+			SettingsMgr.Instance.SetValue(ConfigDoc.CFGELM_NS_UI, "FastFind", (FastFindActivated) ? "Y" : "N");
 			OnUpdateFastFind();
 		}
 		#endregion Options
