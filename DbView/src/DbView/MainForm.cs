@@ -1786,7 +1786,7 @@ namespace DbView
 			#region Init ui tab control mode
 			// An unknown or missing setting leaves the default standard mode, because only an
 			// exact name match changes it.
-			string tabMode = SettingsMgr.Instance.GetValue("ui", "Tabmode");
+			string tabMode = SettingsMgr.Instance.GetValue(ConfigDoc.CFGELM_NS_UI, "Tabmode");
 			foreach (TabMode m in Enum.GetValues(typeof(TabMode)))
 			{
 				if (m.ToString() == tabMode)
@@ -1801,7 +1801,7 @@ namespace DbView
 		void SetInitialFastFindMode()
 		{
 			#region Init ui fastfind mode
-			string fastfind = SettingsMgr.Instance.GetValue("ui", "FastFind");
+			string fastfind = SettingsMgr.Instance.GetValue(ConfigDoc.CFGELM_NS_UI, "FastFind");
 			if (!string.IsNullOrEmpty(fastfind))
 			{
 				// Only the first character counts, without regard to case. For example "yes" or
@@ -2172,15 +2172,13 @@ namespace DbView
 		public bool ShowViewEditDialog(Model model, ViewDefinition viewDef)
 		{
 			using (ViewEditForm ve = new ViewEditForm(viewDef, model)) {
-				bool ret = ve.ShowDialog() == DialogResult.OK;
-				return ret;
+				return ve.ShowDialog() == DialogResult.OK;
 			}
 		}
 		
 		public bool ShowConnectionDialog(Model model)
 		{
-			bool ret = model.DataSource.ConfigureConnection(model);
-			return ret;
+			return model.DataSource.ConfigureConnection(model);
 		}
 		
 		public bool ShowDriverDialog(Model model)
@@ -2190,9 +2188,9 @@ namespace DbView
 			}
 		}
 		
-		public bool ShowViewFilterForm(ViewDefinition currentView, string fieldName, string fileValue)
+		public bool ShowViewFilterForm(ViewDefinition currentView, string fieldName, string fieldValue)
 		{
-			using (var viewFilter = new ViewFilterForm(currentView, fieldName, fileValue)) {
+			using (var viewFilter = new ViewFilterForm(currentView, fieldName, fieldValue)) {
 				return viewFilter.ShowDialog() == DialogResult.OK;
 			}
 		}
@@ -2708,14 +2706,14 @@ namespace DbView
 			else {
 				currentTabMode = TabMode.legacy;
 			}
-			SettingsMgr.Instance.SetValue("ui", "Tabmode", currentTabMode.ToString());
+			SettingsMgr.Instance.SetValue(ConfigDoc.CFGELM_NS_UI, "Tabmode", currentTabMode.ToString());
 			OnUpdateTabMode();
 		}
 
 		void OptionsFastFind_Click(object sender, EventArgs e)
 		{
 			FastFindActivated = !FastFindActivated;
-			SettingsMgr.Instance.SetValue("ui", "FastFind", (FastFindActivated) ? "Y" : "N");
+			SettingsMgr.Instance.SetValue(ConfigDoc.CFGELM_NS_UI, "FastFind", (FastFindActivated) ? "Y" : "N");
 			OnUpdateFastFind();
 		}
 		#endregion Options
@@ -3071,8 +3069,7 @@ namespace DbView
 					return null;
 				}
 				
-				DataTable dSet = (DataTable)bSource.DataSource;
-				return dSet;
+				return (DataTable)bSource.DataSource;
 			}
 		}
 		#endregion
@@ -3093,16 +3090,16 @@ namespace DbView
 		{
 			// The presenter is asked only when the grid allows edits. Its answer decides the final
 			// state.
-			bool wantReadonly = !(currentGrid.ReadOnly);
+			bool editable = !(currentGrid.ReadOnly);
 			
 			if (currentGrid.Modifiable)
 			{
-				wantReadonly = currentPresenter.UserRequestedEdit(!wantReadonly);
+				editable = currentPresenter.UserRequestedEdit(!editable);
 			}
 
-			SetEditMode(wantReadonly);
+			SetEditMode(editable);
 			
-			if (wantReadonly)
+			if (editable)
 			{
 				currentGrid.Focus();
 			}
@@ -3145,8 +3142,8 @@ namespace DbView
 		
 		void SetFieldSelectorWindowState(Commands.Cmnd CurrentCommand)
 		{
-			bool isExecuteView = (CurrentCommand == Commands.Cmnd.Tables);
-			if (isExecuteView && fieldPanelActive)
+			bool isTableList = (CurrentCommand == Commands.Cmnd.Tables);
+			if (isTableList && fieldPanelActive)
 			{
 				ShowFieldSelector();
 			}
@@ -3530,8 +3527,7 @@ namespace DbView
 			{
 				// The connection name of the tab being left is reused, so the new tab opens on the
 				// same database.
-				string foo = tmpPresenter.Model.CurrentConnection;
-				currentPresenter.MakeInitialConnection(foo);
+				currentPresenter.MakeInitialConnection(tmpPresenter.Model.CurrentConnection);
 				tabs.SetActive(insertedTab);
 			}
 		}
@@ -3778,12 +3774,12 @@ namespace DbView
 			
 			if (this.TabHost.Items.Count == 1)
 			{
-				const string db2 = "\r\nYou are not permitted to close the final tab until you create another." +
+				const string message = "\r\nYou are not permitted to close the final tab until you create another." +
 									"\r\nIf you wish to close the application then please use one of the " +
 									"\r\nstandard methods. If you wish to disconnect from the present database then" +
 									"\r\nplease select File, Connect from the menu or press the Connection icon " +
 									"\r\non the toolbar.\r\n";
-				InformUser(db2, "Close tab not permitted", true);
+				InformUser(message, "Close tab not permitted", true);
 				return false;
 			}
 			return true;
@@ -4187,8 +4183,7 @@ namespace DbView
 
 			LookupInfo.Data ldata = LookupInfo.Instance.FindData(lkey);
 
-			LookupModel lm = LookupModel.DataTransfer(lkey, ldata);
-			return lm;
+			return LookupModel.DataTransfer(lkey, ldata);
 		}
 		
 		bool IsLookupColumn(DbViewDataGridView grid, int columnIndex)
@@ -4366,10 +4361,10 @@ namespace DbView
 		string FormatCellDataRow(string CellDataRow)
 		{
 			string[] rowArray = CellDataRow.Split('\t');
-			string foo;
+			string formattedRow;
 			try
 			{
-				foo = string.Format(clipTemplateString, rowArray);
+				formattedRow = string.Format(clipTemplateString, rowArray);
 			}
 			catch (FormatException)
 			{
@@ -4379,7 +4374,7 @@ namespace DbView
 				                       "\r\nb. Change or clear the clipboard template\r\n";
 				throw new DbViewApplicationException(message);
 			}
-			return foo;
+			return formattedRow;
 		}
 		#endregion Grid Navigation and Context Menu
 		
@@ -4944,8 +4939,7 @@ namespace DbView
 				return null;
 			}
 			
-			DataTable dSet = (DataTable)bSource.DataSource;
-			return dSet;
+			return (DataTable)bSource.DataSource;
 		}
 		
 		bool ReturnsData(string script)
@@ -4966,7 +4960,7 @@ namespace DbView
 			if (!enlargeResults)
 			{
 				Size size = splitter.Size;
-				s = (int)((size.Height * (divisions-1))/divisions);
+				s = (size.Height * (divisions-1))/divisions;
 			}
 			else
 			{
@@ -5012,8 +5006,8 @@ namespace DbView
 			ComboBox cb = sender as ComboBox;
 			if (FastFindActivated)
 			{
-				int selector = 0;
-				currentGrid.ApplyRegexFilter( Helper.SqlToRegex(cb.Text, true), selector);
+				int minPatternLength = 0;
+				currentGrid.ApplyRegexFilter( Helper.SqlToRegex(cb.Text, true), minPatternLength);
 				UpdateStatusBarFastFindCount();
 			}
 		}
