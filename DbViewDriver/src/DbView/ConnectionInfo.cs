@@ -115,12 +115,12 @@ namespace DbView
 
         public static string EncryptPWD(string pwdIn)
         {
-            return GetEncrypter().Encrpyt(pwdIn);
+            return GetEncrypter().Encrypt(pwdIn);
         }
 
         public static string DecryptPWD(string encryptedString)
         {
-            return GetEncrypter().Decrpyt(encryptedString);
+            return GetEncrypter().Decrypt(encryptedString);
         }
 
         private static SoppyCrypt GetEncrypter()

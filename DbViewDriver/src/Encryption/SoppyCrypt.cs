@@ -23,7 +23,7 @@ namespace Encryption
             }
         }
 
-        public string Encrpyt(string plainText)
+        public string Encrypt(string plainText)
         {
             using (Aes aes = Aes.Create())
             {
@@ -42,7 +42,7 @@ namespace Encryption
             }
         }
 
-        public string Decrpyt(string encryptedText)
+        public string Decrypt(string encryptedText)
         {
             byte[] data = Convert.FromBase64String(encryptedText);
             using (Aes aes = Aes.Create())
