@@ -15,7 +15,7 @@ namespace DbView
         public string Database = "";
         public string UID = "";
         public string PWD = "";
-        public bool Encrpyted;
+        public bool Encrypted;
         public bool AllowChanges;
         private bool isDeleted;
         private XmlNode node;
@@ -58,7 +58,7 @@ namespace DbView
             UID = node.Attributes["uid"].Value;
             PWD = node.Attributes["pwd"].Value;
             AllowChanges = ConfigDoc.Instance.AttributeValue(node, "dev", false);
-            Encrpyted = ConfigDoc.Instance.AttributeValue(node, "encoded", false);
+            Encrypted = ConfigDoc.Instance.AttributeValue(node, "encoded", false);
         }
 
         public void RefreshNode()
@@ -79,7 +79,7 @@ namespace DbView
             ConfigDoc.Instance.AddAttribute(node, "uid", UID);
             ConfigDoc.Instance.AddAttribute(node, "pwd", PWD);
             ConfigDoc.Instance.AddAttribute(node, "dev", AllowChanges);
-            ConfigDoc.Instance.AddAttribute(node, "encoded", Encrpyted);
+            ConfigDoc.Instance.AddAttribute(node, "encoded", Encrypted);
             
         }
 

@@ -44,7 +44,7 @@ namespace DbView.Resources
             foreach (XmlNode node in group.SelectNodes(ConfigDoc.CFGELM_CONNECTION))
             {
                 ConnectionInfo ci = new ConnectionInfo(node);
-                if (ci.Encrpyted)
+                if (ci.Encrypted)
                 {
                     ci.PWD = ConnectionInfo.DecryptPWD(ci.PWD);
                 }
@@ -160,7 +160,7 @@ namespace DbView.Resources
         private static void WriteNode(ConnectionInfo ci)
         {
             string pwd = ci.PWD;
-            ci.Encrpyted = true;
+            ci.Encrypted = true;
             ci.PWD = ConnectionInfo.EncryptPWD(pwd);
             ci.RefreshNode();
             ci.PWD = pwd;
