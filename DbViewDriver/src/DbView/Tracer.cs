@@ -13,4 +13,34 @@ namespace DbView
         public List<String> Log { get { return entries; } }
 
     }
+
+    public class tracer
+    {
+        // This makes tracer a SingleTon
+        public static tracer g_instance = new tracer();
+        /// <summary>
+        /// Every caller shares one tracer, so the Log list is one in-memory trace for the whole
+        /// program.
+        /// </summary>
+        public static tracer Instance
+        {
+            get
+            {
+                return g_instance;
+            }
+        }
+
+        private List<string> entries = new List<string>();
+
+        /// <summary>
+        /// Hands out the live list, not a copy, so callers add and read entries directly.
+        /// </summary>
+        public List<string> Log
+        {
+            get
+            {
+                return entries;
+            }
+        }
+    }
 }
