@@ -64,8 +64,7 @@ namespace DbView {
         }
 
         public static Command BuildCommand(Commands.Cmnd command) {
-            Command cmd = new Command(command);
-            return cmd;
+            return new Command(command);
         }
 
         /// <summary>

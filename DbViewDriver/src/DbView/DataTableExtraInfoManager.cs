@@ -62,8 +62,7 @@ namespace DbView
 
         public string Param(DataColumn dc)
         {
-            string value = GetColumnProperty(dc,"PARAM","");
-            return (value);
+            return GetColumnProperty(dc,"PARAM","");
         }
 
 	/// <summary>
@@ -257,8 +256,7 @@ namespace DbView
             	return colourCodes.Split(',');
 	    }
 
-	    string[] emptyString = new string[0];
-            return emptyString;
+            return new string[0];
 	}
 
 	public int[] GetColourRows(string colour)
@@ -277,8 +275,7 @@ namespace DbView
 
 		return rowInts;
 	    }
-	    Int32[] emptyInt = new Int32[0];
-	    return emptyInt;
+	    return new Int32[0];
 	}
 
     }

@@ -445,8 +445,7 @@ else
         private static string MakeDateLiteral(object o)
         {
             DateTime rv = (DateTime)o;
-            string dt = rv.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
-            return dt;
+            return rv.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         /// <summary>

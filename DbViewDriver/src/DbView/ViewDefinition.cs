@@ -500,8 +500,7 @@ namespace DbView
                 // constructor then throws.
                 string pattern = string.Format("FIELD[@Name={0}]", Resources.LookupInfo.XPathLiteral(s));
                 System.Xml.XmlNode node = Schema.SelectSingleNode(pattern);
-                SchemaField field = new SchemaField(node);
-                return field;
+                return new SchemaField(node);
             }
         }
 

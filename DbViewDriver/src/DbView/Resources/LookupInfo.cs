@@ -221,8 +221,7 @@ namespace DbView.Resources {
             string tblCriteria = String.Format("{0}[@{1}={2} and @{3}={4}]", LUELM_LOOKUP, LUATT_TABLE, XPathLiteral(key.Table), LUATT_FIELD, XPathLiteral(key.Field));
 
             string xpath = String.Format("{0}/{1}/{2}", driverCriteria, connCriteria, tblCriteria);
-            XmlNode match = rootNode.SelectSingleNode(xpath);
-            return match;
+            return rootNode.SelectSingleNode(xpath);
         }
 
         /// <summary>
