@@ -73,8 +73,7 @@ namespace SimpleEntry
             {
                 return "";
             }
-            string display = ItemAt(idx);
-            return display;
+            return ItemAt(idx);
         }
 
         #endregion

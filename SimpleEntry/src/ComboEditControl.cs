@@ -74,8 +74,7 @@ namespace SimpleEntry
                 }
                 return "";
             } 
-            string S = m_ComboBox.Items[m_ComboBox.SelectedIndex].ToString();
-            return S;
+            return m_ComboBox.Items[m_ComboBox.SelectedIndex].ToString();
         }
     }
 }

@@ -63,8 +63,7 @@ namespace SimpleEntry
             {
                 return "";
             } 
-            string S = m_ListBox.Items[m_ListBox.SelectedIndex].ToString();
-            return S;
+            return m_ListBox.Items[m_ListBox.SelectedIndex].ToString();
         }
     }
 }
