@@ -61,8 +61,8 @@ namespace SimpleEntry
         {
             for (int i = 0; i < ItemCount(); ++i)
             {
-                string display = ItemAt(i);
-                if (display == value) { Select(i); return; }
+                string code = ItemAt(i);
+                if (code == value) { Select(i); return; }
             }
         }
 
