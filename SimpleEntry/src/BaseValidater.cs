@@ -116,10 +116,10 @@ namespace SimpleEntry
         T m_Min;
         T m_Max;
 
-        public RangeValidater(T minLength, T maxLength)
+        public RangeValidater(T minValue, T maxValue)
         {
-            m_Min = minLength;
-            m_Max = maxLength;
+            m_Min = minValue;
+            m_Max = maxValue;
         }
 
         protected override bool InternalValidate(object o, out string errorMessage)

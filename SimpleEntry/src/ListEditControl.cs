@@ -9,9 +9,9 @@ namespace SimpleEntry
     {
         private ListBox m_ListBox;
 
-        public ListEditControl(ListBox cb)
+        public ListEditControl(ListBox lb)
         {
-            m_ListBox = cb;
+            m_ListBox = lb;
         }
 
         #region IEditControl Members
