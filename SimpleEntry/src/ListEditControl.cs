@@ -9,9 +9,9 @@ namespace SimpleEntry
     {
         private ListBox m_ListBox;
 
-        public ListEditControl(ListBox cb)
+        public ListEditControl(ListBox lb)
         {
-            m_ListBox = cb;
+            m_ListBox = lb;
         }
 
         #region IEditControl Members
@@ -63,8 +63,7 @@ namespace SimpleEntry
             {
                 return "";
             } 
-            string S = m_ListBox.Items[m_ListBox.SelectedIndex].ToString();
-            return S;
+            return m_ListBox.Items[m_ListBox.SelectedIndex].ToString();
         }
     }
 }
